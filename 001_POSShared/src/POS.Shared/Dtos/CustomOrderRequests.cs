@@ -1,0 +1,3 @@
+namespace POS.Shared.Dtos;
+
+public sealed record CustomOrderCompleteRequest(Guid CommandId, Guid OrderId);

@@ -1,0 +1,6 @@
+namespace POS.Shared.Dtos;
+
+public interface IJobsheetCommand
+{
+    Guid OperationId { get; set; }
+}

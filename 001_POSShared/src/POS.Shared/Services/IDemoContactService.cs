@@ -1,0 +1,6 @@
+namespace POS.Shared.Services;
+
+public interface IDemoContactService
+{
+    Task<DemoContactResult> SendAsync(DemoContactRequest request, CancellationToken cancellationToken = default);
+}

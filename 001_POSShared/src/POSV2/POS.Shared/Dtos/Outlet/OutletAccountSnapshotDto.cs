@@ -1,0 +1,3 @@
+using POS.Shared.Entities;
+namespace POS.Shared.Dtos;
+public sealed record OutletAccountSnapshotDto(FinancialAccount? Before, FinancialAccount After);

@@ -1,0 +1,60 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using MudBlazor;
+using POS.Shared.Authorization;
+using POS.Shared.Dtos;
+using POS.Shared.Services;
+namespace POS.Shared.Components.Pages;
+[Authorize]
+[Route("/accounts")]
+public partial class FinancialAccountsPage : ComponentBase
+{
+    private bool _loading = true;
+    private AccountingWorkspaceDto? _workspace;
+    private FinancialReportDto? _reports;
+    private FinancialGovernanceDto? _governance;
+    private string _tab = "cashbook";
+    private string _reportTab = "trial";
+    private string? _operationsView = "business";
+    private bool _isSuperAdmin;
+    private int? _outletId;
+    private int? _clientTenantId;
+    private List<ClientTenantDto> _clientOptions = [];
+    private int _accountPage = 0;
+    private int _mappingPage = 0;
+    private int _periodPage = 0;
+    private const int AccountPageSize = 10;
+    private const int ListPageSize = 8;
+    private FinancialJournalPageDto? _cashbook;
+    private bool _cashbookBusy;
+    private bool _cashbookExportBusy;
+    private bool _governanceBusy;
+    private bool _reportsBusy;
+    private bool _collectionBusy;
+    private bool _supplierPaymentBusy;
+    private FinancialTransferRequestDto _transfer = FinancialTransferRequestDto.Empty;
+    private ManualJournalRequestDto _journal = ManualJournalRequestDto.Empty;
+    private BankReconciliationSaveDto _reconcile = new();
+    private AccountingPeriodUpsertDto _period = new();
+    private SupplierPaymentRequestDto _supplierPayment = new();
+    private OpeningBalanceRequestDto _opening = new();
+    private BankStatementImportDto _statement = new();
+    private DateTime? _from = DateTime.Today.AddDays(-30);
+    private DateTime? _to = DateTime.Today;
+    private DateTime? _reconcileDate = DateTime.Today;
+    private DateTime? _supplierPaymentDate = DateTime.Today;
+    private DateTime? _periodStart = new(DateTime.Today.Year, 1, 1);
+    private DateTime? _periodEnd = new(DateTime.Today.Year, 12, 31);
+    private DateTime? _openingDate = new(DateTime.Today.Year, 1, 1);
+    private DateTime? _statementDate = DateTime.Today;
+    private int? _cashbookAccountId;
+    private string? _statementCsv;
+    private string? _cashbookPaymentMethod;
+    private const int OutstandingPageSize = 20;
+    private int _outstandingPage;
+    private int? _expandedCustomerId;
+    private string? _outstandingSearch;
+    private string? _outstandingRisk;
+    private string? _outstandingSort;
+    private string? _borrowView;
+}

@@ -1,0 +1,3 @@
+namespace POS.Shared.Enums;
+
+public enum StockMovementType { StockIn = 1, StockOut = 2, Adjustment = 3 }
