@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using POS.Shared.Entities.Tenancy;
 
 namespace POS.Shared.Entities
 {

@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using POS.Shared.Enums;
-using POS.Shared.Entities.Tenancy;
 
 namespace POS.Shared.Entities
 {

@@ -1,4 +1,3 @@
-using POS.Shared.Entities.Tenancy;
 using System.ComponentModel.DataAnnotations;
 
 namespace POS.Shared.Entities

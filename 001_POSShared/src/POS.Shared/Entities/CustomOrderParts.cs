@@ -1,0 +1,13 @@
+namespace POS.Shared.Entities;
+
+public class CustomOrderAttachment
+{
+}
+
+public class CustomOrderLine
+{
+}
+
+public class CustomOrderStatusEvent
+{
+}

@@ -1,0 +1,9 @@
+namespace POS.Shared.Entities;
+
+public class FinancialAccount
+{
+}
+
+public class OperatingExpense
+{
+}
