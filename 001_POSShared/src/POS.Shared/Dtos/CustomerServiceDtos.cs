@@ -14,6 +14,7 @@ public class CustomerDocumentLineDto
 
 public class CustomerRepairEstimateDto
 {
+    public Guid OperationId { get; set; } = Guid.NewGuid();
 }
 
 public class JobsheetRepairItemDto

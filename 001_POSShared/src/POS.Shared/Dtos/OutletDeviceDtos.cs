@@ -18,6 +18,9 @@ public class OutletSyncFailureDto
 
 public class OutletSyncOperationDto
 {
+    public string EntityType { get; set; } = string.Empty;
+    public string Action { get; set; } = string.Empty;
+    public string PayloadJson { get; set; } = string.Empty;
 }
 
 public class OutletHubDeviceDto

@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using POS.Shared.Constants;
 using POS.Shared.Dtos;
 
 namespace POS.Shared.Services;
