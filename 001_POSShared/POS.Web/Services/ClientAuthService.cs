@@ -10,7 +10,7 @@ public sealed class ClientAuthService(AuthApiClient authApi, ProtectedSessionSto
     private const string TokenKey = "pos.session-token";
     private string _token = string.Empty;
     private AuthUserDto? _user;
-    private bool _restored;
+    private Task? _restore;
 
     public event Action? SessionChanged;
 
@@ -34,7 +34,7 @@ public sealed class ClientAuthService(AuthApiClient authApi, ProtectedSessionSto
 
         _token = login.SessionToken;
         _user = login.User ?? (await authApi.MeAsync(_token)).Data;
-        _restored = true;
+        _restore = Task.CompletedTask;
         await TryStoreTokenAsync(_token);
         SetStatus(true);
         return login;
@@ -83,14 +83,11 @@ public sealed class ClientAuthService(AuthApiClient authApi, ProtectedSessionSto
         await ClearAsync();
     }
 
-    private async Task RestoreAsync()
-    {
-        if (_restored)
-        {
-            return;
-        }
+    // Every caller of one circuit waits for the same read of the stored token.
+    private Task RestoreAsync() => _restore ??= RestoreStoredTokenAsync();
 
-        _restored = true;
+    private async Task RestoreStoredTokenAsync()
+    {
         try
         {
             var stored = await sessionStorage.GetAsync<string>(TokenKey);

@@ -2,6 +2,10 @@ namespace POS.Shared.Dtos;
 
 public class DashboardSummaryDto
 {
+    public decimal TotalSalesToday { get; set; }
+    public int InvoiceCountToday { get; set; }
+    public int ProductCount { get; set; }
+    public int LowStockCount { get; set; }
 }
 
 public class DemoRequestPageDto
