@@ -18,6 +18,11 @@ public class OutletSyncFailureDto
 
 public class OutletSyncOperationDto
 {
+    public Guid OperationId { get; set; }
+    public long LocalSequence { get; set; }
+    public string EntityType { get; set; } = string.Empty;
+    public string Action { get; set; } = string.Empty;
+    public string PayloadJson { get; set; } = string.Empty;
 }
 
 public class OutletHubDeviceDto

@@ -6,6 +6,32 @@ public class DailyOutletReconciliationDto
 
 public class InvoiceItemDto
 {
+    public int ProductId { get; set; }
+    public int? ProductVariantId { get; set; }
+    public string ProductName { get; set; } = string.Empty;
+    public string VariantName { get; set; } = string.Empty;
+    public string ReceiptItemName { get; set; } = string.Empty;
+    public string ProductCode { get; set; } = string.Empty;
+    public string HsnCode { get; set; } = string.Empty;
+    public string Uom { get; set; } = string.Empty;
+    public string GstType { get; set; } = string.Empty;
+    public int Quantity { get; set; }
+    public decimal UnitPrice { get; set; }
+    public decimal Discount { get; set; }
+    public decimal TaxableAmount { get; set; }
+    public decimal TaxRate { get; set; }
+    public decimal TaxAmount { get; set; }
+    public decimal LineTotal { get; set; }
+    public decimal CgstRate { get; set; }
+    public decimal CgstAmount { get; set; }
+    public decimal SgstRate { get; set; }
+    public decimal SgstAmount { get; set; }
+    public decimal UtgstRate { get; set; }
+    public decimal UtgstAmount { get; set; }
+    public decimal IgstRate { get; set; }
+    public decimal IgstAmount { get; set; }
+    public decimal CessRate { get; set; }
+    public decimal CessAmount { get; set; }
 }
 
 public class SalesCouponBreakdownDto
@@ -36,10 +62,12 @@ public class UpsertParkedBillItemDto
 
 public class MenuCategoryAssignmentDto
 {
+    public int CategoryId { get; set; }
 }
 
 public class MenuProductAssignmentDto
 {
+    public int ProductId { get; set; }
 }
 
 public class DigitalMenuItemDto
@@ -48,6 +76,7 @@ public class DigitalMenuItemDto
 
 public class PaymentOrderDto
 {
+    public string? UpiUri { get; set; }
 }
 
 public class WorkspaceReadinessItemDto
