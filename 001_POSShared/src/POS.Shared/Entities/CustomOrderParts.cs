@@ -1,13 +1,18 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace POS.Shared.Entities;
 
-public class CustomOrderAttachment
+[Table("CustomOrderAttachments", Schema = "outlet")]
+public sealed class CustomOrderAttachment : CustomOrderScopedChild
 {
 }
 
-public class CustomOrderLine
+[Table("CustomOrderLines", Schema = "outlet")]
+public sealed class CustomOrderLine : CustomOrderScopedChild
 {
 }
 
-public class CustomOrderStatusEvent
+[Table("CustomOrderStatusEvents", Schema = "outlet")]
+public sealed class CustomOrderStatusEvent : CustomOrderScopedChild
 {
 }
