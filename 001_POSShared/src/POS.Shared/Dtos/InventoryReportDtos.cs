@@ -101,8 +101,6 @@ public class InventoryValuationRowDto
 public class StockMovementDto
 {
     public long Id { get; set; }
-    public int ProductId { get; set; }
-    public int? ProductVariantId { get; set; }
     public DateTime CreatedAt { get; set; }
     public string OutletName { get; set; } = string.Empty;
     public StockMovementType MovementType { get; set; }
@@ -118,8 +116,6 @@ public class GrnLineDto
 
 public class PurchaseOrderLineDto
 {
-    public int ProductId { get; set; }
-    public int? ProductVariantId { get; set; }
     public string DisplayName { get; set; } = string.Empty;
     public string CategoryName { get; set; } = string.Empty;
     public string Barcode { get; set; } = string.Empty;
@@ -160,4 +156,28 @@ public class ProductVariantUpsertDto
     public int ReorderLevel { get; set; }
     public bool IsDefault { get; set; }
     public bool IsActive { get; set; }
+}
+
+public class InventoryAuditLogDto
+{
+}
+
+public class InventoryTaxMappingDto
+{
+    public int ProductId { get; set; }
+    public int? ProductVariantId { get; set; }
+    public string HsnCode { get; set; } = string.Empty;
+    public string GstType { get; set; } = string.Empty;
+    public decimal TaxRate { get; set; }
+    public decimal CessRate { get; set; }
+}
+
+public class StockLedgerFilterDto
+{
+    public int ProductId { get; set; }
+    public int? ProductVariantId { get; set; }
+    public int? OutletId { get; set; }
+    public DateTime? FromDate { get; set; }
+    public DateTime? ToDate { get; set; }
+    public int Take { get; set; }
 }
