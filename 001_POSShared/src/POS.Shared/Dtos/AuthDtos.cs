@@ -27,3 +27,10 @@ public class AuthUserDto
     public int? ClientTenantId { get; set; }
     public string ClientName { get; set; } = string.Empty;
 }
+
+public class SmsPasswordResetDto
+{
+    public Guid ChallengeId { get; set; }
+    public string Code { get; set; } = string.Empty;
+    public string Password { get; set; } = string.Empty;
+}

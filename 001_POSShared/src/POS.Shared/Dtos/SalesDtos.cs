@@ -82,3 +82,66 @@ public class PaymentOrderDto
 public class WorkspaceReadinessItemDto
 {
 }
+
+public class BillAssignmentDto
+{
+    public string AssignedTo { get; set; } = string.Empty;
+    public string AssignedRole { get; set; } = string.Empty;
+    public int? AssignedStaffUserId { get; set; }
+    public string? AssignedStaffName { get; set; }
+
+    public static BillAssignmentDto From(string assignedTo, string? assignedRole = null, int? assignedStaffUserId = null, string? assignedStaffName = null) => new()
+    {
+        AssignedTo = assignedTo,
+        AssignedRole = assignedRole ?? string.Empty,
+        AssignedStaffUserId = assignedStaffUserId,
+        AssignedStaffName = assignedStaffName
+    };
+}
+
+public class InvoiceAccountingReadinessDto
+{
+    public bool IsReady { get; set; }
+    public List<string> Errors { get; set; } = new();
+}
+
+public class SalesReportRequestDto
+{
+    public string Period { get; set; } = string.Empty;
+    public DateTime? FromDate { get; set; }
+    public DateTime? ToDate { get; set; }
+    public int? OutletId { get; set; }
+}
+
+public class PaymentOrderCreateDto
+{
+    public int OutletId { get; set; }
+    public string DocumentType { get; set; } = string.Empty;
+    public int DocumentId { get; set; }
+    public string DocumentNumber { get; set; } = string.Empty;
+    public decimal Amount { get; set; }
+}
+
+public class PaymentProviderConnectionDto
+{
+}
+
+public class PaymentProviderConnectionSaveDto
+{
+}
+
+public class PaymentManualConfirmationDto
+{
+}
+
+public class CaptainSyncRequestDto
+{
+}
+
+public class CaptainSyncResultDto
+{
+}
+
+public class DigitalMenuOrderRequestDto
+{
+}
