@@ -145,3 +145,12 @@ public class CaptainSyncResultDto
 public class DigitalMenuOrderRequestDto
 {
 }
+
+public class BillDiscountSelectionDto
+{
+    public string Mode { get; set; } = string.Empty;
+    public decimal Value { get; set; }
+    public decimal DiscountAmount { get; set; }
+    public string CouponCode { get; set; } = string.Empty;
+    public string CouponName { get; set; } = string.Empty;
+}
