@@ -12,26 +12,6 @@ public class InventoryAuditLogDto
     public DateTime CreatedAt { get; set; }
 }
 
-public class InventoryTaxMappingDto
-{
-    public int ProductId { get; set; }
-    public int? ProductVariantId { get; set; }
-    public string HsnCode { get; set; } = string.Empty;
-    public string GstType { get; set; } = string.Empty;
-    public decimal TaxRate { get; set; }
-    public decimal CessRate { get; set; }
-}
-
-public class StockLedgerFilterDto
-{
-    public int ProductId { get; set; }
-    public int? ProductVariantId { get; set; }
-    public int? OutletId { get; set; }
-    public DateTime? FromDate { get; set; }
-    public DateTime? ToDate { get; set; }
-    public int Take { get; set; } = 100;
-}
-
 public class GrnFilterDto
 {
     public string? Status { get; set; }

@@ -27,16 +27,16 @@ public class CategoryUpsertDto
     public List<string> SubCategoryNames { get; set; } = new();
 }
 
-public class ProductVariantNameDto
-{
-    public string Name { get; set; } = string.Empty;
-}
-
 public class ProductUomDto
 {
     public string Code { get; set; } = string.Empty;
     public string Name { get; set; } = string.Empty;
     public bool IsActive { get; set; } = true;
+}
+
+public class ProductVariantNameDto
+{
+    public string Name { get; set; } = string.Empty;
 }
 
 public class ProductCompatibilityGroupUpsertDto

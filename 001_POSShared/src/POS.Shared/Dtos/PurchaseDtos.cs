@@ -1,0 +1,1 @@
+namespace POS.Shared.Dtos;
