@@ -18,6 +18,8 @@ public class OutletSyncFailureDto
 
 public class OutletSyncOperationDto
 {
+    public Guid OperationId { get; set; }
+    public long LocalSequence { get; set; }
 }
 
 public class OutletHubDeviceDto
