@@ -329,7 +329,7 @@ internal sealed class PrintBridgeConnections : IDisposable
         {
             PrintBridgeConnectionCache.Save(CachePath, leases);
         }
-        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or CryptographicException)
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or CryptographicException or PlatformNotSupportedException)
         {
             log("Outlet access is active in memory but could not be saved for restart: " + ex.Message);
         }
