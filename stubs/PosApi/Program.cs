@@ -29,7 +29,7 @@ app.Use(async (context, next) =>
 {
     var token = AuthSessions.BearerToken(context.Request);
     var isLogin = context.Request.Path.Value?.Trim('/').Equals("api/auth/login", StringComparison.OrdinalIgnoreCase) == true;
-    if (token is not null && !isLogin && !sessions.IsIssued(token))
+    if (token is not null && !isLogin && !sessions.IsIssued(token) && !OutletHubPrintRoutes.IsLeaseToken(context.Request, token))
     {
         await Api.Problem(StatusCodes.Status401Unauthorized, "Unauthorized", "The session token is unknown or signed out.").ExecuteAsync(context);
         return;
@@ -61,6 +61,7 @@ app.MapPost("api/auth/logout", (HttpRequest request, AuthSessions auth) =>
 });
 
 app.MapPrintJobRoutes();
+app.MapOutletHubPrintRoutes();
 
 // Every other api/... path: the generic document store.
 app.MapMethods("api/{**path}", ["GET", "POST", "PUT", "DELETE"], async (HttpContext context, DocumentStore documents) =>
