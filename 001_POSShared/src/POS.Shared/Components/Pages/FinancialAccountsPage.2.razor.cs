@@ -1,6 +1,4 @@
 using Microsoft.AspNetCore.Components;
-using POS.Shared.DTOs.Common;
-using POS.Shared.DTOs.Finance;
 using System.Net.Http.Json;
 
 namespace POS.Shared.Components.Pages;

@@ -161,11 +161,11 @@ public partial class FinancialAccountsPage : ComponentBase
             "Collect Customer Balance",
             new DialogParameters<Components.Dialogs.InvoiceSettlementDialog>
             {
-                [d => d.InvoiceNumber] = $"{invoices.Count} outstanding invoice(s)",
-                [d => d.CustomerName] = customer.PartyName,
-                [d => d.OutstandingAmount] = customer.Total,
-                [d => d.IsRefund] = false,
-                [d => d.SourceLabel] = "POS customer account"
+                { d => d.InvoiceNumber, $"{invoices.Count} outstanding invoice(s)" },
+                { d => d.CustomerName, customer.PartyName },
+                { d => d.OutstandingAmount, customer.Total },
+                { d => d.IsRefund, false },
+                { d => d.SourceLabel, "POS customer account" }
             },
             new DialogOptions { MaxWidth = MaxWidth.Large, FullWidth = true });
         var result = await dialogResult.Result;
@@ -177,6 +177,7 @@ public partial class FinancialAccountsPage : ComponentBase
         try
         {
             var remaining = settlement.Amount;
+            var stopped = false;
             foreach (var invoice in invoices)
             {
                 if (remaining <= 0) break;
@@ -188,11 +189,12 @@ public partial class FinancialAccountsPage : ComponentBase
                 if (!response.IsSuccess)
                 {
                     Snackbar.Add(response.ErrorMessage ?? $"Collection stopped at {invoice.InvoiceNumber}.", Severity.Warning);
+                    stopped = true;
                     break;
                 }
                 remaining -= amount;
             }
-            Snackbar.Add("Collection allocated to the oldest outstanding invoices first.", Severity.Success);
+            if (!stopped) Snackbar.Add("Collection allocated to the oldest outstanding invoices first.", Severity.Success);
             await LoadWorkspace(false);
             await LoadReports();
         }
@@ -207,11 +209,11 @@ public partial class FinancialAccountsPage : ComponentBase
             "Collect Payment",
             new DialogParameters<Components.Dialogs.InvoiceSettlementDialog>
             {
-                [dialog => dialog.InvoiceNumber] = invoice.InvoiceNumber,
-                [dialog => dialog.CustomerName] = invoice.CustomerName,
-                [dialog => dialog.OutstandingAmount] = invoice.BalanceDue,
-                [dialog => dialog.IsRefund] = false,
-                [dialog => dialog.SourceLabel] = "POS invoice"
+                { dialog => dialog.InvoiceNumber, invoice.InvoiceNumber },
+                { dialog => dialog.CustomerName, invoice.CustomerName },
+                { dialog => dialog.OutstandingAmount, invoice.BalanceDue },
+                { dialog => dialog.IsRefund, false },
+                { dialog => dialog.SourceLabel, "POS invoice" }
             },
             new DialogOptions { MaxWidth = MaxWidth.Large, FullWidth = true });
         var result = await dialogResult.Result;

@@ -5,7 +5,7 @@ namespace POS.Shared.Components.Pages
 {
     public partial class FinancialAccountsPage : ComponentBase
     {
-        private IEnumerable<(int Id, string Name)> Outlets => _workspace.Summary.Accounts.Where(x => x.OutletId.HasValue).GroupBy(x => x.OutletId!.Value).Select(g => (g.Key, g.First().OutletName)).OrderBy(x => x.Name);
+        private IEnumerable<(int Id, string Name)> Outlets => _workspace.Summary.Accounts.Where(x => x.OutletId.HasValue).GroupBy(x => x.OutletId!.Value).Select(g => (Id: g.Key, Name: g.First().OutletName)).OrderBy(x => x.Name);
         private IReadOnlyList<(int Id, string Name)> OperationOutlets => Outlets.ToList();
         private IEnumerable<FinancialAccountDto> VisibleAccounts => _workspace.Summary.Accounts.Where(x => _outletId is null || x.OutletId == _outletId);
         private IEnumerable<FinancialAccountDto> PagedAccounts => VisibleAccounts.Skip((_accountPage - 1) * AccountPageSize).Take(AccountPageSize);
