@@ -11,6 +11,11 @@ public class FinancialTransferRequestDto
 
     public int? ClientTenantId { get; set; }
     public DateTime OccurredAt { get; set; } = DateTime.Now;
+    public int FromAccountId { get; set; }
+    public int ToAccountId { get; set; }
+    public decimal Amount { get; set; }
+    public string ReferenceNumber { get; set; } = string.Empty;
+    public string Note { get; set; } = string.Empty;
 }
 
 public class ManualJournalRequestDto
@@ -19,6 +24,16 @@ public class ManualJournalRequestDto
 
     public int? ClientTenantId { get; set; }
     public DateTime OccurredAt { get; set; } = DateTime.Now;
+    public string Description { get; set; } = string.Empty;
+    public List<ManualJournalLineDto> Lines { get; set; } = [new(), new()];
+}
+
+public class ManualJournalLineDto
+{
+    public int FinancialAccountId { get; set; }
+    public decimal DebitAmount { get; set; }
+    public decimal CreditAmount { get; set; }
+    public string Memo { get; set; } = string.Empty;
 }
 
 public class AccountingPeriodUpsertDto

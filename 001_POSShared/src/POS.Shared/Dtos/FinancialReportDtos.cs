@@ -6,6 +6,7 @@ public class AccountingPeriodDto
     public string Name { get; set; } = string.Empty;
     public DateTime StartDate { get; set; }
     public DateTime EndDate { get; set; }
+    public string Status { get; set; } = "Open";
 }
 
 public class BankStatementLineDto
@@ -32,6 +33,12 @@ public class FinancialAccountDto
 
 public class FinancialCashbookAccountSummaryDto
 {
+    public int FinancialAccountId { get; set; }
+    public string AccountName { get; set; } = string.Empty;
+    public string OutletName { get; set; } = string.Empty;
+    public decimal MoneyIn { get; set; }
+    public decimal MoneyOut { get; set; }
+    public decimal ClosingBalance { get; set; }
 }
 
 public class FinancialOperationDto
@@ -51,6 +58,8 @@ public class FinancialOperationDto
 public class FinancialReadinessCheckDto
 {
     public bool IsReady { get; set; }
+    public string Title { get; set; } = string.Empty;
+    public string Detail { get; set; } = string.Empty;
 }
 
 public class FinancialReportRowDto
@@ -66,6 +75,10 @@ public class FinancialReportRowDto
 
 public class OutletFinancialKpiDto
 {
+    public string OutletName { get; set; } = string.Empty;
+    public decimal Revenue { get; set; }
+    public decimal Expenses { get; set; }
+    public decimal NetResult { get; set; }
 }
 
 public class OutstandingInvoiceDto
@@ -100,6 +113,9 @@ public class PaymentAccountMappingDto
     public int? ClientTenantId { get; set; }
     public int? OutletId { get; set; }
     public int FinancialAccountId { get; set; }
+    public string PaymentMethod { get; set; } = string.Empty;
+    public string OutletName { get; set; } = string.Empty;
+    public string AccountName { get; set; } = string.Empty;
 }
 
 public class SupplierAccountDto
@@ -114,6 +130,7 @@ public class SupplierAccountDto
     public decimal PurchaseReturns { get; set; }
     public decimal OutstandingBalance { get; set; }
     public DateTime? LastActivityAt { get; set; }
+    public List<SupplierAccountActivityDto> Activities { get; set; } = new();
 }
 
 public class OperatingExpenseCategorySummaryDto
