@@ -93,6 +93,7 @@ public class ProfitLossReportsPage : ComponentBase
 
     private async Task LoadAsync()
     {
+        if (!CanViewSalesReports(await AuthService.GetCurrentUserAsync())) return;
         if (_period == CustomPeriod && _fromDate.HasValue && _toDate.HasValue && _fromDate.Value > _toDate.Value)
         {
             Snackbar.Add("From date cannot be after to date.", Severity.Warning);
