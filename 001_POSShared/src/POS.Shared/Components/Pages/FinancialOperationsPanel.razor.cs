@@ -35,7 +35,8 @@ public partial class FinancialOperationsPanel
     };
 
     private static readonly (string Code, string Label)[] OutCategories =
-        ExpensePurposeCatalog.All.Select(x => (x.Code, x.Label)).ToArray();
+        ExpensePurposeCatalog.All.Select(x => (x.Code, x.Label))
+            .Concat([("OWNER_DRAWING", "Owner drawings"), ("SUPPLIER_PAYMENT", "Supplier payment"), ("TAX_PAYMENT", "Tax payment")]).ToArray();
 
     private string _mode = "MoneyIn";
     private string _historyType = string.Empty;
