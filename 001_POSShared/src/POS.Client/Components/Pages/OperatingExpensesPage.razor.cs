@@ -1170,10 +1170,7 @@ public class OperatingExpensesPage : ComponentBase
         {
             builder.AddComponentParameter(3, "StartIcon", startIcon);
         }
-        if (disabled)
-        {
-            builder.AddComponentParameter(4, "Disabled", true);
-        }
+        builder.AddComponentParameter(4, "Disabled", disabled);
         builder.AddComponentParameter(5, "OnClick", onClick);
         builder.AddAttribute(6, "ChildContent", (RenderFragment)(content => content.AddContent(0, text)));
         builder.CloseComponent();
