@@ -1,0 +1,136 @@
+using System.Net.Http.Json;
+using Bunit;
+using MudBlazor;
+using POS.Shared.Components.Pages;
+using POS.Shared.Dtos;
+using static POS.Tests.Finance.FinanceHost;
+
+namespace POS.Tests.Finance;
+
+public sealed class FinancialAccountsPageTests(StandInServer standIn) : IClassFixture<StandInServer>
+{
+    internal static IRenderedComponent<FinancialAccountsPage> Open(FinanceHost host, string tab)
+    {
+        var cut = host.Context.Render<FinancialAccountsPage>();
+        cut.WaitForAssertion(() => Assert.Contains("Cash in hand", cut.Markup));
+        cut.FindAll(".finance-tabs button").First(b => b.TextContent.EndsWith(tab)).Click();
+        return cut;
+    }
+
+    [Fact]
+    public async Task Posts_a_funds_transfer()
+    {
+        await using var host = await SignedInAsync(standIn);
+        var cut = Open(host, "Transfers");
+
+        Set(cut.FindComponents<MudSelect<int>>(), "From account", 1);
+        Set(cut.FindComponents<MudSelect<int>>(), "To account", 2);
+        Set(cut.FindComponents<MudNumericField<decimal>>(), "Amount", 5000m);
+        Click(cut, "Post transfer");
+
+        cut.WaitForAssertion(() => Assert.Contains("Fund transfer posted.", host.Snacks));
+        var stored = await host.StoredAsync("api/financial-accounts/transfers");
+        Assert.Equal(5000m, stored![0]!["amount"]!.GetValue<decimal>());
+        Assert.Equal(2, stored[0]!["toAccountId"]!.GetValue<int>());
+    }
+
+    [Fact]
+    public async Task Refuses_an_unbalanced_journal()
+    {
+        await using var host = await SignedInAsync(standIn);
+        var cut = Open(host, "Journals");
+        var selects = cut.FindComponents<MudSelect<int>>();
+        var amounts = cut.FindComponents<MudNumericField<decimal>>();
+        await selects[0].InvokeAsync(() => selects[0].Instance.ValueChanged.InvokeAsync(6));
+        await selects[1].InvokeAsync(() => selects[1].Instance.ValueChanged.InvokeAsync(1));
+        await amounts[0].InvokeAsync(() => amounts[0].Instance.ValueChanged.InvokeAsync(1000m));
+        await amounts[3].InvokeAsync(() => amounts[3].Instance.ValueChanged.InvokeAsync(900m));
+        Click(cut, "Post journal");
+
+        cut.WaitForAssertion(() => Assert.Contains(host.Snacks, x => x.Contains("Debits (1000.00) must equal credits (900.00)")));
+        Assert.Null(await host.StoredAsync("api/financial-accounts/journals"));
+    }
+
+    [Fact]
+    public async Task Requests_a_period_close()
+    {
+        await using var host = await SignedInAsync(standIn);
+        var cut = Open(host, "Periods");
+
+        Set(cut.FindComponents<MudTextField<string>>(), "Period name", "Dec 2026");
+        var close = cut.FindComponents<MudCheckBox<bool>>().First(x => x.Instance.Label == "Request close");
+        await close.InvokeAsync(() => close.Instance.ValueChanged.InvokeAsync(true));
+        Click(cut, "Save period");
+
+        cut.WaitForAssertion(() => Assert.Contains(host.Snacks, x => x.StartsWith("Close requested.")));
+        var period = (await host.StoredAsync("api/financial-accounts/periods"))![0]!;
+        Assert.True(period["closePeriod"]!.GetValue<bool>());
+        Assert.Equal("Dec 2026", period["name"]!.GetValue<string>());
+    }
+
+    [Fact]
+    public async Task Ledger_and_balance_sheet_totals_balance()
+    {
+        await using var host = await SignedInAsync(standIn);
+        var cut = Open(host, "Reports");
+        cut.WaitForAssertion(() => Assert.Contains("Totals · difference ₹ 0.00", cut.Markup));
+        Assert.Equal(2, cut.FindAll("tfoot th").Count(th => th.TextContent == "₹ 366,000.00"));
+        Assert.Contains("₹ 210,000.00 Cr", cut.Markup);
+
+        Click(cut, "Balance sheet");
+        var rows = cut.FindAll("tr").Select(r => r.TextContent).ToList();
+        Assert.Contains(rows, r => r.Contains("Total assets") && r.Contains("₹ 177,500.00"));
+        Assert.Contains(rows, r => r.Contains("Liabilities and equity") && r.Contains("₹ 177,500.00"));
+        Assert.Contains(rows, r => r.Contains("Difference") && r.Contains("₹ 0.00"));
+
+        Click(cut, "Profit & loss");
+        Assert.Contains(cut.FindAll("tr").Select(r => r.TextContent), r => r.Contains("Net profit") && r.Contains("₹ 112,000.00"));
+    }
+
+    [Fact]
+    public async Task Receivables_are_graded_by_ageing_and_filtered_by_risk()
+    {
+        await using var host = await SignedInAsync(standIn);
+        var cut = Open(host, "Reports");
+        cut.WaitForAssertion(() => Assert.Contains("Ledger summary", cut.Markup));
+        Click(cut, "Borrow / outstanding");
+
+        Assert.Equal(["Critical", "Overdue"], cut.FindAll(".risk-badge").Select(x => x.TextContent).Order());
+        Assert.Contains("60.0% of invoice balance", cut.Markup.Replace("<!--!-->", string.Empty));
+
+        var risk = cut.FindComponents<MudSelect<string>>().First(x => x.Instance.Label == "Risk");
+        await risk.InvokeAsync(() => risk.Instance.ValueChanged.InvokeAsync("critical"));
+        Assert.Equal(["Critical"], cut.FindAll(".risk-badge").Select(x => x.TextContent));
+    }
+}
+
+/// <summary>Collections change the stand-in's receivables, so they get a stand-in of their own.</summary>
+public sealed class ReceivableCollectionTests(StandInServer standIn) : IClassFixture<StandInServer>
+{
+    private static IRenderedComponent<FinancialAccountsPage> Open(FinanceHost host, string tab) => FinancialAccountsPageTests.Open(host, tab);
+
+    [Fact]
+    public async Task Collecting_a_balance_stops_without_success_when_an_invoice_fails()
+    {
+        await using var host = await SignedInAsync(standIn);
+        var cut = Open(host, "Reports");
+        cut.WaitForAssertion(() => Assert.Contains("Ledger summary", cut.Markup));
+        Click(cut, "Borrow / outstanding");
+
+        // The newer invoice of Ravi Kumar is settled elsewhere after the page loaded: the stand-in no longer has it.
+        var reports = await host.Http.GetFromJsonAsync<FinancialReportDto>("api/financial-accounts/reports");
+        reports!.OutstandingInvoices.RemoveAll(x => x.InvoiceId == 101);
+        await host.Http.PutAsJsonAsync("api/financial-accounts/reports", reports);
+
+        cut.FindAll(".mud-paper").First(p => p.TextContent.Contains("Ravi Kumar"))
+            .QuerySelectorAll("button").First(b => b.TextContent.Contains("Collect balance")).Click();
+        var dialog = host.Dialogs;
+        dialog.WaitForAssertion(() => Assert.Contains("2 outstanding invoice(s)", dialog.Markup));
+        dialog.FindAll("button").First(b => b.TextContent.Trim() == "Collect").Click();
+
+        cut.WaitForAssertion(() => Assert.Contains(host.Snacks, x => x.Contains("has no balance due")));
+        Assert.DoesNotContain("Collection allocated to the oldest outstanding invoices first.", host.Snacks);
+        var after = await host.Http.GetFromJsonAsync<FinancialReportDto>("api/financial-accounts/reports");
+        Assert.DoesNotContain(after!.OutstandingInvoices, x => x.InvoiceId == 90);
+    }
+}
