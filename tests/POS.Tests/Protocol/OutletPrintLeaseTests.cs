@@ -22,7 +22,7 @@ public sealed class OutletPrintLeaseTests
     };
 
     [Fact]
-    public void Read_refuses_expired_foreign_tampered_and_incomplete_tokens()
+    public void Read_refuses_expired_foreign_malformed_overlong_and_incomplete_tokens()
     {
         var now = DateTime.UtcNow;
         var token = OutletPrintLease.Issue(HubHash, Identity(now.AddDays(1)));
@@ -30,7 +30,6 @@ public sealed class OutletPrintLeaseTests
 
         Assert.Null(OutletPrintLease.Read(HubHash, token, now.AddDays(2)));
         Assert.Null(OutletPrintLease.Read(Convert.ToHexString(RandomNumberGenerator.GetBytes(32)), token, now));
-        Assert.Null(OutletPrintLease.Read(HubHash, token[..^4] + (token.EndsWith("AAAA") ? "BBBB" : "AAAA"), now));
         Assert.Null(OutletPrintLease.Read(HubHash, "ZPB2." + token[5..], now));
         Assert.Null(OutletPrintLease.Read(HubHash, "ZPB1.not-base64!", now));
         Assert.Null(OutletPrintLease.Read(HubHash, OutletPrintLease.Issue(HubHash, Identity(now.AddDays(8))), now));

@@ -12,13 +12,14 @@ namespace POS.Tests.Services;
 public sealed class ApiClientGroupTests(StandInServer standIn) : IClassFixture<StandInServer>, IDisposable
 {
     private readonly RecoveryJsRuntime _browser = new();
-    private ServiceProvider? _services;
+    private readonly List<ServiceProvider> _sessions = [];
 
     private async Task<T> Client<T>() where T : notnull
     {
-        _services = standIn.CreateServices(services => services.AddSingleton<IJSRuntime>(_browser));
-        await standIn.SignedInAsync(_services);
-        return _services.GetRequiredService<T>();
+        var session = standIn.CreateServices(services => services.AddSingleton<IJSRuntime>(_browser));
+        _sessions.Add(session);
+        await standIn.SignedInAsync(session);
+        return session.GetRequiredService<T>();
     }
 
     private async Task<JsonNode> Stored(string path) =>
@@ -169,5 +170,20 @@ public sealed class ApiClientGroupTests(StandInServer standIn) : IClassFixture<S
         Assert.Equal("T-1", Assert.Single(provider.Routes).ProviderTemplateId);
     }
 
-    public void Dispose() => _services?.Dispose();
+    [Fact]
+    public async Task Currency_choice_is_saved_loaded_in_a_new_session_and_formats_amounts()
+    {
+        var currency = await Client<CurrencyDisplayService>();
+        Assert.Equal("₹1,234.50", currency.Format(1234.5m));
+
+        await currency.SaveAsync("usd");
+        var next = await Client<CurrencyDisplayService>();
+        await next.LoadAsync();
+        Assert.Equal(("USD", "$12.00"), (next.Current.CurrencyCode, next.Format(12m)));
+
+        await next.SaveAsync("XYZ");
+        Assert.Equal("INR", next.Current.CurrencyCode);
+    }
+
+    public void Dispose() => _sessions.ForEach(session => session.Dispose());
 }
