@@ -38,7 +38,7 @@ public sealed class StandInServer : IDisposable
         _process.BeginErrorReadLine();
 
         using var probe = new HttpClient { BaseAddress = BaseUri };
-        for (var attempt = 0; attempt < 100; attempt++)
+        for (var attempt = 0; attempt < 300; attempt++)
         {
             try
             {

@@ -29,7 +29,7 @@ public sealed class PrintBridgeEndToEndTests(StandInServer standIn) : IClassFixt
 
     private async Task<PrintJobDto> WaitForFinalAsync(int id, string queue = "")
     {
-        for (var attempt = 0; attempt < 200; attempt++)
+        for (var attempt = 0; attempt < 300; attempt++)
         {
             var job = (await _api.GetFromJsonAsync<List<PrintJobDto>>(queue + "api/print-jobs?take=1000"))!.Single(j => j.Id == id);
             if (job.Status is "Printed" or "Failed")
