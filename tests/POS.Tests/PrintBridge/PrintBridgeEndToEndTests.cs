@@ -43,6 +43,18 @@ public sealed class PrintBridgeEndToEndTests(StandInServer standIn) : IClassFixt
         throw new TimeoutException($"Job {id} was not finished.");
     }
 
+    // The bridge confirms its ledger just after the stand-in records the status: wait for both before stopping it.
+    private async Task<PrintJobDto> WaitForConfirmedAsync(int id, BridgeSettings settings)
+    {
+        var job = await WaitForFinalAsync(id);
+        for (var attempt = 0; attempt < 100 && new PrintJobLocalLedger(settings).GetUnconfirmedSummary().Count > 0; attempt++)
+        {
+            await Task.Delay(100);
+        }
+
+        return job;
+    }
+
     private static async Task<PrintJobDto> RunUntilFinalAsync(Func<Task<PrintJobDto>> wait, params BridgeWorker[] bridges)
     {
         using var cancellation = new CancellationTokenSource();
@@ -65,7 +77,7 @@ public sealed class PrintBridgeEndToEndTests(StandInServer standIn) : IClassFixt
         var job = await DispatchAsync(11);
         using var bridge = new BridgeWorker(settings);
 
-        var done = await RunUntilFinalAsync(() => WaitForFinalAsync(job.Id), bridge);
+        var done = await RunUntilFinalAsync(() => WaitForConfirmedAsync(job.Id, settings), bridge);
 
         Assert.Equal(("Printed", "bridge-a"), (done.Status, done.ClaimedBy));
         Assert.Equal("Bill for outlet 11", File.ReadAllText(Path.Combine(settings.SpoolFolder, $"{job.Id}-Receipt.txt")));
@@ -115,7 +127,7 @@ public sealed class PrintBridgeEndToEndTests(StandInServer standIn) : IClassFixt
         new PrintJobLocalLedger(settings).MarkPrinted(job, "");
         using var bridge = new BridgeWorker(settings);
 
-        var done = await RunUntilFinalAsync(() => WaitForFinalAsync(job.Id), bridge);
+        var done = await RunUntilFinalAsync(() => WaitForConfirmedAsync(job.Id, settings), bridge);
 
         Assert.Equal("Printed", done.Status);
         Assert.False(File.Exists(Path.Combine(settings.SpoolFolder, $"{job.Id}-Receipt.txt")));
