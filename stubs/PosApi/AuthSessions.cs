@@ -13,6 +13,7 @@ public sealed record SeedUser(string UserName, string Password, JsonNode? User);
 public sealed class AuthSessions(IReadOnlyList<SeedUser> users)
 {
     private readonly ConcurrentDictionary<string, JsonNode?> _sessions = new(StringComparer.Ordinal);
+    private readonly ConcurrentDictionary<string, string> _changedPasswords = new(StringComparer.OrdinalIgnoreCase);
 
     public int UserCount => users.Count;
 
@@ -31,7 +32,7 @@ public sealed class AuthSessions(IReadOnlyList<SeedUser> users)
     {
         var user = users.FirstOrDefault(u =>
             string.Equals(u.UserName, userName?.Trim(), StringComparison.OrdinalIgnoreCase)
-            && string.Equals(u.Password, password, StringComparison.Ordinal));
+            && string.Equals(_changedPasswords.GetValueOrDefault(u.UserName, u.Password), password, StringComparison.Ordinal));
         if (user is null)
         {
             return null;
@@ -41,6 +42,12 @@ public sealed class AuthSessions(IReadOnlyList<SeedUser> users)
         _sessions[token] = user.User;
         return (token, user.User);
     }
+
+    /// <summary>The seed user whose user name matches (the stand-in's users have no e-mail or mobile of their own).</summary>
+    public SeedUser? Find(string? userName) =>
+        users.FirstOrDefault(u => string.Equals(u.UserName, userName?.Trim(), StringComparison.OrdinalIgnoreCase));
+
+    public void ChangePassword(string userName, string password) => _changedPasswords[userName] = password;
 
     public bool IsIssued(string token) => _sessions.ContainsKey(token);
 

@@ -22,7 +22,7 @@ public class ForceDeleteOutletDialog : ComponentBase
     private string _confirmation = string.Empty;
 
     private bool Confirmed =>
-        _confirmation.Trim().Equals(OutletCode, StringComparison.OrdinalIgnoreCase);
+        !string.IsNullOrWhiteSpace(OutletCode) && _confirmation.Trim().Equals(OutletCode, StringComparison.OrdinalIgnoreCase);
 
     private void Delete() => MudDialog.Close(DialogResult.Ok(true));
 
