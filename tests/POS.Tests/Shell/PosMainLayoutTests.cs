@@ -27,7 +27,7 @@ public sealed class PosMainLayoutTests(StandInServer standIn) : IClassFixture<St
 
         layout.WaitForAssertion(() => Assert.Contains("Outlet Owner", layout.Markup));
         Assert.Contains("page body", layout.Markup);
-        foreach (var href in new[] { "/dashboard" })
+        foreach (var href in new[] { "/dashboard", "/integrations/sms", "/notifications/sms/usage" })
         {
             Assert.NotNull(layout.Find($"a[href='{href}']"));
         }
