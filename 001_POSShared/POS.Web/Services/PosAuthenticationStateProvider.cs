@@ -32,7 +32,7 @@ public sealed class PosAuthenticationStateProvider : AuthenticationStateProvider
         };
         claims.AddRange(new[] { user.RoleCode, user.UserType }
             .Where(role => !string.IsNullOrWhiteSpace(role))
-            .Distinct(StringComparer.OrdinalIgnoreCase)
+            .Distinct(StringComparer.Ordinal)
             .Select(role => new Claim(ClaimTypes.Role, role)));
         claims.AddRange(user.PermissionCodes.Select(code => new Claim("permission", code)));
         return new AuthenticationState(new ClaimsPrincipal(new ClaimsIdentity(claims, "PosSession")));
