@@ -11,8 +11,6 @@ namespace POS.Shared.Components.Pages;
 
 public partial class GstBillingPage : ComponentBase
 {
-    private int? _outletId;
-    private int? _customerId;
     private int? _productToAdd;
     private CustomerDto? _selectedCustomer;
     private ProductDto? _selectedProduct;

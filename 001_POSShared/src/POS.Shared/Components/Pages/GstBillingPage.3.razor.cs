@@ -6,8 +6,6 @@ using POS.Shared.Components.Dialogs;
 using POS.Shared.Components.Layout;
 using POS.Shared.Dtos;
 using POS.Shared.Enums;
-using POS.Shared.Extensions;
-using POS.Shared.PosServerReports;
 using POS.Shared.Services;
 using QRCoder;
 
@@ -15,9 +13,7 @@ namespace POS.Shared.Components.Pages;
 
 public partial class GstBillingPage : ComponentBase
 {
-    private int? _outletId; private int? _customerId; private int? _productToAdd;
-    private CustomerDto? _selectedCustomer; private ProductDto? _selectedProduct;
-    private DiscountCouponDto? _couponQuote; private bool _quotingCoupon; private decimal _advance; private bool _addingParticular;
+    private bool _quotingCoupon; private bool _addingParticular;
 
     private async Task AddParticularProfileAsync()
     {
@@ -121,7 +117,7 @@ public partial class GstBillingPage : ComponentBase
     }
 
     private Task OpenFirstHsnMappingAsync() =>
-        OpenHsnMappingAsync(_lines.FirstOrDefault(item => string.IsNullOrWhiteSpace(item.Product.HsnCode)) ?? _lines.First());
+        EditHsnForLineAsync(_lines.FirstOrDefault(item => string.IsNullOrWhiteSpace(item.Product.HsnCode)) ?? _lines.First());
 
     private static string NormalizeVehicleNumber(string? value) =>
         new((value ?? string.Empty).Trim().ToUpperInvariant().Where(char.IsLetterOrDigit).ToArray());

@@ -9,7 +9,7 @@ namespace POS.Shared.Components.Pages;
 
 public partial class GstBillingPage : ComponentBase
 {
-    private int? _outletId; private int? _customerId; private CustomerDto? _selectedCustomer; private decimal _discountValue; private DiscountCouponDto? _couponQuote; private decimal _advance; private bool _saving;
+    private bool _saving;
 
     /// <summary>
     /// Opens the professional discount picker.
