@@ -62,11 +62,12 @@ app.MapPost("api/auth/logout", (HttpRequest request, AuthSessions auth) =>
 
 app.MapPrintJobRoutes();
 app.MapOutletHubPrintRoutes();
+app.MapTenantRoutes();
 
 // Every other api/... path: the generic document store.
-app.MapMethods("api/{**path}", ["GET", "POST", "PUT", "DELETE"], async (HttpContext context, DocumentStore documents) =>
+app.MapMethods("api/{**path}", ["GET", "POST", "PUT", "DELETE"], async (HttpContext context, DocumentStore documents, AuthSessions auth) =>
 {
-    var path = DocumentStore.Normalize(context.Request.Path.Value ?? string.Empty);
+    var path = TenantRoutes.Resolve(context.Request, auth, documents, DocumentStore.Normalize(context.Request.Path.Value ?? string.Empty));
     var method = context.Request.Method;
     if (HttpMethods.IsGet(method))
     {

@@ -1,0 +1,114 @@
+// Stand-in for the POS cloud API, not the real server: per-tenant documents, invoice numbering and the inventory tax mapping.
+using System.Globalization;
+using System.Text.Json.Nodes;
+
+namespace PosApi;
+
+/// <summary>
+/// A business (client tenant) sees its own copy of a document when the seed holds one at api/tenant-{id}/...:
+/// a signed-in user's api/X is then read and written at api/tenant-{id}/X (seed/api/tenant-2 holds the GST billing business).
+/// Saving an invoice takes the next number of the outlet's active invoice series and stores the totals and the GST split.
+/// </summary>
+public static class TenantRoutes
+{
+    /// <summary>The path this request works on: the tenant's copy where its seed holds one, else <paramref name="path"/>.</summary>
+    public static string Resolve(HttpRequest request, AuthSessions auth, DocumentStore documents, string path)
+    {
+        var tenant = AuthSessions.BearerToken(request) is { } token ? Api.IdText(auth.UserOf(token)?["clientTenantId"]) : null;
+        if (tenant is null || !path.StartsWith("api/", StringComparison.OrdinalIgnoreCase))
+        {
+            return path;
+        }
+
+        var segments = path[4..].Split('/');
+        for (var count = segments.Length; count > 0; count--)
+        {
+            var candidate = $"api/tenant-{tenant}/" + string.Join('/', segments[..count]);
+            if (documents.TryGet(candidate, out _))
+            {
+                return string.Join('/', [candidate, .. segments[count..]]);
+            }
+        }
+
+        return path;
+    }
+
+    public static void MapTenantRoutes(this WebApplication app)
+    {
+        app.MapPost("api/invoices", async (HttpRequest request, AuthSessions auth, DocumentStore documents) =>
+        {
+            var (valid, body) = await Api.ReadBodyAsync(request);
+            if (!valid || body is not JsonObject invoice)
+            {
+                return Api.Problem(StatusCodes.Status400BadRequest, "Bad request", "The body is not an invoice.");
+            }
+
+            var seriesPath = Resolve(request, auth, documents, "api/owner-admin/settings/invoice-series");
+            var outletId = Api.IdText(invoice["outletId"]);
+            documents.TryGet(seriesPath, out var seriesList);
+            if (seriesList is not JsonArray list || list.OfType<JsonObject>().FirstOrDefault(s => Api.IdMatches(s["outletId"], outletId) && s["isActive"]?.GetValue<bool>() == true) is not { } series)
+            {
+                return Api.Problem(StatusCodes.Status422UnprocessableEntity, "Invoice series missing", "Set up an active invoice series for this outlet before billing.");
+            }
+
+            var next = series["nextInvoiceNumber"]?.GetValue<long>() ?? 1;
+            var padding = series["invoicePadding"]?.GetValue<int>() ?? 4;
+            invoice["invoiceNumber"] = InvoiceNumber(series, next, padding);
+            series["nextInvoiceNumber"] = next + 1;
+            series["invoicePreview"] = InvoiceNumber(series, next + 1, padding);
+            documents.Put(seriesPath + "/" + Api.IdText(series["id"]), series.DeepClone());
+
+            var items = invoice["items"] as JsonArray ?? [];
+            var subTotal = items.OfType<JsonObject>().Sum(i => Number(i["quantity"]) * Number(i["unitPrice"]) - Number(i["discount"]));
+            var tax = Number(invoice["tax"]);
+            var interstate = IsInterstate(request, auth, documents, invoice, outletId);
+            invoice["subTotal"] = subTotal;
+            invoice["igstAmount"] = interstate ? tax : 0m;
+            invoice["cgstAmount"] = interstate ? 0m : Math.Round(tax / 2, 2);
+            invoice["sgstAmount"] = interstate ? 0m : tax - Math.Round(tax / 2, 2);
+            invoice["gstSupplyType"] = interstate ? "Inter-State" : "Intra-State";
+            invoice["grandTotal"] = Math.Round(subTotal - Number(invoice["discount"]) + tax, 0, MidpointRounding.AwayFromZero);
+            invoice["paidAmount"] = Number(invoice["amountPaid"]);
+            return Api.Json(documents.Post(Resolve(request, auth, documents, "api/invoices"), invoice));
+        });
+
+        app.MapPost("api/inventory/tax-map", async (HttpRequest request, AuthSessions auth, DocumentStore documents) =>
+        {
+            var (_, body) = await Api.ReadBodyAsync(request);
+            var path = Resolve(request, auth, documents, $"api/products/{Api.IdText(body?["productId"])}");
+            if (body is null || !documents.TryGet(path, out var product) || product is not JsonObject mapped)
+            {
+                return Api.NotFound("The product to map is not in the catalogue.");
+            }
+
+            foreach (var name in new[] { "hsnCode", "gstType", "taxRate", "cessRate" })
+            {
+                mapped[name] = body[name]?.DeepClone();
+            }
+
+            return Api.Json(documents.Put(path, mapped));
+        });
+    }
+
+    private static string InvoiceNumber(JsonNode series, long number, int padding) =>
+        $"{series["invoicePrefix"]?.GetValue<string>()}{number.ToString(CultureInfo.InvariantCulture).PadLeft(padding, '0')}";
+
+    private static decimal Number(JsonNode? node) =>
+        decimal.TryParse(Api.IdText(node), NumberStyles.Number, CultureInfo.InvariantCulture, out var value) ? value : 0m;
+
+    /// <summary>Inter-state when the customer is SEZ or its place of supply is another state than the outlet's.</summary>
+    private static bool IsInterstate(HttpRequest request, AuthSessions auth, DocumentStore documents, JsonObject invoice, string? outletId)
+    {
+        if (Api.IdText(invoice["customerId"]) is not { } customerId
+            || !documents.TryGet(Resolve(request, auth, documents, $"api/customers/{customerId}"), out var customer) || customer is null)
+        {
+            return false;
+        }
+
+        documents.TryGet(Resolve(request, auth, documents, "api/owner-admin/outlets"), out var outlets);
+        var state = (outlets as JsonArray)?.OfType<JsonObject>().FirstOrDefault(o => Api.IdMatches(o["id"], outletId))?["state"]?.GetValue<string>()?.Trim();
+        var place = customer["placeOfSupply"]?.GetValue<string>()?.Trim();
+        return string.Equals(customer["gstRegistrationType"]?.GetValue<string>(), "SEZ", StringComparison.OrdinalIgnoreCase)
+            || (!string.IsNullOrEmpty(place) && !string.IsNullOrEmpty(state) && !place.Equals(state, StringComparison.OrdinalIgnoreCase));
+    }
+}
