@@ -48,16 +48,53 @@ public class SalesReportSummaryDto
 
 public class TableOrderItemDto
 {
+    public int? SourceOrderId { get; set; }
+    public string SourceToken { get; set; } = string.Empty;
+    public string Source { get; set; } = string.Empty;
+    public int ProductId { get; set; }
+    public int? ProductVariantId { get; set; }
+    public int CategoryId { get; set; }
+    public string ProductName { get; set; } = string.Empty;
+    public string? VariantName { get; set; }
+    public string HsnCode { get; set; } = string.Empty;
+    public decimal TaxRate { get; set; }
+    public string Note { get; set; } = "Regular";
+    public int Quantity { get; set; }
+    public decimal UnitPrice { get; set; }
 }
 
 public class ParkedBillItemDto
 {
+    public int? SourceOrderId { get; set; }
+    public string SourceToken { get; set; } = string.Empty;
+    public string Source { get; set; } = string.Empty;
+    public int ProductId { get; set; }
+    public int? ProductVariantId { get; set; }
+    public int CategoryId { get; set; }
+    public string ProductName { get; set; } = string.Empty;
+    public string? VariantName { get; set; }
+    public string HsnCode { get; set; } = string.Empty;
+    public decimal TaxRate { get; set; }
+    public string Note { get; set; } = "Regular";
     public int Quantity { get; set; }
     public decimal UnitPrice { get; set; }
 }
 
 public class UpsertParkedBillItemDto
 {
+    public int? SourceOrderId { get; set; }
+    public string SourceToken { get; set; } = string.Empty;
+    public string Source { get; set; } = string.Empty;
+    public int ProductId { get; set; }
+    public int? ProductVariantId { get; set; }
+    public int CategoryId { get; set; }
+    public string ProductName { get; set; } = string.Empty;
+    public string? VariantName { get; set; }
+    public string HsnCode { get; set; } = string.Empty;
+    public decimal TaxRate { get; set; }
+    public string Note { get; set; } = "Regular";
+    public int Quantity { get; set; }
+    public decimal UnitPrice { get; set; }
 }
 
 public class MenuCategoryAssignmentDto

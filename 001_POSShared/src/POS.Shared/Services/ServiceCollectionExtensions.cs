@@ -42,6 +42,8 @@ public static class ServiceCollectionExtensions
         services.AddScoped<PrintDispatchApiClient>();
         services.AddScoped<CaptainSyncApiClient>();
         services.AddScoped<ParkedBillsApiClient>();
+        services.AddScoped<WorkspaceIdentity>();
+        services.AddScoped<ActiveBillProtectionService>();
         services.AddScoped<GrnApiClient>();
         services.AddScoped<GstComplianceApiClient>();
         services.AddScoped<IOutletConnectivityService>(_ => new CloudOnlyOutletConnectivityService(baseAddress));

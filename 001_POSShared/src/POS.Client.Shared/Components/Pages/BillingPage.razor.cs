@@ -11,17 +11,11 @@ using POS.Shared.Components.Dialogs;
 using POS.Shared.Components.Layout;
 using POS.Shared.Dtos;
 using POS.Shared.Enums;
-using POS.Shared.Extensions;
-using POS.Shared.ServiceWorker;
 using POS.Shared;
 using POS.Shared.Services;
 
 namespace POS.Shared.Components.Pages;
 
-[Authorize]
-[Route("/billing")]
-[Route("/retail-pos")]
-[Layout(typeof(PosMainLayout))]
 public partial class BillingPage : ComponentBase, IDisposable
 {
     private async Task<bool> EnsureCreditAuthorizationAsync(decimal creditAmount)
@@ -387,7 +381,7 @@ public partial class BillingPage : ComponentBase, IDisposable
 
             var invoice = result.Data!;
             await LoadRecentInvoicesAsync();
-            await ShowInvoiceSuccessDialogAsync(invoice, completionMode);
+            await OpenInvoiceSuccessDialogAsync(invoice, completionMode);
             if (!string.IsNullOrWhiteSpace(_selectedTableCode))
             {
                 await TableOrdersApiClient.CloseAsync(_selectedTableCode!, _selectedOutletId > 0 ? _selectedOutletId : null);

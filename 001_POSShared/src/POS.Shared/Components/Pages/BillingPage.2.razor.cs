@@ -386,7 +386,7 @@ public partial class BillingPage
             return false;
         }
 
-        if (table.Status != TableStatus.Available)
+        if (table.Status != DiningTableStatus.Blank)
         {
             Snackbar.Add($"Table {parkedBill.TableCode} is already {table.Status}. Clear or move that table before restoring this parked bill.", Severity.Warning);
             return false;

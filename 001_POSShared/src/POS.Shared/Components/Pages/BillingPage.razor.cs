@@ -8,9 +8,6 @@ using MudBlazor;
 using POS.Shared.Components.Layout;
 using POS.Shared.Dtos;
 using POS.Shared.Services;
-using POS.Shared.Services.PosPayments;
-using POS.Shared.Services.Products;
-using POS.Shared.Pos;
 
 namespace POS.Shared.Components.Pages;
 
@@ -191,7 +188,7 @@ public partial class BillingPage : IDisposable
         }
         if (_returnInvoiceId is { } requestedReturnInvoiceId)
         {
-            await LoadReturnInvoiceAsync(requestedReturnInvoiceId);
+            await ApplyReturnPrefillAsync(requestedReturnInvoiceId);
         }
         if (_selectedOutletId > 0 && _hasOpenShift)
         {

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using Microsoft.AspNetCore.Components.Routing;
-using POS.Shared.Components.Billing;
 using POS.Shared.Components.Layout;
 using POS.Shared.Dtos;
 using POS.Shared.Enums;
@@ -14,10 +13,6 @@ using POS.Shared.Services;
 
 namespace POS.Shared.Components.Pages;
 
-[Authorize]
-[Layout(typeof(PosMainLayout))]
-[Route("/billing")]
-[Route("/retail-pos")]
 public partial class BillingPage
 {
     private static readonly HashSet<string> _serviceModeSet = new(["Dine In", "Takeaway", "Counter Sale", "Online"], StringComparer.OrdinalIgnoreCase);

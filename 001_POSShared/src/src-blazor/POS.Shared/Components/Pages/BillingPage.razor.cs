@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
-using POS.Shared.Common;
 using POS.Shared.Components.Layout;
 using POS.Shared.Components.Dialogs;
 using POS.Shared.Dtos;
