@@ -1,8 +1,6 @@
 namespace POS.Shared.Dtos;
 
-public class CustomOrderCakeSizeOption
-{
-}
+public sealed record CustomOrderCakeSizeOption(string Label, decimal WeightKg, int SuggestedServings, string Description);
 
 public class CustomOrderReceipt
 {

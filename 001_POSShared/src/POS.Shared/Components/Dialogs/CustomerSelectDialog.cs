@@ -23,7 +23,7 @@ public class CustomerSelectDialog : ComponentBase
     private DateTime? _anniversaryDate;
     private DateTime _dobPickerMonth;
     private DateTime _anniversaryPickerMonth;
-    private readonly IMask _mobileMask = new PatternMask("0000000000") { CleanDelimiters = true, Greedy = false };
+    private readonly IMask _mobileMask = new PatternMask("0000000000") { CleanDelimiters = true };
     private static DateTime MinimumCustomerDate => DateTime.Today.AddYears(-100).Date;
 
     private bool HasTypedCustomer => !string.IsNullOrWhiteSpace(_mobile) ||

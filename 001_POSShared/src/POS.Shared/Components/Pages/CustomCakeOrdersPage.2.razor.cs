@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Components;
+using MudBlazor;
 using POS.Shared.Dtos;
 using POS.Shared.Services;
 
@@ -6,6 +7,23 @@ namespace POS.Shared.Components.Pages;
 
 public partial class CustomCakeOrdersPage : ComponentBase
 {
+    AuthUserDto? _user;
+
+    protected override async Task OnInitializedAsync()
+    {
+        _user = await Auth.GetCurrentUserAsync();
+        await Init();
+    }
+
+    bool HasPermission(string code) =>
+        _user?.RoleCode == "OWNER" || _user?.UserType == "SuperAdmin" || _user?.PermissionCodes.Contains(code, StringComparer.OrdinalIgnoreCase) == true;
+
+    Task OpenOrder(Guid id) => Orders.FirstOrDefault(x => x.Id == id) is { } order ? SelectOrder(order) : Task.CompletedTask;
+
+    Task SyncRetentionChangeAsync() { RetentionChanged(); return Task.CompletedTask; }
+
+    void _status(string message) => Snackbar.Add(message, Severity.Warning);
+
     private async Task Init()
     {
         var user = await Auth.GetCurrentUserAsync();

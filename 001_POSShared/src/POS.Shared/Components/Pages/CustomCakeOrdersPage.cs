@@ -84,11 +84,11 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
             __builder.AddMarkupContent(54, "<small b-o4knfzq4z6>New enquiries</small>");
             __builder.OpenElement(55, "strong");
             __builder.AddAttribute(56, "b-o4knfzq4z6");
-            __builder.AddContent(57, Orders.Count(o => o.Status == "New inquiry"));
+            __builder.AddContent(57, Orders.Count(o => o.Status == "Enquiry"));
             __builder.CloseElement();
             __builder.OpenElement(58, "em");
             __builder.AddAttribute(59, "b-o4knfzq4z6");
-            __builder.AddContent(60, Orders.Count(o => o.Status == "Quote sent"));
+            __builder.AddContent(60, Orders.Count(o => o.Status == "Quoted"));
             __builder.AddContent(61, " need a quote");
             __builder.CloseElement();
             __builder.CloseElement();
@@ -145,11 +145,11 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
             __builder.AddMarkupContent(102, "<small b-o4knfzq4z6>In production</small>");
             __builder.OpenElement(103, "strong");
             __builder.AddAttribute(104, "b-o4knfzq4z6");
-            __builder.AddContent(105, Orders.Count(o => o.Status == "In production"));
+            __builder.AddContent(105, Orders.Count(o => o.Status == "Production"));
             __builder.CloseElement();
             __builder.OpenElement(106, "em");
             __builder.AddAttribute(107, "b-o4knfzq4z6");
-            __builder.AddContent(108, Orders.Count(o => o.Status == "Awaiting approval"));
+            __builder.AddContent(108, Orders.Count(o => o.Status == "ProofApproval"));
             __builder.AddContent(109, " proofs awaiting approval");
             __builder.CloseElement();
             __builder.CloseElement();
@@ -164,7 +164,7 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
         __builder.AddAttribute(115, "class", "view-tabs");
         __builder.AddAttribute(116, "aria-label", "Custom order views");
         __builder.AddAttribute(117, "b-o4knfzq4z6");
-        foreach (var view in Views.Where(v => v.Key == "insights" ? HasPermission("Reports.Read") : HasPermission("CustomOrders.Read")))
+        foreach (var view in Views.Where(v => IsTabVisible(v) && (v.Key == "insights" ? HasPermission("Reports.Read") : HasPermission("CustomOrders.Read"))))
         {
             __builder.OpenElement(118, "button");
             __builder.AddAttribute(119, "class", _view == view.Key ? "active" : null);
@@ -176,11 +176,11 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
             __builder.AddContent(125, view.Icon);
             __builder.CloseElement();
             __builder.AddContent(126, view.Label);
-            if (view.Badge > 0)
+            if (view.Count > 0)
             {
                 __builder.OpenElement(127, "b");
                 __builder.AddAttribute(128, "b-o4knfzq4z6");
-                __builder.AddContent(129, view.Badge);
+                __builder.AddContent(129, view.Count);
                 __builder.CloseElement();
             }
             __builder.CloseElement();
@@ -233,14 +233,14 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
                 __builder.CloseElement();
                 __builder.OpenElement(165, "b");
                 __builder.AddAttribute(166, "b-o4knfzq4z6");
-                __builder.AddContent(167, lane.Status);
+                __builder.AddContent(167, lane.Name);
                 __builder.CloseElement();
                 __builder.OpenElement(168, "em");
                 __builder.AddAttribute(169, "b-o4knfzq4z6");
-                __builder.AddContent(170, ProductionTasks.Count(t => t.Order.Status == lane.Status));
+                __builder.AddContent(170, ProductionTasks.Count(t => t.Lane == lane.Key));
                 __builder.CloseElement();
                 __builder.CloseElement();
-                foreach (var task in ProductionTasks.Where(t => t.Order.Status == lane.Status))
+                foreach (var task in ProductionTasks.Where(t => t.Lane == lane.Key))
                 {
                     __builder.OpenElement(171, "button");
                     __builder.AddAttribute(172, "class", "production-card");
@@ -286,7 +286,7 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
                     __builder.CloseElement();
                     __builder.CloseElement();
                 }
-                if (!ProductionTasks.Any(t => t.Order.Status == lane.Status))
+                if (!ProductionTasks.Any(t => t.Lane == lane.Key))
                 {
                     __builder.AddMarkupContent(204, "<p class=\"workspace-empty\" b-o4knfzq4z6>No orders at this stage.</p>");
                 }
@@ -420,7 +420,7 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
             __builder.AddAttribute(295, "b-o4knfzq4z6");
             __builder.OpenElement(296, "b");
             __builder.AddAttribute(297, "b-o4knfzq4z6");
-            __builder.AddContent(298, CalendarOrders.Count(o => o.Status == "Awaiting approval"));
+            __builder.AddContent(298, CalendarOrders.Count(o => o.Status == "ProofApproval"));
             __builder.AddContent(299, " proofs pending");
             __builder.CloseElement();
             __builder.AddMarkupContent(300, "<small b-o4knfzq4z6>For the selected seven days.</small>");
@@ -429,7 +429,7 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
             __builder.AddAttribute(302, "b-o4knfzq4z6");
             __builder.OpenElement(303, "b");
             __builder.AddAttribute(304, "b-o4knfzq4z6");
-            __builder.AddContent(305, Money(CalendarOrders.Sum(o => o.Outstanding)));
+            __builder.AddContent(305, Money(CalendarOrders.Sum(o => o.Balance)));
             __builder.AddContent(306, " due");
             __builder.CloseElement();
             __builder.AddMarkupContent(307, "<small b-o4knfzq4z6>Outstanding on scheduled orders.</small>");
@@ -1216,12 +1216,12 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
                 __builder.OpenElement(866, "div");
                 __builder.AddAttribute(867, "b-o4knfzq4z6");
                 __builder.OpenElement(868, "i");
-                __builder.AddAttribute(869, "style", "height:" + $"{bar.Height}%");
+                __builder.AddAttribute(869, "style", "height:" + $"{bar.Percent}%");
                 __builder.AddAttribute(870, "b-o4knfzq4z6");
                 __builder.CloseElement();
                 __builder.OpenElement(871, "small");
                 __builder.AddAttribute(872, "b-o4knfzq4z6");
-                __builder.AddContent(873, bar.Label);
+                __builder.AddContent(873, bar.Status);
                 __builder.CloseElement();
                 __builder.CloseElement();
             }
@@ -1244,7 +1244,7 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
                 __builder.AddAttribute(883, "b-o4knfzq4z6");
                 __builder.OpenElement(884, "span");
                 __builder.AddAttribute(885, "b-o4knfzq4z6");
-                __builder.AddContent(886, choice.Name);
+                __builder.AddContent(886, choice.Flavour);
                 __builder.CloseElement();
                 __builder.OpenElement(887, "i");
                 __builder.AddAttribute(888, "b-o4knfzq4z6");
@@ -1318,25 +1318,25 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
             __builder.AddAttribute(936, "aria-label", "Order inbox");
             __builder.AddAttribute(937, "b-o4knfzq4z6");
             __builder.OpenElement(938, "button");
-            __builder.AddAttribute(939, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => { _selectedDate = null; _statusFilter = "New inquiry"; }));
+            __builder.AddAttribute(939, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => { _selectedDay = null; _statusFilter = "Enquiry"; }));
             __builder.AddAttribute(940, "b-o4knfzq4z6");
             __builder.AddMarkupContent(941, "New requests · ");
-            __builder.AddContent(942, Orders.Count(order => order.Status == "New inquiry"));
+            __builder.AddContent(942, Orders.Count(order => order.Status == "Enquiry"));
             __builder.CloseElement();
             __builder.OpenElement(943, "button");
-            __builder.AddAttribute(944, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => { _selectedDate = null; _statusFilter = "Awaiting outlet sync"; }));
+            __builder.AddAttribute(944, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => { _selectedDay = null; _statusFilter = "Awaiting outlet sync"; }));
             __builder.AddAttribute(945, "b-o4knfzq4z6");
             __builder.AddMarkupContent(946, "Awaiting acceptance · ");
             __builder.AddContent(947, Orders.Count(order => order.Status == "Awaiting outlet sync"));
             __builder.CloseElement();
             __builder.OpenElement(948, "button");
-            __builder.AddAttribute(949, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => { _selectedDate = null; _statusFilter = "Ready"; }));
+            __builder.AddAttribute(949, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => { _selectedDay = null; _statusFilter = "Ready"; }));
             __builder.AddAttribute(950, "b-o4knfzq4z6");
             __builder.AddMarkupContent(951, "Ready for handover · ");
             __builder.AddContent(952, Orders.Count(order => order.Status == "Ready"));
             __builder.CloseElement();
             __builder.OpenElement(953, "button");
-            __builder.AddAttribute(954, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => { _selectedDate = null; _statusFilter = "All"; }));
+            __builder.AddAttribute(954, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => { _selectedDay = null; _statusFilter = ""; }));
             __builder.AddAttribute(955, "b-o4knfzq4z6");
             __builder.AddMarkupContent(956, "All orders · ");
             __builder.AddContent(957, Orders.Count);
@@ -1412,7 +1412,7 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
             {
                 __builder.OpenElement(1007, "button");
                 __builder.AddAttribute(1008, "class", day.Item5 ? "selected" : null);
-                __builder.AddAttribute(1009, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => _selectedDate = day.Item1));
+                __builder.AddAttribute(1009, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => _selectedDay = day.Item1));
                 __builder.AddAttribute(1010, "b-o4knfzq4z6");
                 __builder.OpenElement(1011, "small");
                 __builder.AddAttribute(1012, "b-o4knfzq4z6");
@@ -1432,7 +1432,7 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
             __builder.AddMarkupContent(1020, "\r\n\r\n                ");
             __builder.OpenElement(1021, "button");
             __builder.AddAttribute(1022, "class", "clear-date");
-            __builder.AddAttribute(1023, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => _selectedDate = null));
+            __builder.AddAttribute(1023, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, () => _selectedDay = null));
             __builder.AddAttribute(1024, "b-o4knfzq4z6");
             __builder.AddMarkupContent(1025, "All dates · ");
             __builder.AddContent(1026, Orders.Count);

@@ -79,6 +79,10 @@ public partial class CustomersPage
         {
             Snackbar.Add("Unable to delete customer because the POS API is not reachable.", Severity.Warning);
         }
+        catch (POS.Shared.Exceptions.BusinessRuleException ex)
+        {
+            Snackbar.Add(ex.Message, Severity.Warning);
+        }
     }
 
     private static CustomerUpsertDto ToUpsertModel(CustomerDto customer)

@@ -256,7 +256,7 @@ public partial class JobsheetDeliveryPage : ComponentBase
         var paymentTemplate = (await AdminApi.GetReceiptTemplateSettingsAsync(job.OutletId)).Data
             ?? new ReceiptTemplateSettingsDto();
         _paymentOrder = null;
-        var paymentDue = Math.Max(0, _flow.TotalDue);
+        var paymentDue = Math.Max(0, _flow.Delivery is not null ? _flow.OutstandingBalance : _flow.TotalDue);
         if (paymentTemplate.ShowPaymentQr && paymentTemplate.PaymentQrOnJobsheet && paymentDue > 0)
         {
             var order = await PaymentProvidersApiClient.CreateOrderAsync(new()
@@ -283,7 +283,7 @@ public partial class JobsheetDeliveryPage : ComponentBase
             "Cash: " + Money(delivery?.CashAmount ?? 0),
             "Online / card: " + Money(delivery?.OnlineAmount ?? 0),
             "Refund: " + Money(delivery?.ReturnAmount ?? 0),
-            "Balance: " + Money(delivery?.BalanceAmount ?? (IsCancelled ? job.AdvanceAmount : _flow.TotalDue)),
+            "Balance: " + Money(delivery is not null ? _flow.OutstandingBalance : IsCancelled ? job.AdvanceAmount : _flow.TotalDue),
             string.Empty, template.TermsAndConditions, string.Empty, template.FooterText);
         var renderedHtml = BuildDeliveryPrintHtml(job, template, paymentTemplate);
         var route = (await AdminApi.ResolvePrintRouteAsync(job.OutletId, "Jobsheet")).Data;
@@ -345,7 +345,7 @@ public partial class JobsheetDeliveryPage : ComponentBase
         var cash = delivery?.CashAmount ?? 0;
         var online = delivery?.OnlineAmount ?? 0;
         var refund = delivery?.ReturnAmount ?? 0;
-        var balance = delivery?.BalanceAmount ?? (IsCancelled ? job.AdvanceAmount : _flow?.TotalDue ?? 0);
+        var balance = delivery is not null ? _flow!.OutstandingBalance : IsCancelled ? job.AdvanceAmount : _flow?.TotalDue ?? 0;
         var terms = ParseTerms(template.TermsAndConditions);
         var termItems = string.Join(string.Empty, terms.Select(term => "<li>" + Encode(term) + "</li>"));
         var logo = template.ShowQrCode && !string.IsNullOrWhiteSpace(job.QrCodeDataUri)

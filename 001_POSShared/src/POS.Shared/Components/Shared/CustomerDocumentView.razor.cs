@@ -9,7 +9,8 @@ namespace POS.Shared.Components.Shared;
 
 public class CustomerDocumentView : ComponentBase
 {
-    private readonly Guid _orderActionId = Guid.NewGuid();
+    private Guid _orderActionId = Guid.NewGuid();
+    private string? _lastOrderAction;
     [Parameter] public string Kind { get; set; } = "invoice";
     [Parameter] public EventCallback<CustomOrderCustomerAction> OrderResponse { get; set; }
     [Parameter] public bool ResponseBusy { get; set; }
@@ -17,9 +18,13 @@ public class CustomerDocumentView : ComponentBase
     bool _confirmOrder;
     bool _confirmEstimate;
     Guid? _estimateId;
-    private Task ApproveOrder() => OrderResponse.InvokeAsync(new(_orderActionId,
-        _document.Status == "Quoted" ? "ApproveQuote" : "ApproveProof",
-        "Approved by OTP-verified customer", _document.CustomOrder!.UpdatedAtUtc));
+    private Task ApproveOrder()
+    {
+        var action = _document.Status == "Quoted" ? "ApproveQuote" : "ApproveProof";
+        if (_lastOrderAction != action) { _orderActionId = Guid.NewGuid(); _lastOrderAction = action; }
+        return OrderResponse.InvokeAsync(new(_orderActionId, action,
+            "Approved by OTP-verified customer", _document.CustomOrder!.UpdatedAtUtc));
+    }
     [Parameter] public EventCallback<bool> EstimateResponse { get; set; }
     private async Task Print() => await JS.InvokeAsync<object>("print");
     [Parameter] public Guid Token { get; set; }

@@ -4,17 +4,6 @@ namespace POS.Shared.Components.Pages
 {
     public partial class CustomCakeOrdersPage : ComponentBase
     {
-        private sealed partial record CakeOrder
-        {
-            public string Fulfilment { get; init; } = string.Empty;
-            public decimal Total { get; init; }
-            public decimal Balance { get; init; }
-            public int Completion { get; init; }
-            public string NextStep { get; init; } = string.Empty;
-            public int Progress { get; init; }
-            public string AssignedTo { get; init; } = string.Empty;
-        }
-
         private sealed record ProductionTask(
             string Lane,
             CakeOrder Order,
