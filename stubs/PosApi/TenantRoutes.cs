@@ -1,4 +1,4 @@
-// Stand-in for the POS cloud API, not the real server: per-tenant documents, invoice numbering and the inventory tax mapping.
+// Stand-in for the POS cloud API, not the real server: per-tenant documents, invoice numbers from the outlet series with the GST split, and the inventory tax mapping.
 using System.Globalization;
 using System.Text.Json.Nodes;
 
@@ -7,7 +7,6 @@ namespace PosApi;
 /// <summary>
 /// A business (client tenant) sees its own copy of a document when the seed holds one at api/tenant-{id}/...:
 /// a signed-in user's api/X is then read and written at api/tenant-{id}/X (seed/api/tenant-2 holds the GST billing business).
-/// Saving an invoice takes the next number of the outlet's active invoice series and stores the totals and the GST split.
 /// </summary>
 public static class TenantRoutes
 {
@@ -35,43 +34,6 @@ public static class TenantRoutes
 
     public static void MapTenantRoutes(this WebApplication app)
     {
-        app.MapPost("api/invoices", async (HttpRequest request, AuthSessions auth, DocumentStore documents) =>
-        {
-            var (valid, body) = await Api.ReadBodyAsync(request);
-            if (!valid || body is not JsonObject invoice)
-            {
-                return Api.Problem(StatusCodes.Status400BadRequest, "Bad request", "The body is not an invoice.");
-            }
-
-            var seriesPath = Resolve(request, auth, documents, "api/owner-admin/settings/invoice-series");
-            var outletId = Api.IdText(invoice["outletId"]);
-            documents.TryGet(seriesPath, out var seriesList);
-            if (seriesList is not JsonArray list || list.OfType<JsonObject>().FirstOrDefault(s => Api.IdMatches(s["outletId"], outletId) && s["isActive"]?.GetValue<bool>() == true) is not { } series)
-            {
-                return Api.Problem(StatusCodes.Status422UnprocessableEntity, "Invoice series missing", "Set up an active invoice series for this outlet before billing.");
-            }
-
-            var next = series["nextInvoiceNumber"]?.GetValue<long>() ?? 1;
-            var padding = series["invoicePadding"]?.GetValue<int>() ?? 4;
-            invoice["invoiceNumber"] = InvoiceNumber(series, next, padding);
-            series["nextInvoiceNumber"] = next + 1;
-            series["invoicePreview"] = InvoiceNumber(series, next + 1, padding);
-            documents.Put(seriesPath + "/" + Api.IdText(series["id"]), series.DeepClone());
-
-            var items = invoice["items"] as JsonArray ?? [];
-            var subTotal = items.OfType<JsonObject>().Sum(i => Number(i["quantity"]) * Number(i["unitPrice"]) - Number(i["discount"]));
-            var tax = Number(invoice["tax"]);
-            var interstate = IsInterstate(request, auth, documents, invoice, outletId);
-            invoice["subTotal"] = subTotal;
-            invoice["igstAmount"] = interstate ? tax : 0m;
-            invoice["cgstAmount"] = interstate ? 0m : Math.Round(tax / 2, 2);
-            invoice["sgstAmount"] = interstate ? 0m : tax - Math.Round(tax / 2, 2);
-            invoice["gstSupplyType"] = interstate ? "Inter-State" : "Intra-State";
-            invoice["grandTotal"] = Math.Round(subTotal - Number(invoice["discount"]) + tax, 0, MidpointRounding.AwayFromZero);
-            invoice["paidAmount"] = Number(invoice["amountPaid"]);
-            return Api.Json(documents.Post(Resolve(request, auth, documents, "api/invoices"), invoice));
-        });
-
         app.MapPost("api/inventory/tax-map", async (HttpRequest request, AuthSessions auth, DocumentStore documents) =>
         {
             var (_, body) = await Api.ReadBodyAsync(request);
@@ -88,6 +50,30 @@ public static class TenantRoutes
 
             return Api.Json(documents.Put(path, mapped));
         });
+    }
+
+    /// <summary>A saved invoice takes the next number of its outlet's active invoice series, where the business has one, and the GST split of its tax.</summary>
+    public static void NumberFromSeriesAndSplitTax(HttpRequest request, AuthSessions auth, DocumentStore documents, JsonObject invoice)
+    {
+        var seriesPath = Resolve(request, auth, documents, "api/owner-admin/settings/invoice-series");
+        var outletId = Api.IdText(invoice["outletId"]);
+        if (documents.TryGet(seriesPath, out var seriesList) && seriesList is JsonArray list
+            && list.OfType<JsonObject>().FirstOrDefault(s => Api.IdMatches(s["outletId"], outletId) && s["isActive"]?.GetValue<bool>() == true) is { } series)
+        {
+            var next = series["nextInvoiceNumber"]?.GetValue<long>() ?? 1;
+            var padding = series["invoicePadding"]?.GetValue<int>() ?? 4;
+            invoice["invoiceNumber"] = InvoiceNumber(series, next, padding);
+            series["nextInvoiceNumber"] = next + 1;
+            series["invoicePreview"] = InvoiceNumber(series, next + 1, padding);
+            documents.Put(seriesPath + "/" + Api.IdText(series["id"]), series.DeepClone());
+        }
+
+        var tax = Number(invoice["tax"]);
+        var interstate = IsInterstate(request, auth, documents, invoice, outletId);
+        invoice["igstAmount"] = interstate ? tax : 0m;
+        invoice["cgstAmount"] = interstate ? 0m : Math.Round(tax / 2, 2);
+        invoice["sgstAmount"] = interstate ? 0m : tax - Math.Round(tax / 2, 2);
+        invoice["gstSupplyType"] = interstate ? "Inter-State" : "Intra-State";
     }
 
     private static string InvoiceNumber(JsonNode series, long number, int padding) =>
