@@ -64,6 +64,8 @@ app.MapPrintJobRoutes();
 app.MapOutletHubPrintRoutes();
 app.MapTenantRoutes();
 app.MapBillingRoutes();
+app.MapAccountRecoveryRoutes();
+app.MapSmsProviderRoutes();
 
 // Every other api/... path: the generic document store.
 app.MapMethods("api/{**path}", ["GET", "POST", "PUT", "DELETE"], async (HttpContext context, DocumentStore documents, AuthSessions auth) =>
