@@ -121,3 +121,10 @@ public sealed class MemoryStorageJsRuntime : IJSRuntime
         return ValueTask.FromResult((TValue)result!);
     }
 }
+
+internal static class TestTimeouts
+{
+    // A full run starts a stand-in per test class; under that load a render can take longer than bunit's 1 s default.
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void WaitLonger() => Bunit.BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(15);
+}
