@@ -19,6 +19,8 @@ var store = DocumentStore.Load(Path.Combine(seedDirectory, "api"));
 builder.Services.AddSingleton(sessions);
 builder.Services.AddSingleton(store);
 builder.Services.AddSingleton<PrintJobQueue>();
+builder.Services.AddSingleton<CustomOrderBook>();
+builder.Services.AddSingleton<CustomerLinkDesk>();
 
 var app = builder.Build();
 app.Logger.LogInformation("POS API stand-in (not the real server): seed {Seed}, {Users} user(s), {Documents} document(s).",
@@ -62,6 +64,8 @@ app.MapPost("api/auth/logout", (HttpRequest request, AuthSessions auth) =>
 
 app.MapPrintJobRoutes();
 app.MapOutletHubPrintRoutes();
+app.MapCustomOrderRoutes();
+app.MapCustomerLinkRoutes();
 
 // Every other api/... path: the generic document store.
 app.MapMethods("api/{**path}", ["GET", "POST", "PUT", "DELETE"], async (HttpContext context, DocumentStore documents) =>
