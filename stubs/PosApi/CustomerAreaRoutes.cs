@@ -1,4 +1,4 @@
-// Stand-in for the POS cloud API and outlet hub, not the real server: customer short links (OTP access) and repair delivery rules.
+// Stand-in for the POS cloud API and outlet hub, not the real server: customer short links (OTP access), the customer delete rule and repair delivery rules.
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -198,6 +198,15 @@ public static class CustomerLinkRoutes
 
         app.MapGet("api/customer-documents/share/order/{token:guid}", (Guid token, CustomerLinkDesk desk) =>
             Results.Json(new { url = "/s/" + desk.ShareOrder(token) }));
+
+        // A customer with invoices keeps its history: the delete is refused.
+        app.MapDelete("api/customers/{id:int}", (int id, DocumentStore store) =>
+        {
+            if (!store.TryGet($"api/customers/{id}", out var customer) || customer is null) return Api.NotFound("The customer was not found.");
+            if ((int?)customer["invoiceCount"] > 0) return Api.Problem(StatusCodes.Status409Conflict, "Customer has history", "This customer has invoices and cannot be deleted.");
+            store.Delete($"api/customers/{id}");
+            return Results.NoContent();
+        });
 
         MapJobsheetDelivery(app);
     }
