@@ -199,6 +199,10 @@ public static class CustomerLinkRoutes
         app.MapGet("api/customer-documents/share/order/{token:guid}", (Guid token, CustomerLinkDesk desk) =>
             Results.Json(new { url = "/s/" + desk.ShareOrder(token) }));
 
+        // The published repair estimate (stored by the PUT of the generic store); none yet is 204.
+        app.MapGet("api/customer-links/estimate/{id:int}", (int id, DocumentStore store) =>
+            store.TryGet($"api/customer-links/estimate/{id}", out var estimate) ? Api.Json(estimate) : Results.NoContent());
+
         // A customer with invoices keeps its history: the delete is refused.
         app.MapDelete("api/customers/{id:int}", (int id, DocumentStore store) =>
         {

@@ -20,6 +20,7 @@ public sealed class CustomOrderTests(StandInServer standIn) : IClassFixture<Stan
         page.WaitForAssertion(() => Assert.Contains("CO-0001", page.Markup));
 
         page.FindAll("button").First(b => b.TextContent.Contains("New order")).Click();
+        page.WaitForElement(".order-drawer");
         var drawer = () => page.Find(".order-drawer");
         drawer().QuerySelectorAll("input")[0].Input("Nikhil Joseph");
         page.FindAll(".order-drawer button").First(b => b.TextContent.Contains("Save & continue")).Click();

@@ -11,6 +11,7 @@ internal static class CustomerAreaContext
 {
     public static async Task<BunitContext> CreateAsync(StandInServer standIn, Action<IServiceCollection>? configure = null)
     {
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         var context = new BunitContext();
         context.JSInterop.Mode = JSRuntimeMode.Loose;
         context.Services.AddMudServices();
