@@ -1,4 +1,4 @@
-// Stand-in for the POS cloud API and outlet hub, not the real server: the finance rules (balanced journals, money-desk history
+// Stand-in for the POS cloud API and outlet hub, not the real server: the finance rules (new accounts, balanced journals, money-desk history
 // and reversal, planning controls, audit snapshots, operating expenses, shared expense corrections, invoice collections against receivables).
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -19,6 +19,25 @@ public static class FinanceRoutes
 
     public static void MapFinanceRoutes(this WebApplication app)
     {
+        // A new account joins the accounts of the summary that GET api/financial-accounts returns.
+        app.MapPost(Accounts, async (HttpRequest http, DocumentStore documents) =>
+        {
+            var (valid, body) = await Api.ReadBodyAsync(http);
+            if (!valid || body is not JsonObject account)
+            {
+                return Api.Problem(StatusCodes.Status400BadRequest, "Bad request", "The body is not a JSON object.");
+            }
+
+            documents.TryGet(Accounts, out var stored);
+            var summary = stored as JsonObject ?? [];
+            var accounts = summary["accounts"] as JsonArray ?? [];
+            account["id"] = accounts.OfType<JsonObject>().Select(x => x["id"]?.GetValue<int>() ?? 0).DefaultIfEmpty(0).Max() + 1;
+            accounts.Add(account.DeepClone());
+            summary["accounts"] = accounts.DeepClone();
+            documents.Put(Accounts, summary);
+            return Api.Json(account);
+        });
+
         // A manual journal posts only when its debits equal its credits.
         app.MapPost($"{Accounts}/journals", (ManualJournalRequestDto request, DocumentStore documents) =>
         {

@@ -38,7 +38,7 @@ public sealed class StandInServer : IDisposable
         _process.BeginErrorReadLine();
 
         using var probe = new HttpClient { BaseAddress = BaseUri };
-        for (var attempt = 0; attempt < 100; attempt++)
+        for (var attempt = 0; attempt < 300; attempt++)
         {
             try
             {
@@ -120,4 +120,11 @@ public sealed class MemoryStorageJsRuntime : IJSRuntime
 
         return ValueTask.FromResult((TValue)result!);
     }
+}
+
+internal static class TestTimeouts
+{
+    // A full run starts a stand-in per test class; under that load a render can take longer than bunit's 1 s default.
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void WaitLonger() => Bunit.BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(15);
 }

@@ -75,8 +75,8 @@ public sealed class ReportsAndShiftsTests(StandInServer standIn) : IClassFixture
         host.Dialogs.WaitForAssertion(() => Assert.Contains("Opening Cash Denominations", host.Dialogs.Markup));
 
         var counts = host.Dialogs.FindComponents<MudNumericField<int>>();
-        await counts[0].InvokeAsync(() => counts[0].Instance.ValueChanged.InvokeAsync(3)); // 3 x 500
-        await counts[3].InvokeAsync(() => counts[3].Instance.ValueChanged.InvokeAsync(2)); // 2 x 50
+        await counts[1].InvokeAsync(() => counts[1].Instance.ValueChanged.InvokeAsync(3)); // 3 x 500
+        await counts[4].InvokeAsync(() => counts[4].Instance.ValueChanged.InvokeAsync(2)); // 2 x 50
         Click(host.Dialogs, "Use Total");
         host.Dialogs.WaitForAssertion(() => Assert.Contains("500 x 3, 50 x 2", host.Dialogs.Markup));
         Click(host.Dialogs, "Open Shift");
