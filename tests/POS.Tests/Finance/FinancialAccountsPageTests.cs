@@ -73,18 +73,24 @@ public sealed class FinancialAccountsPageTests(StandInServer standIn) : IClassFi
     {
         await using var host = await SignedInAsync(standIn);
         var cut = Open(host, "Reports");
-        cut.WaitForAssertion(() => Assert.Contains("Totals · difference ₹ 0.00", cut.Markup));
-        Assert.Equal(2, cut.FindAll("tfoot th").Count(th => th.TextContent == "₹ 366,000.00"));
-        Assert.Contains("₹ 210,000.00 Cr", cut.Markup);
+        cut.WaitForAssertion(() =>
+        {
+            Assert.Contains("Totals · difference ₹ 0.00", cut.Markup);
+            Assert.Equal(2, cut.FindAll("tfoot th").Count(th => th.TextContent == "₹ 366,000.00"));
+            Assert.Contains("₹ 210,000.00 Cr", cut.Markup);
+        });
 
         Click(cut, "Balance sheet");
-        var rows = cut.FindAll("tr").Select(r => r.TextContent).ToList();
-        Assert.Contains(rows, r => r.Contains("Total assets") && r.Contains("₹ 177,500.00"));
-        Assert.Contains(rows, r => r.Contains("Liabilities and equity") && r.Contains("₹ 177,500.00"));
-        Assert.Contains(rows, r => r.Contains("Difference") && r.Contains("₹ 0.00"));
+        cut.WaitForAssertion(() =>
+        {
+            var rows = cut.FindAll("tr").Select(r => r.TextContent).ToList();
+            Assert.Contains(rows, r => r.Contains("Total assets") && r.Contains("₹ 177,500.00"));
+            Assert.Contains(rows, r => r.Contains("Liabilities and equity") && r.Contains("₹ 177,500.00"));
+            Assert.Contains(rows, r => r.Contains("Difference") && r.Contains("₹ 0.00"));
+        });
 
         Click(cut, "Profit & loss");
-        Assert.Contains(cut.FindAll("tr").Select(r => r.TextContent), r => r.Contains("Net profit") && r.Contains("₹ 112,000.00"));
+        cut.WaitForAssertion(() => Assert.Contains(cut.FindAll("tr").Select(r => r.TextContent), r => r.Contains("Net profit") && r.Contains("₹ 112,000.00")));
     }
 
     [Fact]

@@ -27,9 +27,13 @@ public sealed class PosMainLayoutTests(StandInServer standIn) : IClassFixture<St
 
         layout.WaitForAssertion(() => Assert.Contains("Outlet Owner", layout.Markup));
         Assert.Contains("page body", layout.Markup);
-        foreach (var href in new[] { "/dashboard", "/integrations/sms", "/notifications/sms/usage" })
+        // The links follow the workspace's modules, which load after the user.
+        layout.WaitForAssertion(() =>
         {
-            Assert.NotNull(layout.Find($"a[href='{href}']"));
-        }
+            foreach (var href in new[] { "/dashboard", "/integrations/sms", "/notifications/sms/usage" })
+            {
+                Assert.NotNull(layout.Find($"a[href='{href}']"));
+            }
+        });
     }
 }
