@@ -48,8 +48,9 @@ internal sealed class FinanceHost : IAsyncDisposable
         input.InvokeAsync(() => input.Instance.ValueChanged.InvokeAsync(value)).GetAwaiter().GetResult();
     }
 
+    // A load that finishes between finding the button and clicking it re-renders it: find it again then.
     public static void Click<TComponent>(IRenderedComponent<TComponent> cut, string text) where TComponent : IComponent =>
-        cut.FindAll("button").First(b => b.TextContent.Contains(text, StringComparison.OrdinalIgnoreCase)).Click();
+        cut.WaitForAssertion(() => cut.FindAll("button").First(b => b.TextContent.Contains(text, StringComparison.OrdinalIgnoreCase)).Click());
 
     public async Task<JsonNode?> StoredAsync(string path)
     {
