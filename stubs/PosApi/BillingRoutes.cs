@@ -141,8 +141,8 @@ public static class BillingRoutes
             var approverRole = documents.TryGet("api/owner-admin/approval-rules", out var rules) && rules is JsonArray list
                 ? list.OfType<JsonObject>().FirstOrDefault(rule => string.Equals(Api.IdText(rule["actionCode"]), Api.IdText(body?["actionCode"]), StringComparison.OrdinalIgnoreCase))?["approverRoleName"]?.DeepClone()
                 : null;
-            // What the approver's phone would receive; readable at GET api/owner-admin/approval-otp/{id}.
-            documents.Put($"api/owner-admin/approval-otp/{id}", new JsonObject
+            // What the approver's phone would receive; listed at GET api/owner-admin/approval-otp-messages.
+            documents.Post("api/owner-admin/approval-otp-messages", new JsonObject
             {
                 ["id"] = id.ToString(),
                 ["code"] = code,
@@ -156,11 +156,11 @@ public static class BillingRoutes
         {
             var body = await ReadObjectAsync(request);
             var valid = Guid.TryParse(Api.IdText(body?["requestId"]), out var id)
-                && documents.TryGet($"api/owner-admin/approval-otp/{id}", out var otp)
+                && documents.TryGet($"api/owner-admin/approval-otp-messages/{id}", out var otp)
                 && string.Equals(Api.IdText(otp?["code"]), Api.IdText(body?["otpCode"])?.Trim(), StringComparison.Ordinal);
             if (valid)
             {
-                documents.Delete($"api/owner-admin/approval-otp/{id}");
+                documents.Delete($"api/owner-admin/approval-otp-messages/{id}");
             }
 
             return Api.Json(valid

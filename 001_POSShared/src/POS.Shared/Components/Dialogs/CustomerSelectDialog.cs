@@ -472,7 +472,7 @@ public class CustomerSelectDialog : ComponentBase
 
         var selected = SelectedCustomerId.HasValue
             ? Customers.FirstOrDefault(customer => customer.Id == SelectedCustomerId.Value)
-            : MatchingCustomers.FirstOrDefault();
+            : Customers.FirstOrDefault(customer => NormalizedMobile.Length == 10 && DigitsOnly(customer.PhoneNumber) == NormalizedMobile);
 
         if (selected is not null)
         {
@@ -526,11 +526,11 @@ public class CustomerSelectDialog : ComponentBase
 
     private bool HasExistingCustomerProfileChanges(CustomerDto customer)
     {
-        if (!string.Equals((_name ?? string.Empty).Trim(), customer.Name, StringComparison.Ordinal) ||
+        if (!string.Equals((_name ?? string.Empty).Trim(), customer.Name, StringComparison.OrdinalIgnoreCase) ||
             !string.Equals(NormalizedMobile, DigitsOnly(customer.PhoneNumber), StringComparison.Ordinal) ||
             !string.Equals((_gstin ?? string.Empty).Trim(), customer.Gstin ?? string.Empty, StringComparison.OrdinalIgnoreCase) ||
-            !string.Equals((_legalName ?? string.Empty).Trim(), customer.LegalName ?? string.Empty, StringComparison.Ordinal) ||
-            !string.Equals((_placeOfSupply ?? string.Empty).Trim(), customer.PlaceOfSupply ?? string.Empty, StringComparison.Ordinal))
+            !string.Equals((_legalName ?? string.Empty).Trim(), customer.LegalName ?? string.Empty, StringComparison.OrdinalIgnoreCase) ||
+            !string.Equals((_placeOfSupply ?? string.Empty).Trim(), customer.PlaceOfSupply ?? string.Empty, StringComparison.OrdinalIgnoreCase))
         {
             return true;
         }

@@ -14,6 +14,10 @@ public partial class BillingPage
 {
     private static readonly JsonSerializerOptions DraftJsonOptions = new(JsonSerializerDefaults.Web);
 
+    // OnParametersSet runs only after OnInitializedAsync has finished; the start-up checks already read the
+    // table, outlet, mode and return invoice it copies from the address.
+    protected override void OnInitialized() => OnParametersSet();
+
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
         if (firstRender)
