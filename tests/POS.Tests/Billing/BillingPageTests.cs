@@ -244,6 +244,30 @@ public sealed class BillingPageTests(StandInServer standIn) : IClassFixture<Stan
         page.WaitForAssertion(() => Assert.Contains("Add items to start the bill.", page.Markup), TimeSpan.FromSeconds(10));
     }
 
+    [Fact]
+    public async Task A_new_customer_whose_name_matches_an_existing_one_is_saved_as_new()
+    {
+        await using var pos = await BillingHarness.StartAsync(standIn);
+        var page = pos.OpenCounter("/retail-pos");
+        ClickCard(page, ".pos-product-card", "Masala Chai");
+        Click(page, "Walk-in Customer");
+        pos.Dialogs.WaitForAssertion(() => Assert.NotEmpty(pos.Dialogs.FindAll(".mud-dialog input[placeholder='Customer name']")), TimeSpan.FromSeconds(10));
+        pos.Dialogs.Find(".mud-dialog input[placeholder='Customer name']").Input("ash");
+        pos.Dialogs.Find(".mud-dialog input[inputmode='tel'], .mud-dialog input").Input("9000000001");
+        pos.Dialogs.WaitForAssertion(() => Assert.Contains("Asha Rao", pos.Dialogs.Markup), TimeSpan.FromSeconds(10));
+        Click(pos.Dialogs, "Apply");
+        Click(page, "ASH");
+        Click(pos.Dialogs, "Cancel");
+
+        Click(page, "Charge");
+        Click(pos.Dialogs, "Charge");
+        Click(pos.Dialogs, "Done");
+
+        var customers = (await pos.GetArrayAsync("api/customers")).OfType<JsonObject>().ToList();
+        Assert.Equal("Asha Rao", customers.Single(customer => customer["id"]!.GetValue<int>() == 1)["name"]!.GetValue<string>());
+        Assert.Contains(customers, customer => customer["phoneNumber"]!.GetValue<string>() == "9000000001" && customer["name"]!.GetValue<string>() == "ASH");
+    }
+
     private static void SelectCustomer(BillingHarness pos, IRenderedComponent<BillingPage> page, string search, string name)
     {
         Click(page, "Walk-in Customer");
