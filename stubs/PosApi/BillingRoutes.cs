@@ -168,7 +168,7 @@ public static class BillingRoutes
                 : new JsonObject { ["isApproved"] = false, ["message"] = "The approval OTP is not valid." });
         });
 
-        app.MapPost("api/invoices", async (HttpRequest request, DocumentStore documents) =>
+        app.MapPost("api/invoices", async (HttpRequest request, AuthSessions auth, DocumentStore documents) =>
         {
             if (await ReadObjectAsync(request) is not { } invoice)
             {
@@ -180,7 +180,7 @@ public static class BillingRoutes
                 return Api.Problem(StatusCodes.Status400BadRequest, "Bad request", "An invoice needs at least one item.");
             }
 
-            var products = documents.TryGet("api/products", out var catalogue) && catalogue is JsonArray productList
+            var products = documents.TryGet(TenantRoutes.Resolve(request, auth, documents, "api/products"), out var catalogue) && catalogue is JsonArray productList
                 ? productList.OfType<JsonObject>().ToList()
                 : [];
             var subTotal = 0m;
@@ -199,18 +199,19 @@ public static class BillingRoutes
                 subTotal += lineSubTotal;
             }
 
-            var existing = documents.TryGet("api/invoices", out var stored) && stored is JsonArray list ? list.Count : 0;
+            var existing = documents.TryGet(TenantRoutes.Resolve(request, auth, documents, "api/invoices"), out var stored) && stored is JsonArray list ? list.Count : 0;
             var grandTotal = Math.Max(0m, subTotal - Number(invoice["discount"]) - Number(invoice["bargainDiscount"]) + Number(invoice["tax"]));
             var paid = Number(invoice["amountPaid"]);
             var customerId = Api.IdText(invoice["customerId"]);
-            var customer = customerId is null || !documents.TryGet($"api/customers/{customerId}", out var found) ? null : found;
+            var customer = customerId is null || !documents.TryGet(TenantRoutes.Resolve(request, auth, documents, $"api/customers/{customerId}"), out var found) ? null : found;
             invoice["invoiceNumber"] = $"INV-{existing + 1:000000}";
             invoice["customerName"] = customer?["name"]?.DeepClone() ?? "Walk-in Customer";
             invoice["subTotal"] = subTotal;
             invoice["grandTotal"] = grandTotal;
             invoice["paidAmount"] = paid;
             invoice["paymentStatus"] = paid >= grandTotal ? 3 : paid > 0 ? 2 : 1;
-            return Api.Json(documents.Post("api/invoices", invoice));
+            TenantRoutes.NumberFromSeriesAndSplitTax(request, auth, documents, invoice);
+            return Api.Json(documents.Post(TenantRoutes.Resolve(request, auth, documents, "api/invoices"), invoice));
         });
     }
 
