@@ -264,7 +264,7 @@ public sealed class BillingPageTests(StandInServer standIn) : IClassFixture<Stan
         Click(pos.Dialogs, "Done");
 
         var customers = (await pos.GetArrayAsync("api/customers")).OfType<JsonObject>().ToList();
-        Assert.Equal("Asha Rao", customers.Single(customer => customer["id"]!.GetValue<int>() == 1)["name"]!.GetValue<string>());
+        Assert.Contains(customers, customer => customer["name"]!.GetValue<string>() == "Asha Rao" && customer["phoneNumber"]!.GetValue<string>() != "9000000001");
         Assert.Contains(customers, customer => customer["phoneNumber"]!.GetValue<string>() == "9000000001" && customer["name"]!.GetValue<string>() == "ASH");
     }
 
