@@ -104,13 +104,16 @@ public sealed class CustomOrderBoardTests(StandInServer standIn) : IClassFixture
         var page = context.Render<CustomCakeOrdersPage>();
         page.WaitForAssertion(() => Assert.Contains("CO-0003", page.Markup));
 
-        page.FindAll(".view-tabs button").First(b => b.TextContent.Contains("Production board")).Click();
+        page.WaitForAssertion(() => page.FindAll(".view-tabs button").First(b => b.TextContent.Contains("Production board")).Click());
 
-        var lanes = page.FindAll(".kanban-lane");
-        Assert.Equal(4, lanes.Count);
-        var finishing = lanes.Single(l => l.TextContent.Contains("Finishing"));
-        Assert.Contains("CO-0003", finishing.TextContent);
-        Assert.DoesNotContain("CO-0003", lanes.Single(l => l.TextContent.Contains("Prep & baking")).TextContent);
-        Assert.DoesNotContain("CO-0001", page.Find(".kanban-board").TextContent);
+        page.WaitForAssertion(() =>
+        {
+            var lanes = page.FindAll(".kanban-lane");
+            Assert.Equal(4, lanes.Count);
+            var finishing = lanes.Single(l => l.TextContent.Contains("Finishing"));
+            Assert.Contains("CO-0003", finishing.TextContent);
+            Assert.DoesNotContain("CO-0003", lanes.Single(l => l.TextContent.Contains("Prep & baking")).TextContent);
+            Assert.DoesNotContain("CO-0001", page.Find(".kanban-board").TextContent);
+        });
     }
 }

@@ -101,12 +101,15 @@ public sealed class FinancialAccountsPageTests(StandInServer standIn) : IClassFi
         cut.WaitForAssertion(() => Assert.Contains("Ledger summary", cut.Markup));
         Click(cut, "Borrow / outstanding");
 
-        Assert.Equal(["Critical", "Overdue"], cut.FindAll(".risk-badge").Select(x => x.TextContent).Order());
-        Assert.Contains("60.0% of invoice balance", cut.Markup.Replace("<!--!-->", string.Empty));
+        cut.WaitForAssertion(() =>
+        {
+            Assert.Equal(["Critical", "Overdue"], cut.FindAll(".risk-badge").Select(x => x.TextContent).Order());
+            Assert.Contains("60.0% of invoice balance", cut.Markup.Replace("<!--!-->", string.Empty));
+        });
 
         var risk = cut.FindComponents<MudSelect<string>>().First(x => x.Instance.Label == "Risk");
         await risk.InvokeAsync(() => risk.Instance.ValueChanged.InvokeAsync("critical"));
-        Assert.Equal(["Critical"], cut.FindAll(".risk-badge").Select(x => x.TextContent));
+        cut.WaitForAssertion(() => Assert.Equal(["Critical"], cut.FindAll(".risk-badge").Select(x => x.TextContent)));
     }
 }
 
