@@ -126,6 +126,10 @@ public class PurchaseOrderLineDto
 
 public class ProductBulkImportRowResultDto
 {
+    public int RowNumber { get; set; }
+    public bool Success { get; set; }
+    public string Message { get; set; } = string.Empty;
+    public ProductDto? Product { get; set; }
 }
 
 public class ProductVariantDto

@@ -11,9 +11,6 @@ using System.Net.Http.Json;
 
 namespace POS.Shared.Components.Pages;
 
-[Authorize]
-[Layout(typeof(PosMainLayout))]
-[Route("/inventory")]
 public partial class InventoryPage : ComponentBase
 {
     private static readonly string[] ReasonPresets =

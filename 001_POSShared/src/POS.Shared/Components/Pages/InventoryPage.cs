@@ -4,10 +4,8 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using POS.Shared.Components.Layout;
-using POS.Shared.Components.Utils;
 using POS.Shared.Dtos;
 using POS.Shared.Enums;
-using POS.Shared.Printing;
 using POS.Shared.Services;
 
 [Authorize]

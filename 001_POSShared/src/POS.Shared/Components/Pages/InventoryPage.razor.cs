@@ -7,7 +7,6 @@ using POS.Shared.Dtos;
 using POS.Shared.Enums;
 using POS.Shared.Models;
 using POS.Shared.Services;
-using POS.Shared.State;
 using System.Text;
 
 namespace POS.Shared.Components.Pages;

@@ -18,6 +18,24 @@ namespace POS.Shared.Components.Pages;
 [Route("/inventory/reports")]
 public partial class InventoryReportsPage : ComponentBase
 {
+    private const string ValuationReport = "valuation";
+    private const string ReorderReport = "reorder";
+    private const string AgeingReport = "ageing";
+    private const string LedgerReport = "ledger";
+    private const string FreshBucket = "Fresh";
+    private const string SlowBucket = "Slow";
+    private const string DormantBucket = "Dormant";
+    private const string UrgentPriority = "Urgent";
+    private const string HighPriority = "High";
+
+    private string? _errorMessage;
+    private bool _isLoading;
+    private int _selectedOutletId;
+    private bool _isCreatingPo;
+    private PurchaseOrderDto? _lastPurchaseOrder;
+
+    private Task LoadAsync() => LoadReportAsync();
+
     private async Task LoadReportAsync()
     {
         _errorMessage = null;

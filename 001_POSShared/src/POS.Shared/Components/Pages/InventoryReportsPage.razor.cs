@@ -11,12 +11,8 @@ using POS.Shared.Services;
 
 namespace POS.Shared.Components.Pages;
 
-[Authorize]
 public partial class InventoryReportsPage : ComponentBase
 {
-    [Parameter]
-    public string? ReportRoute { get; set; }
-
     private InventoryValuationDto        _valuation = new();
     private InventoryAgeingReportDto     _ageing    = new();
     private InventoryReorderReportDto    _reorder   = new();

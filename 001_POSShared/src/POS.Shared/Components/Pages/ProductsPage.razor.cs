@@ -1105,7 +1105,13 @@ public class ProductsPage : ComponentBase
 
         try
         {
-            await ProductsApiClient.DeleteAsync(id);
+            var deleted = await ProductsApiClient.DeleteAsync(id);
+            if (!deleted.IsSuccess)
+            {
+                Snackbar.Add(deleted.ErrorMessage ?? "Unable to delete product.", Severity.Error);
+                return;
+            }
+
             Snackbar.Add("Product deleted.", Severity.Warning);
             await LoadAsync();
         }

@@ -5,9 +5,6 @@ using POS.Shared.Dtos;
 
 namespace POS.Shared.Components.Pages
 {
-    [Authorize]
-    [Layout(typeof(POS.Shared.Components.Layout.PosMainLayout))]
-    [Route("/inventory")]
     public partial class InventoryPage : ComponentBase
     {
         private bool _isTransferring = false;

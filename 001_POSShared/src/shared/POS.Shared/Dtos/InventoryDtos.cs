@@ -157,6 +157,10 @@ public class InventoryAgeingRowDto
     public string Bucket { get; set; } = string.Empty;
 
     public string Recommendation { get; set; } = string.Empty;
+
+    public string? ThumbnailUrl { get; set; }
+
+    public string? SupplierName { get; set; }
 }
 
 public class InventoryAgeingBucketDto

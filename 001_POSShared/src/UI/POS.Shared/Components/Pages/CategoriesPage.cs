@@ -846,6 +846,10 @@ public class CategoriesPage : ComponentBase
         {
             Snackbar.Add("Unable to save category because the POS API is not reachable.", Severity.Warning);
         }
+        catch (POS.Shared.Exceptions.BusinessRuleException ex)
+        {
+            Snackbar.Add(ex.Message, Severity.Error);
+        }
         finally
         {
             _isSavingCategory = false;
@@ -901,6 +905,10 @@ public class CategoriesPage : ComponentBase
         catch (HttpRequestException)
         {
             Snackbar.Add("Unable to delete category because the POS API is not reachable.", Severity.Warning);
+        }
+        catch (POS.Shared.Exceptions.BusinessRuleException ex)
+        {
+            Snackbar.Add(ex.Message, Severity.Error);
         }
         finally
         {

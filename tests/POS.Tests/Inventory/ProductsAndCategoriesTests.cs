@@ -1,0 +1,87 @@
+using Bunit;
+using POS.Shared.Components.Dialogs;
+using POS.Shared.Components.Pages;
+using POS.Shared.Dtos;
+using POS.Shared.Services;
+
+namespace POS.Tests.Inventory;
+
+public sealed class ProductsAndCategoriesTests(StandInServer standIn) : IClassFixture<StandInServer>
+{
+    [Fact]
+    public async Task A_product_is_saved_from_the_edit_dialog()
+    {
+        await using var context = await InventoryTestHost.CreateAsync(standIn);
+        var cut = context.RenderWithProviders<ProductsPage>();
+        cut.WaitForAssertion(() => Assert.Contains("Masala Tea", cut.Markup));
+
+        cut.ClickButton("Add Product");
+        var dialog = cut.WaitForComponent<ProductEditDialog>();
+        Assert.Equal(1, dialog.Instance.SelectedOutletId);
+        cut.ClickButton("Save", ".mud-dialog");
+        cut.WaitForAssertion(() => Assert.Contains("The Name field is required.", cut.Markup));
+
+        dialog.Instance.Model.Name = " Ginger Tea ";
+        dialog.Instance.Model.CategoryId = 1;
+        dialog.Instance.Model.SellingPrice = 25;
+        cut.ClickButton("Save", ".mud-dialog");
+
+        cut.WaitForAssertion(() => Assert.Contains("Product saved successfully.", context.Snacks()));
+        var products = await context.Api<ProductsApiClient>().GetAllAsync();
+        Assert.Contains(products.Data!, product => product.Name == "Ginger Tea" && product.OutletId == 1 && product.CategoryId == 1);
+    }
+
+    [Fact]
+    public async Task A_product_delete_refused_by_the_api_is_reported_and_not_announced_as_done()
+    {
+        await using var context = await InventoryTestHost.CreateAsync(standIn);
+        var cut = context.RenderWithProviders<ProductsPage>();
+        cut.WaitForAssertion(() => Assert.Contains("Veg Samosa", cut.Markup));
+        // Someone else removed it meanwhile: the API now refuses the delete.
+        Assert.True((await context.Api<ProductsApiClient>().DeleteAsync(3)).IsSuccess);
+
+        cut.ButtonsNear("Veg Samosa").Last().Click();
+        cut.WaitForComponent<ConfirmActionDialog>();
+        cut.ClickButton("Delete Product", ".mud-dialog");
+
+        cut.WaitForAssertion(() => Assert.Single(context.Snacks()));
+        Assert.DoesNotContain("Product deleted.", context.Snacks());
+    }
+
+    [Fact]
+    public async Task A_category_is_saved_with_its_sub_categories()
+    {
+        await using var context = await InventoryTestHost.CreateAsync(standIn);
+        var cut = context.RenderWithProviders<CategoriesPage>();
+        cut.WaitForAssertion(() => Assert.Contains("Beverages", cut.Markup));
+
+        cut.ClickButton("Add Category");
+        var dialog = cut.WaitForComponent<CategoryEditDialog>();
+        Assert.True(cut.FindAll(".mud-dialog button").Last().HasAttribute("disabled"));
+        dialog.Instance.Model.Name = "Desserts";
+        cut.Find(".mud-dialog textarea[rows='4']").Input("Ice Cream\nCakes\n");
+        cut.ClickButton("Save", ".mud-dialog");
+
+        cut.WaitForAssertion(() => Assert.Contains("Category saved with 2 sub-categories.", context.Snacks()));
+        var categories = (await context.Api<CategoriesApiClient>().GetAllAsync()).Data!;
+        var parent = categories.Single(category => category.Name == "Desserts");
+        Assert.Equal(["Ice Cream", "Cakes"], categories.Where(category => category.ParentCategoryId == parent.Id).Select(category => category.Name));
+    }
+
+    [Fact]
+    public async Task A_category_refusal_by_the_api_is_shown_instead_of_breaking_the_page()
+    {
+        await using var context = await InventoryTestHost.CreateAsync(standIn);
+        var cut = context.RenderWithProviders<CategoriesPage>();
+        cut.WaitForAssertion(() => Assert.Contains("Seasonal", cut.Markup));
+        await context.Api<CategoriesApiClient>().DeleteAsync(4);
+
+        cut.ButtonsNear("Seasonal").Last().Click();
+        cut.WaitForComponent<ConfirmActionDialog>();
+        cut.ClickButton("Delete Category", ".mud-dialog");
+
+        cut.WaitForAssertion(() => Assert.Single(context.Snacks()));
+        Assert.DoesNotContain("Category deleted.", context.Snacks());
+        Assert.Contains("Seasonal", cut.Markup);
+    }
+}
