@@ -62,6 +62,7 @@ app.MapPost("api/auth/logout", (HttpRequest request, AuthSessions auth) =>
 
 app.MapPrintJobRoutes();
 app.MapOutletHubPrintRoutes();
+app.MapInventoryRoutes();
 
 // Every other api/... path: the generic document store.
 app.MapMethods("api/{**path}", ["GET", "POST", "PUT", "DELETE"], async (HttpContext context, DocumentStore documents) =>

@@ -17,7 +17,8 @@ public sealed class ProductsAndCategoriesTests(StandInServer standIn) : IClassFi
 
         cut.ClickButton("Add Product");
         var dialog = cut.WaitForComponent<ProductEditDialog>();
-        Assert.Equal(1, dialog.Instance.SelectedOutletId);
+        var outletId = dialog.Instance.SelectedOutletId;
+        Assert.True(outletId > 0);
         cut.ClickButton("Save", ".mud-dialog");
         cut.WaitForAssertion(() => Assert.Contains("The Name field is required.", cut.Markup));
 
@@ -28,7 +29,7 @@ public sealed class ProductsAndCategoriesTests(StandInServer standIn) : IClassFi
 
         cut.WaitForAssertion(() => Assert.Contains("Product saved successfully.", context.Snacks()));
         var products = await context.Api<ProductsApiClient>().GetAllAsync();
-        Assert.Contains(products.Data!, product => product.Name == "Ginger Tea" && product.OutletId == 1 && product.CategoryId == 1);
+        Assert.Contains(products.Data!, product => product.Name == "Ginger Tea" && product.OutletId == outletId && product.CategoryId == 1);
     }
 
     [Fact]

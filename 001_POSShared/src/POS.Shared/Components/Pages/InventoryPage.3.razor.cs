@@ -28,8 +28,8 @@ public partial class InventoryPage : ComponentBase
         ("All", "All"),
         ("Unmapped HSN", "Unmapped HSN"),
         ("Available", "Available"),
-        ("Low Inventory", "Low"),
-        ("Out of Stock", "Out"),
+        ("Low Inventory", "Low Inventory"),
+        ("Out of Stock", "Out of Stock"),
         ("Near Expiry", "Near Expiry"),
         ("Expired", "Expired"),
         ("Inactive", "Inactive")

@@ -50,6 +50,7 @@ public partial class InventoryPage : ComponentBase
     private void SelectInventoryItem(string key)
     {
         _selectedItemKey = key;
+        _selectedAdjustmentItem = null;
         var item = SelectedItem;
         if (item is not null)
         {

@@ -232,7 +232,8 @@ public partial class InventoryPage
     private void SelectReorderSupplier(string supplierName) =>
         _reorderSupplierFilter = IsReorderSupplierSelected(supplierName) ? "All" : supplierName;
 
-    private InventoryProductDto? SelectedItem => _selectedAdjustmentItem;
+    private InventoryProductDto? SelectedItem => _selectedAdjustmentItem
+        ?? _overview.Products.FirstOrDefault(item => InventoryItemKey(item) == _selectedItemKey);
 
     private InventoryProductDto? LedgerSelectedItem =>
         _overview.Products.FirstOrDefault(item => InventoryItemKey(item) == _ledgerItemKey);
