@@ -158,6 +158,35 @@ public static class InventoryRoutes
             return Api.Json(documents.Post("api/purchase-orders", JsonSerializer.SerializeToNode(order, Web)));
         });
 
+        app.MapPost("api/products/bulk-import", (ProductBulkImportRequestDto request, DocumentStore documents) =>
+        {
+            var categories = Read<List<CategoryDto>>(documents, "api/categories") ?? [];
+            var result = new ProductBulkImportResultDto { TotalRows = request.Rows.Count };
+            foreach (var row in request.Rows)
+            {
+                var categoryName = row.CategoryPath.Split('>', StringSplitOptions.TrimEntries).LastOrDefault() ?? string.Empty;
+                var category = categories.FirstOrDefault(item => string.Equals(item.Name, categoryName, StringComparison.OrdinalIgnoreCase));
+                if (string.IsNullOrWhiteSpace(row.Name) || category is null || row.SellingPrice <= 0)
+                {
+                    result.Rows.Add(new ProductBulkImportRowResultDto { RowNumber = row.RowNumber, Message = "Name, a known category and a selling price are required." });
+                    continue;
+                }
+
+                var product = new ProductDto
+                {
+                    ClientTenantId = request.ClientTenantId, OutletId = request.OutletId, Name = row.Name.Trim(), CategoryId = category.Id, CategoryName = category.Name,
+                    Uom = row.Uom, PurchasePrice = row.PurchasePrice, SellingPrice = row.SellingPrice, HsnCode = row.HsnCode, GstType = row.GstType,
+                    TaxRate = row.TaxRate, CessRate = row.CessRate, TrackStock = row.TrackStock, StockQuantity = row.StockQuantity, IsActive = row.IsActive
+                };
+                var saved = documents.Post("api/products", JsonSerializer.SerializeToNode(product, Web));
+                result.Rows.Add(new ProductBulkImportRowResultDto { RowNumber = row.RowNumber, Success = true, Product = saved.Deserialize<ProductDto>(Web) });
+            }
+
+            result.CreatedCount = result.Rows.Count(row => row.Success);
+            result.FailedCount = result.Rows.Count - result.CreatedCount;
+            return Results.Json(result, Web);
+        });
+
         app.MapPost("api/outlet-stock-transfers/configuration/routes", (OutletStockRouteDto route, DocumentStore documents) =>
             Api.Json(documents.Post(TransferRoutes, JsonSerializer.SerializeToNode(route with { Id = Guid.NewGuid() }, Web))));
 

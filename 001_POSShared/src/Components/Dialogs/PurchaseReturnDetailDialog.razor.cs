@@ -69,7 +69,7 @@ public partial class PurchaseReturnDetailDialog
         body.Append(PrintBox("Items", PurchaseReturn.ItemCount.ToString()));
         body.Append(PrintBox("Quantity", PurchaseReturn.Lines.Sum(line => line.QuantityReturned).ToString()));
         body.Append(PrintBox("Return Amount", CurrencyDisplay.Format(PurchaseReturn.TotalAmount)));
-        body.Append("</div></section>");
+        body.Append("</section>");
 
         body.Append("<section class=\"doc-section\"><h2>Returned Items</h2><table><thead><tr><th>Item</th><th>Qty Returned</th><th>Unit Cost</th><th>Total</th></tr></thead><tbody>");
         foreach (var line in PurchaseReturn.Lines)
