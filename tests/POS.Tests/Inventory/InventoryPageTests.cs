@@ -16,7 +16,7 @@ public sealed class InventoryPageTests(StandInServer standIn) : IClassFixture<St
     {
         var cut = context.RenderWithProviders<InventoryPage>();
         cut.WaitForAssertion(() => Assert.Contains(item, cut.Markup));
-        cut.ButtonsNear(item).Single(button => button.TextContent.Trim() == "Adjust").Click();
+        await cut.InvokeAsync(() => cut.ButtonsNear(item).Single(button => button.TextContent.Trim() == "Adjust").Click());
         cut.WaitForAssertion(() => Assert.Contains("Save adjustment", cut.Markup));
         return cut;
     }
@@ -27,7 +27,7 @@ public sealed class InventoryPageTests(StandInServer standIn) : IClassFixture<St
         await using var context = await InventoryTestHost.CreateAsync(standIn);
         var cut = await OpenAdjustmentAsync(context, "Filter Coffee");
 
-        cut.FindAll("input[role=spinbutton]")[0].Input("6");
+        await cut.InvokeAsync(() => cut.FindAll("input[role=spinbutton]")[0].Input("6"));
         cut.WaitForAssertion(() => Assert.Contains("Filter Coffee: 4 → <strong>10</strong>", cut.Markup));
         cut.ClickButton("Save adjustment");
 
@@ -44,7 +44,7 @@ public sealed class InventoryPageTests(StandInServer standIn) : IClassFixture<St
         var cut = await OpenAdjustmentAsync(context, "Masala Tea");
         var movement = cut.FindComponent<MudSelect<StockMovementType>>();
         await cut.InvokeAsync(() => movement.Instance.ValueChanged.InvokeAsync(StockMovementType.StockOut));
-        cut.FindAll("input[role=spinbutton]")[0].Input("3");
+        await cut.InvokeAsync(() => cut.FindAll("input[role=spinbutton]")[0].Input("3"));
         cut.WaitForAssertion(() => Assert.Contains("Masala Tea: 40 → <strong>37</strong>", cut.Markup));
 
         cut.ClickButton("Save adjustment");
@@ -54,14 +54,14 @@ public sealed class InventoryPageTests(StandInServer standIn) : IClassFixture<St
 
         cut.ClickButton("Save adjustment");
         cut.WaitForComponent<ApprovalPinDialog>();
-        cut.Find(".mud-dialog input[type=password]").Input("0000");
+        await cut.InvokeAsync(() => cut.Find(".mud-dialog input[type=password]").Input("0000"));
         cut.ClickButton("Approve", ".mud-dialog");
         cut.WaitForAssertion(() => Assert.Contains("The approval PIN is not valid.", context.Snacks()));
         Assert.Equal(40, await StockOf(context, "Masala Tea"));
 
         cut.ClickButton("Save adjustment");
         cut.WaitForComponent<ApprovalPinDialog>();
-        cut.Find(".mud-dialog input[type=password]").Input("4321");
+        await cut.InvokeAsync(() => cut.Find(".mud-dialog input[type=password]").Input("4321"));
         cut.ClickButton("Approve", ".mud-dialog");
         cut.WaitForAssertion(() => Assert.Contains("Stock adjustment saved.", context.Snacks()));
         Assert.Contains("Stock write-off approved by Store Manager.", context.Snacks());
@@ -79,14 +79,14 @@ public sealed class InventoryPageTests(StandInServer standIn) : IClassFixture<St
 
         foreach (var invalid in new[] { "12a", "123" })
         {
-            Hsn().Input(invalid);
-            Row().Single().QuerySelectorAll("button").First(button => button.TextContent.Trim() == "Save").Click();
+            await cut.InvokeAsync(() => Hsn().Input(invalid));
+            await cut.InvokeAsync(() => Row().Single().QuerySelectorAll("button").First(button => button.TextContent.Trim() == "Save").Click());
             cut.WaitForAssertion(() => Assert.Contains("HSN/SAC must contain 2, 4, 6 or 8 digits.", context.Snacks()));
             Assert.Equal(string.Empty, (await context.Api<InventoryApiClient>().GetOverviewAsync()).Data!.Products.Single(product => product.DisplayName == "Veg Samosa").HsnCode);
         }
 
-        Hsn().Input(" 1905 ");
-        Row().Single().QuerySelectorAll("button").First(button => button.TextContent.Trim() == "Save").Click();
+        await cut.InvokeAsync(() => Hsn().Input(" 1905 "));
+        await cut.InvokeAsync(() => Row().Single().QuerySelectorAll("button").First(button => button.TextContent.Trim() == "Save").Click());
 
         cut.WaitForAssertion(() => Assert.Contains("GST mapping updated.", context.Snacks()));
         var item = (await context.Api<InventoryApiClient>().GetOverviewAsync()).Data!.Products.Single(product => product.DisplayName == "Veg Samosa");
@@ -103,7 +103,7 @@ public sealed class InventoryPageTests(StandInServer standIn) : IClassFixture<St
 
         foreach (var (filter, expected) in new[] { ("Low Inventory", "Filter Coffee"), ("Out of Stock", "Veg Samosa"), ("Near Expiry", "Paneer 200g"), ("Inactive", "Cola 300ml") })
         {
-            cut.FindAll("button").First(button => button.TextContent.Trim().StartsWith(filter + " (")).Click();
+            await cut.InvokeAsync(() => cut.FindAll("button").First(button => button.TextContent.Trim().StartsWith(filter + " (")).Click());
             cut.WaitForAssertion(() => Assert.Equal(expected, Assert.Single(cut.FindAll("tbody tr")).QuerySelector("strong")!.TextContent));
             Assert.Contains($"{filter} (1)", cut.Markup);
         }
@@ -117,10 +117,10 @@ public sealed class InventoryPageTests(StandInServer standIn) : IClassFixture<St
         cut.WaitForAssertion(() => Assert.Contains("Masala Tea", cut.Markup));
         Assert.DoesNotContain("Run a promotion", cut.Markup);
 
-        cut.FindAll("button").First(button => button.TextContent.Contains("Ageing")).Click();
+        await cut.InvokeAsync(() => cut.FindAll("button").First(button => button.TextContent.Contains("Ageing")).Click());
 
         cut.WaitForAssertion(() => Assert.Contains("Run a promotion or return to supplier", cut.Markup));
-        cut.FindAll("button").First(button => button.TextContent.Trim().StartsWith("Fresh (")).Click();
+        await cut.InvokeAsync(() => cut.FindAll("button").First(button => button.TextContent.Trim().StartsWith("Fresh (")).Click());
         cut.WaitForAssertion(() => Assert.DoesNotContain("Run a promotion", cut.Markup));
         Assert.Contains("Keep stocking", cut.Markup);
     }

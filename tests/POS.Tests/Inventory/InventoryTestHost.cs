@@ -16,6 +16,8 @@ internal static class InventoryTestHost
 {
     public static async Task<BunitContext> CreateAsync(StandInServer standIn)
     {
+        // The pages load several documents from the stand-in before their first data render; a full test run is busy.
+        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         var context = new BunitContext();
         context.JSInterop.Mode = JSRuntimeMode.Loose;
         context.Services.AddMudServices();
@@ -60,6 +62,7 @@ internal static class InventoryTestHost
             .QuerySelectorAll("button")
             .ToList();
 
+    /// <summary>Finds and clicks in one dispatcher turn, so a re-render in between cannot take the handler away.</summary>
     public static void ClickButton(this IRenderedComponent<ContainerFragment> cut, string text, string scope = "") =>
-        cut.FindAll($"{scope} button".Trim()).First(button => button.TextContent.Trim().Equals(text, StringComparison.OrdinalIgnoreCase)).Click();
+        cut.InvokeAsync(() => cut.FindAll($"{scope} button".Trim()).First(button => button.TextContent.Trim().Equals(text, StringComparison.OrdinalIgnoreCase)).Click()).GetAwaiter().GetResult();
 }

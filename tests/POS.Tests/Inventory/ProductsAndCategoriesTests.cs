@@ -41,7 +41,7 @@ public sealed class ProductsAndCategoriesTests(StandInServer standIn) : IClassFi
         // Someone else removed it meanwhile: the API now refuses the delete.
         Assert.True((await context.Api<ProductsApiClient>().DeleteAsync(3)).IsSuccess);
 
-        cut.ButtonsNear("Veg Samosa").Last().Click();
+        await cut.InvokeAsync(() => cut.ButtonsNear("Veg Samosa").Last().Click());
         cut.WaitForComponent<ConfirmActionDialog>();
         cut.ClickButton("Delete Product", ".mud-dialog");
 
@@ -60,7 +60,7 @@ public sealed class ProductsAndCategoriesTests(StandInServer standIn) : IClassFi
         var dialog = cut.WaitForComponent<CategoryEditDialog>();
         Assert.True(cut.FindAll(".mud-dialog button").Last().HasAttribute("disabled"));
         dialog.Instance.Model.Name = "Desserts";
-        cut.Find(".mud-dialog textarea[rows='4']").Input("Ice Cream\nCakes\n");
+        await cut.InvokeAsync(() => cut.Find(".mud-dialog textarea[rows='4']").Input("Ice Cream\nCakes\n"));
         cut.ClickButton("Save", ".mud-dialog");
 
         cut.WaitForAssertion(() => Assert.Contains("Category saved with 2 sub-categories.", context.Snacks()));
@@ -77,7 +77,7 @@ public sealed class ProductsAndCategoriesTests(StandInServer standIn) : IClassFi
         cut.WaitForAssertion(() => Assert.Contains("Seasonal", cut.Markup));
         await context.Api<CategoriesApiClient>().DeleteAsync(4);
 
-        cut.ButtonsNear("Seasonal").Last().Click();
+        await cut.InvokeAsync(() => cut.ButtonsNear("Seasonal").Last().Click());
         cut.WaitForComponent<ConfirmActionDialog>();
         cut.ClickButton("Delete Category", ".mud-dialog");
 
