@@ -4,6 +4,7 @@ using POS.Shared.Components.Dialogs;
 using POS.Shared.Components.Pages;
 using POS.Shared.Enums;
 using POS.Shared.Services;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace POS.Tests.Inventory;
 
@@ -123,5 +124,23 @@ public sealed class InventoryPageTests(StandInServer standIn) : IClassFixture<St
         await cut.InvokeAsync(() => cut.FindAll("button").First(button => button.TextContent.Trim().StartsWith("Fresh (")).Click());
         cut.WaitForAssertion(() => Assert.DoesNotContain("Run a promotion", cut.Markup));
         Assert.Contains("Keep stocking", cut.Markup);
+    }
+
+    [Fact]
+    public async Task A_stock_request_left_pending_is_shown_by_the_layout_notice_and_retried_once()
+    {
+        await using var context = await InventoryTestHost.CreateAsync(standIn);
+        var request = new POS.Shared.Dtos.InventoryAdjustmentDto { OutletId = 1, ProductId = 4, MovementType = StockMovementType.StockIn, Quantity = 2, Reason = "Receiving mismatch" };
+        var pending = new PendingInventoryCommand { Id = request.OperationId, Path = "adjust", Request = System.Text.Json.JsonSerializer.SerializeToElement(request) };
+        var store = context.JSInterop.SetupModule("./_content/POS.Shared/billing-recovery.js");
+        store.Setup<PendingInventoryCommand?>("read", _ => true).SetResult(pending);
+
+        var cut = context.Render<POS.Shared.Components.Common.InventoryRecoveryNotice>();
+        cut.WaitForAssertion(() => Assert.Contains("A stock request is awaiting confirmation.", cut.Markup));
+        await cut.InvokeAsync(() => cut.Find("button").Click());
+
+        cut.WaitForAssertion(() => Assert.EndsWith("/inventory", context.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri));
+        Assert.Equal(10, await StockOf(context, "Paneer 200g"));
+        Assert.Contains(store.Invocations, invocation => invocation.Identifier == "remove" && Equals(invocation.Arguments[1], request.OperationId));
     }
 }
