@@ -128,6 +128,15 @@ public static class BillingRoutes
             var approver = Staff(documents).FirstOrDefault(staff =>
                 !string.IsNullOrEmpty(pin) && string.Equals(Api.IdText(staff["approvalPin"]), pin, StringComparison.Ordinal)
                 && staff["isActive"]?.GetValue<bool>() != false);
+            // A rule may name its own approver and PIN (the inventory write-off does).
+            var rule = documents.TryGet("api/owner-admin/approval-rules", out var rules) && rules is JsonArray ruleList
+                ? ruleList.OfType<JsonObject>().FirstOrDefault(item => string.Equals(Api.IdText(item["actionCode"]), Api.IdText(body?["actionCode"]), StringComparison.OrdinalIgnoreCase))
+                : null;
+            if (rule?["approverPin"] is not null)
+            {
+                approver = !string.IsNullOrEmpty(pin) && Api.IdText(rule["approverPin"]) == pin ? new JsonObject { ["fullName"] = rule["approverName"]?.DeepClone() } : null;
+            }
+
             return Api.Json(approver is null
                 ? new JsonObject { ["isApproved"] = false, ["message"] = "The approval PIN is not valid." }
                 : new JsonObject { ["isApproved"] = true, ["message"] = "Approved.", ["approvedByName"] = approver["fullName"]?.DeepClone() });

@@ -64,13 +64,13 @@ app.MapPost("api/auth/logout", (HttpRequest request, AuthSessions auth) =>
 
 app.MapPrintJobRoutes();
 app.MapOutletHubPrintRoutes();
-app.MapTenantRoutes();
 app.MapBillingRoutes();
 app.MapAccountRecoveryRoutes();
 app.MapSmsProviderRoutes();
 app.MapCustomOrderRoutes();
 app.MapCustomerLinkRoutes();
 app.MapFinanceRoutes();
+app.MapInventoryRoutes();
 
 // Every other api/... path: the generic document store.
 app.MapMethods("api/{**path}", ["GET", "POST", "PUT", "DELETE"], async (HttpContext context, DocumentStore documents, AuthSessions auth) =>

@@ -32,24 +32,20 @@ public static class TenantRoutes
         return path;
     }
 
-    public static void MapTenantRoutes(this WebApplication app)
+    /// <summary>Puts a tax mapping on the business's catalogue product; null when the product is not in the catalogue.</summary>
+    public static JsonNode? MapProductTax(HttpRequest request, AuthSessions auth, DocumentStore documents, POS.Shared.Dtos.InventoryTaxMappingDto mapping)
     {
-        app.MapPost("api/inventory/tax-map", async (HttpRequest request, AuthSessions auth, DocumentStore documents) =>
+        var path = Resolve(request, auth, documents, $"api/products/{mapping.ProductId}");
+        if (!documents.TryGet(path, out var product) || product is not JsonObject mapped)
         {
-            var (_, body) = await Api.ReadBodyAsync(request);
-            var path = Resolve(request, auth, documents, $"api/products/{Api.IdText(body?["productId"])}");
-            if (body is null || !documents.TryGet(path, out var product) || product is not JsonObject mapped)
-            {
-                return Api.NotFound("The product to map is not in the catalogue.");
-            }
+            return null;
+        }
 
-            foreach (var name in new[] { "hsnCode", "gstType", "taxRate", "cessRate" })
-            {
-                mapped[name] = body[name]?.DeepClone();
-            }
-
-            return Api.Json(documents.Put(path, mapped));
-        });
+        mapped["hsnCode"] = mapping.HsnCode;
+        mapped["gstType"] = mapping.GstType;
+        mapped["taxRate"] = mapping.TaxRate;
+        mapped["cessRate"] = mapping.CessRate;
+        return documents.Put(path, mapped);
     }
 
     /// <summary>A saved invoice takes the next number of its outlet's active invoice series, where the business has one, and the GST split of its tax.</summary>

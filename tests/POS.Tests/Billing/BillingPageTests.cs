@@ -137,7 +137,7 @@ public sealed class BillingPageTests(StandInServer standIn) : IClassFixture<Stan
         {
             outletId = 1,
             serviceMode = "Counter Sale",
-            items = new[] { new { productId = 2, quantity = 2, unitPrice = 180m } }
+            items = new[] { new { productId = 12, quantity = 2, unitPrice = 180m } }
         })).Content.ReadFromJsonAsync<JsonObject>();
 
         var page = pos.Open<BillingPage>($"/retail-pos?returnInvoiceId={sale!["id"]}");

@@ -69,14 +69,16 @@ public sealed class ApiClientGroupTests(StandInServer standIn) : IClassFixture<S
     public async Task Stock_adjustment_is_sent_and_its_saved_request_cleared()
     {
         var inventory = await Client<InventoryApiClient>();
-        var request = new InventoryAdjustmentDto { OutletId = 1, ProductId = 5, Quantity = -2, MovementType = StockMovementType.Adjustment, Reason = "Damaged", OperationId = Guid.NewGuid() };
+        var request = new InventoryAdjustmentDto { OutletId = 1, ProductId = 1, Quantity = 2, MovementType = StockMovementType.StockOut, Reason = "Damaged", OperationId = Guid.NewGuid() };
         var operation = request.OperationId;
+        int Stock(JsonNode overview) => overview["products"]!.AsArray().First(p => p!["productId"]!.GetValue<int>() == 1)!["stockQuantity"]!.GetValue<int>();
+        var before = Stock(await Stored("api/inventory"));
 
         Ok(await inventory.AdjustStockAsync(request));
 
         Assert.Null(await inventory.GetPendingAsync());
         Assert.NotEqual(operation, request.OperationId);
-        Assert.Contains((await Stored("api/inventory/adjust")).AsArray(), a => a!["OperationId"]!.GetValue<Guid>() == operation && a["Quantity"]!.GetValue<int>() == -2);
+        Assert.Equal(before - 2, Stock(await Stored("api/inventory")));
     }
 
     [Fact]

@@ -11,9 +11,6 @@ using System.Net.Http.Json;
 
 namespace POS.Shared.Components.Pages;
 
-[Authorize]
-[Layout(typeof(PosMainLayout))]
-[Route("/inventory")]
 public partial class InventoryPage : ComponentBase
 {
     private static readonly string[] ReasonPresets =
@@ -31,8 +28,8 @@ public partial class InventoryPage : ComponentBase
         ("All", "All"),
         ("Unmapped HSN", "Unmapped HSN"),
         ("Available", "Available"),
-        ("Low Inventory", "Low"),
-        ("Out of Stock", "Out"),
+        ("Low Inventory", "Low Inventory"),
+        ("Out of Stock", "Out of Stock"),
         ("Near Expiry", "Near Expiry"),
         ("Expired", "Expired"),
         ("Inactive", "Inactive")
