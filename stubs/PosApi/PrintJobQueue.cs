@@ -210,6 +210,7 @@ public static class PrintJobRoutes
             queued["printJobId"] = queued["id"]?.DeepClone();
             queued["isAccepted"] = true;
             queued["queuedAt"] = queued["createdAt"]?.DeepClone();
+            queued["message"] = $"Print job {queued["id"]} queued for the Print Bridge.";
             return Api.Json(queued);
         });
 

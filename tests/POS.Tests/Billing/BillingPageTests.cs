@@ -145,10 +145,13 @@ public sealed class BillingPageTests(StandInServer standIn) : IClassFixture<Stan
         pos.Dialogs.Find(".mud-dialog input").Input("4321");
         Click(pos.Dialogs, "Approve");
 
-        page.WaitForAssertion(() => Assert.Contains($"Sales return {sale["invoiceNumber"]}", page.Markup), TimeSpan.FromSeconds(10));
-        Assert.Contains("Veg Biryani", page.Find(".pos-cart").TextContent);
-        Assert.Equal("2", page.Find(".pos-line-qty").TextContent);
-        page.FindAll("button[aria-label='More']").First().Click();
+        page.WaitForAssertion(() =>
+        {
+            Assert.Contains($"Sales return {sale["invoiceNumber"]}", page.Markup);
+            Assert.Contains("Veg Biryani", page.Find(".pos-cart").TextContent);
+            Assert.Equal("2", page.Find(".pos-line-qty").TextContent);
+        }, TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => page.FindAll("button[aria-label='More']").First().Click());
         pos.WaitForSnackbar("Only 2 unit(s) of Veg Biryani can be returned.");
     }
 
