@@ -5,6 +5,8 @@ using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.Components.Server.ProtectedBrowserStorage;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
+using Bunit;
+using MudBlazor.Services;
 using POS.Shared.Services;
 using POS.Web.Services;
 
@@ -72,12 +74,22 @@ public sealed class StandInServer : IDisposable
         return services.BuildServiceProvider();
     }
 
-    public async Task<IClientAuthService> SignedInAsync(IServiceProvider services)
+    public async Task<IClientAuthService> SignedInAsync(IServiceProvider services, string userName = "owner", string password = "Owner@123")
     {
         var auth = services.GetRequiredService<IClientAuthService>();
-        var result = await auth.LoginAsync(new POS.Shared.Dtos.LoginRequestDto { UserName = "owner", Password = "Owner@123" });
+        var result = await auth.LoginAsync(new POS.Shared.Dtos.LoginRequestDto { UserName = userName, Password = password });
         Assert.True(result.IsSuccess, result.Message);
         return auth;
+    }
+
+    /// <summary>A bunit context with MudBlazor and the library's registration against this stand-in (or <paramref name="apiBase"/>).</summary>
+    public BunitContext CreateBunitContext(Action<MudServicesConfiguration>? mud = null, Uri? apiBase = null)
+    {
+        var context = new BunitContext();
+        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        context.Services.AddMudServices(mud ?? (_ => { }));
+        context.Services.AddPosShared(apiBase ?? BaseUri);
+        return context;
     }
 
     public void Dispose()

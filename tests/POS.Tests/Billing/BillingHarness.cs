@@ -6,7 +6,6 @@ using Bunit.Rendering;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
-using MudBlazor.Services;
 using POS.Shared.Components.Pages;
 using POS.Shared.Services;
 using POS.Web.Services;
@@ -32,10 +31,7 @@ public sealed class BillingHarness : IAsyncDisposable
 
     public static async Task<BillingHarness> StartAsync(StandInServer standIn, IAppShellProfile? shell = null)
     {
-        var context = new BunitContext();
-        context.JSInterop.Mode = JSRuntimeMode.Loose;
-        context.Services.AddMudServices(options => options.SnackbarConfiguration.MaxDisplayedSnackbars = 50);
-        context.Services.AddPosShared(standIn.BaseUri);
+        var context = standIn.CreateBunitContext(options => options.SnackbarConfiguration.MaxDisplayedSnackbars = 50);
         context.Services.AddSingleton(shell ?? new WebAppShellProfile());
         var auth = standIn.CreateServices();
         context.Services.AddSingleton(await standIn.SignedInAsync(auth));

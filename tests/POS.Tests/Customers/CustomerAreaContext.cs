@@ -1,8 +1,6 @@
 using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
-using MudBlazor.Services;
-using POS.Shared.Services;
 
 namespace POS.Tests.Customers;
 
@@ -11,11 +9,7 @@ internal static class CustomerAreaContext
 {
     public static async Task<BunitContext> CreateAsync(StandInServer standIn, Action<IServiceCollection>? configure = null)
     {
-        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
-        var context = new BunitContext();
-        context.JSInterop.Mode = JSRuntimeMode.Loose;
-        context.Services.AddMudServices();
-        context.Services.AddPosShared(standIn.BaseUri);
+        var context = standIn.CreateBunitContext();
         configure?.Invoke(context.Services);
         var auth = standIn.CreateServices();
         context.Services.AddSingleton(await standIn.SignedInAsync(auth));

@@ -4,7 +4,6 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
-using MudBlazor.Services;
 using POS.Shared.Services;
 
 namespace POS.Tests.Finance;
@@ -18,13 +17,11 @@ internal sealed class FinanceHost : IAsyncDisposable
     {
         StandIn = standIn;
         _auth = auth;
-        Context.JSInterop.Mode = JSRuntimeMode.Loose;
-        Context.Services.AddMudServices();
-        Context.Services.AddPosShared(standIn.BaseUri);
+        Context = standIn.CreateBunitContext();
         Http = new HttpClient { BaseAddress = standIn.BaseUri };
     }
 
-    public BunitContext Context { get; } = new();
+    public BunitContext Context { get; }
     public StandInServer StandIn { get; }
     public HttpClient Http { get; }
     public IRenderedComponent<MudDialogProvider> Dialogs { get; private set; } = null!;

@@ -5,7 +5,6 @@ using MudBlazor;
 using MudBlazor.Services;
 using POS.Shared.Components.Dialogs;
 using POS.Shared.Dtos;
-using POS.Shared.Services;
 
 namespace POS.Tests.GstBilling;
 
@@ -36,14 +35,9 @@ public sealed class GstBillingDialogTests(StandInServer standIn) : IClassFixture
     [Fact]
     public async Task Particular_dialog_returns_the_model_only_when_complete()
     {
-        await using var context = new BunitContext();
-        context.JSInterop.Mode = JSRuntimeMode.Loose;
-        context.Services.AddMudServices();
-        context.Services.AddPosShared(standIn.BaseUri);
+        await using var context = standIn.CreateBunitContext();
         var auth = standIn.CreateServices();
-        var signedIn = auth.GetRequiredService<IClientAuthService>();
-        Assert.True((await signedIn.LoginAsync(new LoginRequestDto { UserName = "gst", Password = "Gst@123" })).IsSuccess);
-        context.Services.AddSingleton(signedIn);
+        context.Services.AddSingleton(await standIn.SignedInAsync(auth, "gst", "Gst@123"));
         var provider = context.Render<MudDialogProvider>();
         var dialogs = context.Services.GetRequiredService<IDialogService>();
         var model = new ProductUpsertDto { Uom = "Ltr", SellingPrice = 300m, TaxRate = 18m, GstType = "CGST + SGST", IsActive = true };

@@ -6,11 +6,9 @@ using Bunit.Rendering;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
-using MudBlazor.Services;
 using POS.Shared.Components.Dialogs;
 using POS.Shared.Components.Pages;
 using POS.Shared.Dtos;
-using POS.Shared.Services;
 
 namespace POS.Tests.GstBilling;
 
@@ -51,15 +49,10 @@ public sealed class GstBillingPageTests(StandInServer standIn) : IClassFixture<S
 
     private async Task<Desk> OpenAsync()
     {
-        var context = new BunitContext();
-        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        var context = standIn.CreateBunitContext();
         context.JSInterop.Setup<bool>("posPrint.printHtml", _ => true).SetResult(true);
-        context.Services.AddMudServices();
-        context.Services.AddPosShared(standIn.BaseUri);
         var auth = standIn.CreateServices();
-        var signedIn = auth.GetRequiredService<IClientAuthService>();
-        var login = await signedIn.LoginAsync(new LoginRequestDto { UserName = "gst", Password = "Gst@123" });
-        Assert.True(login.IsSuccess, login.Message);
+        var signedIn = await standIn.SignedInAsync(auth, "gst", "Gst@123");
         context.Services.AddSingleton(signedIn);
 
         var api = new HttpClient { BaseAddress = standIn.BaseUri };

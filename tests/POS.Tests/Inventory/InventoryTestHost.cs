@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
-using MudBlazor.Services;
 using POS.Shared.Services;
 using POS.Web.Services;
 
@@ -16,12 +15,7 @@ internal static class InventoryTestHost
 {
     public static async Task<BunitContext> CreateAsync(StandInServer standIn)
     {
-        // The pages load several documents from the stand-in before their first data render; a full test run is busy.
-        BunitContext.DefaultWaitTimeout = TimeSpan.FromSeconds(10);
-        var context = new BunitContext();
-        context.JSInterop.Mode = JSRuntimeMode.Loose;
-        context.Services.AddMudServices();
-        context.Services.AddPosShared(standIn.BaseUri);
+        var context = standIn.CreateBunitContext();
         context.Services.AddSingleton<IAppShellProfile, WebAppShellProfile>();
         var auth = standIn.CreateServices();
         context.Services.AddSingleton(await standIn.SignedInAsync(auth));

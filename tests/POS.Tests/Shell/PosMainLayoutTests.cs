@@ -1,7 +1,6 @@
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
-using MudBlazor.Services;
 using POS.Shared.Components.Layout;
 using POS.Shared.Services;
 using POS.Web.Services;
@@ -13,10 +12,7 @@ public sealed class PosMainLayoutTests(StandInServer standIn) : IClassFixture<St
     [Fact]
     public async Task Shows_the_signed_in_user_and_a_link_per_page()
     {
-        await using var context = new BunitContext();
-        context.JSInterop.Mode = JSRuntimeMode.Loose;
-        context.Services.AddMudServices();
-        context.Services.AddPosShared(standIn.BaseUri);
+        await using var context = standIn.CreateBunitContext();
         context.Services.AddSingleton<IAppShellProfile, WebAppShellProfile>();
         using var auth = standIn.CreateServices();
         var signedIn = await standIn.SignedInAsync(auth);

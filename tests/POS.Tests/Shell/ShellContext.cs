@@ -3,8 +3,6 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
-using MudBlazor.Services;
-using POS.Shared.Dtos;
 using POS.Shared.Services;
 using POS.Web.Services;
 
@@ -18,9 +16,7 @@ public sealed class ShellContext : IAsyncDisposable
     private ShellContext(StandInServer standIn, Uri apiBase)
     {
         _auth = standIn.CreateServices();
-        Bunit.JSInterop.Mode = JSRuntimeMode.Loose;
-        Bunit.Services.AddMudServices();
-        Bunit.Services.AddPosShared(apiBase);
+        Bunit = standIn.CreateBunitContext(apiBase: apiBase);
         Bunit.Services.AddSingleton<IAppShellProfile, WebAppShellProfile>();
         // The real authorization services, in place of bunit's placeholders, so [Authorize] is checked as in the host.
         Bunit.Services.AddAuthorizationCore();
@@ -29,17 +25,14 @@ public sealed class ShellContext : IAsyncDisposable
         Bunit.Services.AddScoped<AuthenticationStateProvider, PosAuthenticationStateProvider>();
     }
 
-    public BunitContext Bunit { get; } = new();
+    public BunitContext Bunit { get; }
 
     public HttpClient Api { get; private init; } = null!;
 
     public static async Task<ShellContext> SignedInAsync(StandInServer standIn, string userName = "owner", string password = "Owner@123", Uri? apiBase = null)
     {
         var context = new ShellContext(standIn, apiBase ?? standIn.BaseUri) { Api = new HttpClient { BaseAddress = standIn.BaseUri } };
-        var auth = context._auth.GetRequiredService<IClientAuthService>();
-        var result = await auth.LoginAsync(new LoginRequestDto { UserName = userName, Password = password });
-        Assert.True(result.IsSuccess, result.Message);
-        context.Bunit.Services.AddSingleton(auth);
+        context.Bunit.Services.AddSingleton(await standIn.SignedInAsync(context._auth, userName, password));
         return context;
     }
 
