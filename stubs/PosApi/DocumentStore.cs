@@ -43,6 +43,10 @@ public sealed class DocumentStore
 
     public static string Normalize(string path) => path.Trim().Trim('/');
 
+    /// <summary>The document at <paramref name="path"/> read with the web's JSON names; default when nothing is stored there.</summary>
+    public T? Read<T>(string path) =>
+        TryGet(path, out var node) && node is not null ? node.Deserialize<T>(JsonSerializerOptions.Web) : default;
+
     public bool TryGet(string path, out JsonNode? document)
     {
         lock (_gate)

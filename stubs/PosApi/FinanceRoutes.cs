@@ -60,8 +60,8 @@ public static class FinanceRoutes
                 return Api.Problem(StatusCodes.Status400BadRequest, "Invalid operation", "An amount and a payment account are required.");
             }
 
-            var page = Read<FinancialOperationPageDto>(documents, $"{Accounts}/operations") ?? new();
-            var outlets = Read<List<OutletDto>>(documents, "api/owner-admin/outlets") ?? [];
+            var page = documents.Read<FinancialOperationPageDto>($"{Accounts}/operations") ?? new();
+            var outlets = documents.Read<List<OutletDto>>("api/owner-admin/outlets") ?? [];
             page.Items.Insert(0, new FinancialOperationDto
             {
                 Id = page.Items.Select(item => item.Id).DefaultIfEmpty(0).Max() + 1,
@@ -88,7 +88,7 @@ public static class FinanceRoutes
                 return Api.Problem(StatusCodes.Status400BadRequest, "Reason required", "Give a reason for the reversal.");
             }
 
-            var page = Read<FinancialOperationPageDto>(documents, $"{Accounts}/operations") ?? new();
+            var page = documents.Read<FinancialOperationPageDto>($"{Accounts}/operations") ?? new();
             var operation = page.Items.FirstOrDefault(item => item.Id == id);
             if (operation is null)
             {
@@ -110,7 +110,7 @@ public static class FinanceRoutes
         {
             documents.TryGet($"{Accounts}/reports", out var reports);
             var content = new JsonObject { ["fromDate"] = fromDate, ["toDate"] = toDate, ["reports"] = reports }.ToJsonString();
-            var governance = Read<FinancialGovernanceDto>(documents, $"{Accounts}/governance") ?? new();
+            var governance = documents.Read<FinancialGovernanceDto>($"{Accounts}/governance") ?? new();
             governance.AuditSnapshotCount++;
             governance.LastAuditSnapshotAt = DateTime.UtcNow;
             documents.Put($"{Accounts}/governance", Node(governance));
@@ -158,7 +158,7 @@ public static class FinanceRoutes
         // Operating expenses: totals and outlet names kept by the server; account-managed and shared expenses are not edited here.
         app.MapGet($"{Expenses}/summary", (DocumentStore documents) =>
         {
-            var expenses = Read<List<OperatingExpenseDto>>(documents, Expenses) ?? [];
+            var expenses = documents.Read<List<OperatingExpenseDto>>(Expenses) ?? [];
             return Results.Json(new OperatingExpenseSummaryDto
             {
                 Amount = expenses.Sum(x => x.Amount),
@@ -245,7 +245,7 @@ public static class FinanceRoutes
         // Collecting an invoice settles its receivable: never more than the balance due.
         app.MapPost("api/invoices/{invoiceId:int}/payments", (int invoiceId, CollectInvoicePaymentDto payment, DocumentStore documents) =>
         {
-            var reports = Read<FinancialReportDto>(documents, $"{Accounts}/reports") ?? new();
+            var reports = documents.Read<FinancialReportDto>($"{Accounts}/reports") ?? new();
             var invoice = reports.OutstandingInvoices.FirstOrDefault(x => x.InvoiceId == invoiceId);
             if (invoice is null)
             {
@@ -278,13 +278,13 @@ public static class FinanceRoutes
     }
 
     private static IResult? Locked(DocumentStore documents, int id) =>
-        Read<OperatingExpenseDto>(documents, $"{Expenses}/{id}") is { } stored && (stored.IsAccountManaged || stored.IsShared)
+        documents.Read<OperatingExpenseDto>($"{Expenses}/{id}") is { } stored && (stored.IsAccountManaged || stored.IsShared)
             ? Api.Problem(StatusCodes.Status409Conflict, "Managed expense", "This expense is managed by Accounts or shared across outlets; correct it there.")
             : null;
 
     private static OperatingExpenseDto ToExpense(OperatingExpenseUpsertDto request, DocumentStore documents, int id = 0)
     {
-        var outlets = Read<List<OutletDto>>(documents, "api/owner-admin/outlets") ?? [];
+        var outlets = documents.Read<List<OutletDto>>("api/owner-admin/outlets") ?? [];
         return new OperatingExpenseDto
         {
             Id = id, OutletId = request.OutletId, OutletIds = request.OutletIds,
@@ -294,9 +294,6 @@ public static class FinanceRoutes
             ReferenceNumber = request.ReferenceNumber, Notes = request.Notes, IsRecurring = request.IsRecurring
         };
     }
-
-    private static T? Read<T>(DocumentStore documents, string path) =>
-        documents.TryGet(path, out var node) && node is not null ? node.Deserialize<T>(Web) : default;
 
     private static JsonNode? Node<T>(T value) => JsonSerializer.SerializeToNode(value, Web);
 }

@@ -34,7 +34,7 @@ public static class InventoryRoutes
                     return Results.Ok();
                 }
 
-                var overview = Read<InventoryOverviewDto>(documents, Overview) ?? new();
+                var overview = documents.Read<InventoryOverviewDto>(Overview) ?? new();
                 var item = overview.Products.FirstOrDefault(product => product.ProductId == request.ProductId && product.ProductVariantId == request.ProductVariantId);
                 if (item is null)
                 {
@@ -112,7 +112,7 @@ public static class InventoryRoutes
 
         app.MapGet("api/inventory/items/search", (string? search, DocumentStore documents) =>
         {
-            var overview = Read<InventoryOverviewDto>(documents, Overview) ?? new();
+            var overview = documents.Read<InventoryOverviewDto>(Overview) ?? new();
             var text = search?.Trim() ?? string.Empty;
             return Results.Json(overview.Products.Where(item => item.DisplayName.Contains(text, StringComparison.OrdinalIgnoreCase)
                 || item.Barcode.Contains(text, StringComparison.OrdinalIgnoreCase)).ToList(), Web);
@@ -130,7 +130,7 @@ public static class InventoryRoutes
                 return Api.Problem(StatusCodes.Status400BadRequest, "Bad request", "Choose an outlet, a supplier and at least one line.");
             }
 
-            var reorder = Read<InventoryReorderReportDto>(documents, "api/inventory/reorder") ?? new();
+            var reorder = documents.Read<InventoryReorderReportDto>("api/inventory/reorder") ?? new();
             var rows = request.Lines.Select(line => (line, row: reorder.Rows.FirstOrDefault(row => row.ProductId == line.ProductId && row.ProductVariantId == line.ProductVariantId))).ToList();
             var count = documents.TryGet("api/purchase-orders", out var existing) && existing is JsonArray list ? list.Count : 0;
             var order = new PurchaseOrderDto
@@ -151,7 +151,7 @@ public static class InventoryRoutes
 
         app.MapPost("api/products/bulk-import", (ProductBulkImportRequestDto request, DocumentStore documents) =>
         {
-            var categories = Read<List<CategoryDto>>(documents, "api/categories") ?? [];
+            var categories = documents.Read<List<CategoryDto>>("api/categories") ?? [];
             var result = new ProductBulkImportResultDto { TotalRows = request.Rows.Count };
             foreach (var row in request.Rows)
             {
@@ -185,13 +185,13 @@ public static class InventoryRoutes
         {
             lock (Gate)
             {
-                var transfers = Read<List<OutletStockTransferView>>(documents, Transfers) ?? [];
+                var transfers = documents.Read<List<OutletStockTransferView>>(Transfers) ?? [];
                 if (transfers.Any(view => view.Dispatch.Id == request.OperationId))
                 {
                     return Results.Ok();
                 }
 
-                var route = (Read<List<OutletStockRouteDto>>(documents, TransferRoutes) ?? []).FirstOrDefault(item => item.Id == request.RouteId);
+                var route = (documents.Read<List<OutletStockRouteDto>>(TransferRoutes) ?? []).FirstOrDefault(item => item.Id == request.RouteId);
                 if (route is null || route.SourceOutletId != request.OutletId)
                 {
                     return Api.Problem(StatusCodes.Status400BadRequest, "Bad request", "This item mapping does not start at the working outlet.");
@@ -215,7 +215,7 @@ public static class InventoryRoutes
         {
             lock (Gate)
             {
-                var transfers = Read<List<OutletStockTransferView>>(documents, Transfers) ?? [];
+                var transfers = documents.Read<List<OutletStockTransferView>>(Transfers) ?? [];
                 var index = transfers.FindIndex(view => view.Dispatch.Id == request.TransferId);
                 if (index < 0)
                 {
@@ -251,7 +251,7 @@ public static class InventoryRoutes
     {
         lock (Gate)
         {
-            var overview = Read<InventoryOverviewDto>(documents, Overview) ?? new();
+            var overview = documents.Read<InventoryOverviewDto>(Overview) ?? new();
             var item = overview.Products.FirstOrDefault(product => product.ProductId == productId && product.ProductVariantId == variantId);
             if (item is null)
             {
@@ -274,9 +274,6 @@ public static class InventoryRoutes
 
     private static string OutletName(DocumentStore documents, int outletId) =>
         (documents.TryGet("api/owner-admin/outlets/" + outletId, out var outlet) ? Api.IdText(outlet?["name"]) : null) ?? string.Empty;
-
-    private static T? Read<T>(DocumentStore documents, string path) =>
-        documents.TryGet(path, out var node) && node is not null ? node.Deserialize<T>(Web) : default;
 
     private static void Write<T>(DocumentStore documents, string path, T value) =>
         documents.Put(path, JsonSerializer.SerializeToNode(value, Web));
