@@ -101,7 +101,7 @@ public sealed class ClientAuthService(AuthApiClient authApi, ProtectedSessionSto
             {
                 _token = stored.Value;
                 _user = me.Data;
-                SessionStatus = new ClientSessionStatusDto { IsAuthenticated = true, Mode = "Online", Message = "Signed in.", LastValidatedAtUtc = DateTime.UtcNow };
+                SessionStatus = SignedInStatus();
             }
         }
         catch (Exception ex) when (ex is InvalidOperationException or System.Security.Cryptography.CryptographicException or TaskCanceledException)
@@ -138,9 +138,10 @@ public sealed class ClientAuthService(AuthApiClient authApi, ProtectedSessionSto
 
     private void SetStatus(bool signedIn)
     {
-        SessionStatus = signedIn
-            ? new ClientSessionStatusDto { IsAuthenticated = true, Mode = "Online", Message = "Signed in.", LastValidatedAtUtc = DateTime.UtcNow }
-            : new ClientSessionStatusDto();
+        SessionStatus = signedIn ? SignedInStatus() : new ClientSessionStatusDto();
         SessionChanged?.Invoke();
     }
+
+    private static ClientSessionStatusDto SignedInStatus() =>
+        new() { IsAuthenticated = true, Mode = "Online", Message = "Signed in.", LastValidatedAtUtc = DateTime.UtcNow };
 }
