@@ -1,4 +1,4 @@
-// Stand-in for the POS cloud API, not the real server: the counter's rules (shift open, held bills, approvals, invoice numbering).
+// Stand-in for the POS cloud API, not the real server: the counter's rules (held bills, tables and KOTs, approvals, invoice numbering and line tax).
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text.Json.Nodes;
@@ -6,9 +6,8 @@ using System.Text.Json.Nodes;
 namespace PosApi;
 
 /// <summary>
-/// Routes whose answer the generic document store cannot give: opening a shift makes it the current one,
-/// held bills get a Guid id and a status, a manager PIN or an approval OTP is checked, and an invoice is
-/// numbered and totalled from its lines.
+/// Routes whose answer the generic document store cannot give: held bills get a Guid id and a status,
+/// a manager PIN or an approval OTP is checked, and an invoice is numbered and totalled from its lines.
 /// </summary>
 public static class BillingRoutes
 {
@@ -16,28 +15,6 @@ public static class BillingRoutes
 
     public static void MapBillingRoutes(this WebApplication app)
     {
-        app.MapPost("api/shifts/open", async (HttpRequest request, AuthSessions auth, DocumentStore documents) =>
-        {
-            var (_, body) = await Api.ReadBodyAsync(request);
-            var user = User(request, auth);
-            var shift = new JsonObject
-            {
-                ["id"] = RandomNumberGenerator.GetInt32(1, 100_000),
-                ["outletId"] = body?["outletId"]?.DeepClone() ?? 0,
-                ["status"] = "Open",
-                ["shiftNumber"] = $"SH-{DateTime.UtcNow:yyyyMMddHHmm}",
-                ["openedAt"] = DateTime.UtcNow,
-                ["openingCash"] = body?["openingCash"]?.DeepClone() ?? 0,
-                ["notes"] = body?["notes"]?.DeepClone() ?? string.Empty,
-                ["openedByUserId"] = user?["userId"]?.DeepClone(),
-                ["openedByName"] = user?["displayName"]?.DeepClone() ?? "Cashier",
-                ["isOwnedByCurrentUser"] = true,
-                ["canCloseCurrentUser"] = true
-            };
-            documents.Put("api/shifts/current", shift);
-            return Api.Json(shift);
-        });
-
         app.MapPost(ParkedBills, async (HttpRequest request, AuthSessions auth, DocumentStore documents) =>
         {
             if (await ReadObjectAsync(request) is not { } bill)
@@ -109,7 +86,7 @@ public static class BillingRoutes
             order["token"] = previous?["token"]?.DeepClone() ?? $"KOT-{RandomNumberGenerator.GetInt32(1000, 10000)}";
             order["startedAt"] = previous?["startedAt"]?.DeepClone() ?? DateTime.UtcNow;
             documents.Put(path, order);
-            var total = (order["items"] as JsonArray)?.OfType<JsonObject>().Sum(item => Number(item["quantity"]) * Number(item["unitPrice"])) ?? 0m;
+            var total = OrderTotal(order);
             SetTableStatus(documents, code, outletId, total > 0 ? 1 : 0, total);
             return Api.Json(order);
         });
@@ -208,6 +185,9 @@ public static class BillingRoutes
                 subTotal += lineSubTotal;
             }
 
+            TaxLines(request, auth, documents, invoice);
+            ShiftRoutes.StampShift(request, auth, documents, invoice);
+
             var existing = documents.TryGet(TenantRoutes.Resolve(request, auth, documents, "api/invoices"), out var stored) && stored is JsonArray list ? list.Count : 0;
             var grandTotal = Math.Max(0m, subTotal - Number(invoice["discount"]) - Number(invoice["bargainDiscount"]) + Number(invoice["tax"]));
             var paid = Number(invoice["amountPaid"]);
@@ -224,13 +204,47 @@ public static class BillingRoutes
         });
     }
 
+    /// <summary>Each line's GST on its taxable amount (none when the business is not GST registered), the invoice's item count and tax.</summary>
+    private static void TaxLines(HttpRequest request, AuthSessions auth, DocumentStore documents, JsonObject invoice)
+    {
+        var gst = documents.TryGet(TenantRoutes.Resolve(request, auth, documents, "api/owner-admin/settings/tax-profile"), out var profile)
+            && profile?["isGstRegistered"]?.GetValue<bool>() == true;
+        var lines = invoice["items"]!.AsArray().OfType<JsonObject>().ToList();
+        foreach (var line in lines)
+        {
+            if (!gst)
+            {
+                line["taxRate"] = 0;
+            }
+
+            line["taxAmount"] = Math.Round(Number(line["taxableAmount"]) * Number(line["taxRate"]) / 100, 2);
+            line["lineTotal"] = Number(line["taxableAmount"]) + Number(line["taxAmount"]);
+        }
+
+        invoice["itemCount"] = (int)lines.Sum(line => Number(line["quantity"]));
+        invoice["tax"] = lines.Sum(line => Number(line["taxAmount"]));
+    }
+
     private static async Task<JsonObject?> ReadObjectAsync(HttpRequest request) => (await Api.ReadBodyAsync(request)).Body as JsonObject;
 
-    private static JsonNode? User(HttpRequest request, AuthSessions auth) =>
+    internal static JsonNode? User(HttpRequest request, AuthSessions auth) =>
         AuthSessions.BearerToken(request) is { } token ? auth.UserOf(token) : null;
 
     private static IEnumerable<JsonObject> Staff(DocumentStore documents) =>
         documents.TryGet("api/owner-admin/staff-users", out var staff) && staff is JsonArray list ? list.OfType<JsonObject>() : [];
+
+    /// <summary>A KOT dispatched for a table marks it RunningKot (2), the status the counter's KOT filter counts.</summary>
+    public static void KotSent(DocumentStore documents, JsonObject job)
+    {
+        if (string.Equals(Api.IdText(job["printType"]), "KOT", StringComparison.OrdinalIgnoreCase)
+            && Api.IdText(job["tableCode"]) is { Length: > 0 } code && documents.TryGet($"api/table-orders/{code}", out var order))
+        {
+            SetTableStatus(documents, code, (int)Number(job["outletId"]), 2, OrderTotal(order));
+        }
+    }
+
+    private static decimal OrderTotal(JsonNode? order) =>
+        (order?["items"] as JsonArray)?.OfType<JsonObject>().Sum(item => Number(item["quantity"]) * Number(item["unitPrice"])) ?? 0m;
 
     private static void SetTableStatus(DocumentStore documents, string code, int? outletId, int status, decimal total)
     {
@@ -250,6 +264,6 @@ public static class BillingRoutes
         documents.Put("api/table-orders/tables", tables);
     }
 
-    private static decimal Number(JsonNode? node) =>
+    internal static decimal Number(JsonNode? node) =>
         decimal.TryParse(Api.IdText(node), NumberStyles.Number, CultureInfo.InvariantCulture, out var value) ? value : 0m;
 }

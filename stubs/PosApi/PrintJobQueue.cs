@@ -24,11 +24,17 @@ public sealed class PrintJobQueue
 
     private static string Now => DateTime.UtcNow.ToString("O");
 
-    /// <summary>Queues the job as received, with a new id, status Pending and createdAt.</summary>
+    /// <summary>Queues the job as received, with a new id, status Pending and createdAt; a repeated idempotencyKey gets the job already queued under it.</summary>
     public JsonObject Dispatch(JsonObject job)
     {
         lock (_gate)
         {
+            if (Api.IdText(job["idempotencyKey"]) is { Length: > 0 } key
+                && _jobs.Find(queued => Api.IdText(queued["idempotencyKey"]) == key) is { } repeated)
+            {
+                return Copy(repeated);
+            }
+
             job["id"] = _nextJobId++;
             job["status"] = Pending;
             job["createdAt"] = Now;
@@ -137,6 +143,24 @@ public sealed class PrintJobQueue
         }
     }
 
+    /// <summary>Whether a bridge of the outlet was heard from within the heartbeat window and has not stopped.</summary>
+    public bool IsBridgeOnline(string? outletId) =>
+        ListBridges(outletId).Any(bridge => bridge?["isOnline"]?.GetValue<bool>() == true);
+
+    /// <summary>Removes the outlet's Printed jobs older than <paramref name="printed"/> and Failed ones older than <paramref name="failed"/>, at most <paramref name="maxRows"/>; answers how many.</summary>
+    public int Purge(string? outletId, TimeSpan printed, TimeSpan failed, int maxRows)
+    {
+        lock (_gate)
+        {
+            var now = DateTime.UtcNow;
+            bool Old(JsonObject job, TimeSpan age) => DateTime.TryParse(Api.IdText(job["updatedAt"] ?? job["createdAt"]), null, System.Globalization.DateTimeStyles.RoundtripKind, out var at) && now - at >= age;
+            var purged = _jobs.Where(job => InOutlet(job, outletId) && ((HasStatus(job, Printed) && Old(job, printed)) || (HasStatus(job, Failed) && Old(job, failed))))
+                .Take(Math.Max(0, maxRows)).ToList();
+            _jobs.RemoveAll(purged.Contains);
+            return purged.Count;
+        }
+    }
+
     /// <summary>Marks a bridge stopped; null when the stand-in never heard from it.</summary>
     public JsonObject? StopBridge(string bridgeName)
     {
@@ -197,7 +221,7 @@ public static class PrintJobRoutes
     {
         var group = app.MapGroup("api/print-jobs");
 
-        group.MapPost("dispatch", async (HttpRequest request, PrintJobQueue queue) =>
+        group.MapPost("dispatch", async (HttpRequest request, PrintJobQueue queue, DocumentStore documents) =>
         {
             var (_, body) = await Api.ReadBodyAsync(request);
             if (body is not JsonObject job)
@@ -207,12 +231,41 @@ public static class PrintJobRoutes
 
             // The job as queued, plus the fields the dispatch result (PrintJobResultDto) reads.
             var queued = queue.Dispatch(job);
+            var online = queue.IsBridgeOnline(Api.IdText(queued["outletId"]));
+            BillingRoutes.KotSent(documents, queued);
             queued["printJobId"] = queued["id"]?.DeepClone();
             queued["isAccepted"] = true;
+            queued["isBridgeOnline"] = online;
             queued["queuedAt"] = queued["createdAt"]?.DeepClone();
-            queued["message"] = $"Print job {queued["id"]} queued for the Print Bridge.";
+            queued["message"] = online
+                ? $"Print job {queued["id"]} queued for the Print Bridge."
+                : $"Print job {queued["id"]} queued, but the Print Bridge is offline: it prints when a bridge of this outlet connects.";
             return Api.Json(queued);
         });
+
+        // Retention settings per outlet (all outlets when none is named), the defaults until saved.
+        group.MapGet("retention-settings", (int? outletId, DocumentStore documents) =>
+            Api.Json(documents.TryGet($"api/print-jobs/retention-settings/{outletId ?? 0}", out var saved) ? saved : new JsonObject
+            {
+                ["outletId"] = outletId, ["printedRetentionHours"] = 24, ["failedRetentionDays"] = 7, ["maxRows"] = 5000, ["autoCleanupEnabled"] = true
+            }));
+
+        group.MapPost("retention-settings", async (HttpRequest request, DocumentStore documents) =>
+        {
+            if ((await Api.ReadBodyAsync(request)).Body is not JsonObject settings)
+            {
+                return Api.Problem(StatusCodes.Status400BadRequest, "Bad request", "The retention settings must be a JSON object.");
+            }
+
+            settings["updatedAt"] = DateTime.UtcNow;
+            return Api.Json(documents.Put($"api/print-jobs/retention-settings/{Api.IdText(settings["outletId"]) ?? "0"}", settings));
+        });
+
+        group.MapPost("purge", (string? outletId, int? printedRetentionHours, int? failedRetentionDays, int? maxRows, PrintJobQueue queue) =>
+            Api.Json(new JsonObject
+            {
+                ["deleted"] = queue.Purge(outletId, TimeSpan.FromHours(printedRetentionHours ?? 24), TimeSpan.FromDays(failedRetentionDays ?? 7), maxRows ?? 5000)
+            }));
 
         group.MapGet("pending", (string? outletId, int? take, PrintJobQueue queue) =>
             Api.Json(queue.ListPending(outletId, take ?? 20)));

@@ -65,6 +65,7 @@ app.MapPost("api/auth/logout", (HttpRequest request, AuthSessions auth) =>
 app.MapPrintJobRoutes();
 app.MapOutletHubPrintRoutes();
 app.MapBillingRoutes();
+app.MapShiftRoutes();
 app.MapAccountRecoveryRoutes();
 app.MapSmsProviderRoutes();
 app.MapCustomOrderRoutes();

@@ -402,6 +402,35 @@ public partial class BillingPage : ComponentBase, IDisposable
         await LoadParkedBillsAsync();
     }
 
+    private async Task CloseShiftFromBillingAsync()
+    {
+        var counted = await (await DialogService.ShowAsync<DenominationCounterDialog>("Closing Cash", new DialogParameters<DenominationCounterDialog> { { x => x.Title, "Closing Cash Denominations" } })).Result;
+        if (counted?.Data is not DenominationCounterDialog.DenominationResult cash)
+            return;
+
+        _shiftSummary = (await ShiftsApiClient.GetCurrentAsync(_selectedOutletId)).Data ?? _shiftSummary;
+        var confirmed = await (await DialogService.ShowAsync<ShiftCloseConfirmDialog>("Close Shift", new DialogParameters<ShiftCloseConfirmDialog>
+        {
+            { x => x.Shift, _shiftSummary }, { x => x.ClosingCash, cash.Total }, { x => x.CardAmount, _shiftSummary.CardSales },
+            { x => x.UpiAmount, _shiftSummary.UpiSales }, { x => x.CreditAmount, _shiftSummary.CreditSales }
+        }, new DialogOptions { MaxWidth = MaxWidth.Medium, FullWidth = true })).Result;
+        if (confirmed?.Canceled != false)
+            return;
+
+        var closed = await ShiftsApiClient.CloseAsync(new CloseShiftDto { ShiftId = _shiftSummary.Id ?? 0, CountedCash = cash.Total, Notes = $"Closing denominations: {cash.Summary}" });
+        if (!closed.IsSuccess || closed.Data is null)
+        {
+            Snackbar.Add(closed.ErrorMessage ?? "Unable to close shift.", Severity.Warning);
+            return;
+        }
+
+        _shiftSummary = (await ShiftsApiClient.GetCurrentAsync(_selectedOutletId)).Data ?? new ShiftSummaryDto();
+        _hasOpenShift = false;
+        _canOpenShiftHere = true;
+        _setupMessage = $"Open a shift for {_selectedOutletName} before starting POS billing.";
+        await DialogService.ShowAsync<ShiftReportDialog>("Shift Report", new DialogParameters<ShiftReportDialog> { { x => x.Shift, closed.Data } }, new DialogOptions { MaxWidth = MaxWidth.Large, FullWidth = true });
+    }
+
     private bool CanOpenShiftForOtherStaff =>
         _currentUser is not null && (
             string.Equals(_currentUser.UserType, "SuperAdmin", StringComparison.OrdinalIgnoreCase) ||
