@@ -54,7 +54,7 @@ public static class ShiftRoutes
             {
                 ["outletId"] = int.Parse(outletId, CultureInfo.InvariantCulture),
                 ["status"] = "Open",
-                ["openedAt"] = DateTime.UtcNow,
+                ["openedAt"] = DateTime.UtcNow.ToString("O"),
                 ["openingCash"] = body?["openingCash"]?.DeepClone() ?? 0,
                 ["notes"] = body?["notes"]?.DeepClone() ?? string.Empty,
                 ["openedByUserId"] = user?["userId"]?.DeepClone(),
@@ -80,7 +80,7 @@ public static class ShiftRoutes
 
             var user = User(request, auth);
             shift["status"] = "Closed";
-            shift["closedAt"] = DateTime.UtcNow;
+            shift["closedAt"] = DateTime.UtcNow.ToString("O");
             shift["countedCash"] = Number(body?["countedCash"]);
             shift["closingNotes"] = body?["notes"]?.DeepClone() ?? string.Empty;
             shift["reconciliationLines"] = body?["reconciliationLines"]?.DeepClone() ?? new JsonArray();

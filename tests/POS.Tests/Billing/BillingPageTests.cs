@@ -26,6 +26,13 @@ public sealed class BillingPageTests(StandInServer standIn) : IClassFixture<Stan
         Assert.Contains(invoice["invoiceNumber"]!.GetValue<string>(), pos.Dialogs.Markup);
         Assert.Equal(2, invoice["items"]!.AsArray().Count);
         Assert.Equal(315m, invoice["grandTotal"]!.GetValue<decimal>());
+        Assert.Equal((3, 15m), (invoice["itemCount"]!.GetValue<int>(), invoice["tax"]!.GetValue<decimal>()));
+        Click(pos.Dialogs, "Print Receipt");
+        pos.Dialogs.WaitForAssertion(() => Assert.Contains("the Print Bridge is offline", pos.Dialogs.Markup), TimeSpan.FromSeconds(10));
+        var receipt = (await pos.GetArrayAsync("api/print-jobs")).OfType<JsonObject>().First(job => job["referenceNumber"]!.GetValue<string>() == invoice["invoiceNumber"]!.GetValue<string>())["textContent"]!.GetValue<string>();
+        Assert.Matches(@"Items\s+3", receipt);
+        Assert.Contains("GST 5% | ₹11.00", receipt);
+        Assert.Contains("GST 5% | ₹4.00", receipt);
         Click(pos.Dialogs, "Close");
         page.WaitForAssertion(() => Assert.Contains("Add items to start the bill.", page.Markup), TimeSpan.FromSeconds(10));
     }
@@ -53,7 +60,7 @@ public sealed class BillingPageTests(StandInServer standIn) : IClassFixture<Stan
         Assert.Equal("KOT", job["printType"]!.GetValue<string>());
         Assert.Contains("Veg Biryani x 1", job["textContent"]!.GetValue<string>());
         var table = (await pos.GetArrayAsync("api/table-orders/tables")).OfType<JsonObject>().Single(item => item["code"]!.GetValue<string>() == "T3");
-        Assert.Equal(1, table["status"]!.GetValue<int>());
+        Assert.Equal(2, table["status"]!.GetValue<int>()); // RunningKot, counted by the KOT filter
     }
 
     [Fact]
