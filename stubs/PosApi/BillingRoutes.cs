@@ -85,9 +85,10 @@ public static class BillingRoutes
             order["outletId"] = outletId ?? 0;
             order["token"] = previous?["token"]?.DeepClone() ?? $"KOT-{RandomNumberGenerator.GetInt32(1000, 10000)}";
             order["startedAt"] = previous?["startedAt"]?.DeepClone() ?? DateTime.UtcNow;
+            order["kotSentTotal"] = previous?["kotSentTotal"]?.DeepClone();
             documents.Put(path, order);
             var total = OrderTotal(order);
-            SetTableStatus(documents, code, outletId, total > 0 ? 1 : 0, total);
+            SetTableStatus(documents, code, outletId, total <= 0 ? 0 : total <= Number(order["kotSentTotal"]) ? 2 : 1, total);
             return Api.Json(order);
         });
 
@@ -233,13 +234,18 @@ public static class BillingRoutes
     private static IEnumerable<JsonObject> Staff(DocumentStore documents) =>
         documents.TryGet("api/owner-admin/staff-users", out var staff) && staff is JsonArray list ? list.OfType<JsonObject>() : [];
 
-    /// <summary>A KOT dispatched for a table marks it RunningKot (2), the status the counter's KOT filter counts.</summary>
+    /// <summary>
+    /// A KOT dispatched for a table marks it RunningKot (2), the status the counter's KOT filter counts, until
+    /// the order grows past what the kitchen was sent (then Running again).
+    /// </summary>
     public static void KotSent(DocumentStore documents, JsonObject job)
     {
         if (string.Equals(Api.IdText(job["printType"]), "KOT", StringComparison.OrdinalIgnoreCase)
-            && Api.IdText(job["tableCode"]) is { Length: > 0 } code && documents.TryGet($"api/table-orders/{code}", out var order))
+            && Api.IdText(job["tableCode"]) is { Length: > 0 } code && documents.TryGet($"api/table-orders/{code}", out var order) && order is JsonObject sent)
         {
-            SetTableStatus(documents, code, (int)Number(job["outletId"]), 2, OrderTotal(order));
+            sent["kotSentTotal"] = OrderTotal(sent);
+            documents.Put($"api/table-orders/{code}", sent);
+            SetTableStatus(documents, code, (int)Number(job["outletId"]), 2, OrderTotal(sent));
         }
     }
 

@@ -59,8 +59,8 @@ public sealed class BillingPageTests(StandInServer standIn) : IClassFixture<Stan
         var job = (await pos.GetArrayAsync("api/print-jobs")).OfType<JsonObject>().Single(item => item["tableCode"]?.GetValue<string>() == "T3");
         Assert.Equal("KOT", job["printType"]!.GetValue<string>());
         Assert.Contains("Veg Biryani x 1", job["textContent"]!.GetValue<string>());
-        var table = (await pos.GetArrayAsync("api/table-orders/tables")).OfType<JsonObject>().Single(item => item["code"]!.GetValue<string>() == "T3");
-        Assert.Equal(2, table["status"]!.GetValue<int>()); // RunningKot, counted by the KOT filter
+        Click(page, "Tables");
+        page.WaitForAssertion(() => Assert.Equal("KOT (1)", Button(page, "KOT (").TextContent.Trim()), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
