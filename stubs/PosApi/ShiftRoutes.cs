@@ -52,7 +52,7 @@ public static class ShiftRoutes
             var path = TenantRoutes.Resolve(request, auth, documents, Shifts);
             var shift = documents.Post(path, new JsonObject
             {
-                ["outletId"] = int.Parse(outletId, CultureInfo.InvariantCulture),
+                ["outletId"] = body?["outletId"]?.DeepClone() ?? 0,
                 ["status"] = "Open",
                 ["openedAt"] = DateTime.UtcNow.ToString("O"),
                 ["openingCash"] = body?["openingCash"]?.DeepClone() ?? 0,
