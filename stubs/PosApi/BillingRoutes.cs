@@ -220,7 +220,7 @@ public static class BillingRoutes
             invoice["paidAmount"] = paid;
             invoice["paymentStatus"] = paid >= grandTotal ? 3 : paid > 0 ? 2 : 1;
             TenantRoutes.NumberFromSeriesAndSplitTax(request, auth, documents, invoice);
-            return Api.Json(documents.Post(TenantRoutes.Resolve(request, auth, documents, "api/invoices"), invoice));
+            return Api.Json(InventoryRoutes.MoveSoldStock(documents, documents.Post(TenantRoutes.Resolve(request, auth, documents, "api/invoices"), invoice)));
         });
     }
 
