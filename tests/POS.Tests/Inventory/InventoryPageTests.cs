@@ -114,6 +114,8 @@ public sealed class InventoryPageTests(StandInServer standIn) : IClassFixture<St
     public async Task The_ageing_tab_loads_the_ageing_report_when_opened()
     {
         await using var context = await InventoryTestHost.CreateAsync(standIn);
+        // A sale today keeps Paneer fresh; Cola last sold in September stays dormant.
+        await context.Api<InvoicesApiClient>().CreateAsync(new() { OutletId = 1, Items = [new() { ProductId = 4, Quantity = 1, UnitPrice = 95m }] });
         var cut = context.RenderWithProviders<InventoryPage>();
         cut.WaitForAssertion(() => Assert.Contains("Masala Tea", cut.Markup));
         Assert.DoesNotContain("Run a promotion", cut.Markup);
@@ -135,12 +137,13 @@ public sealed class InventoryPageTests(StandInServer standIn) : IClassFixture<St
         var store = context.JSInterop.SetupModule("./_content/POS.Shared/billing-recovery.js");
         store.Setup<PendingInventoryCommand?>("read", _ => true).SetResult(pending);
 
+        var before = await StockOf(context, "Paneer 200g");
         var cut = context.Render<POS.Shared.Components.Common.InventoryRecoveryNotice>();
         cut.WaitForAssertion(() => Assert.Contains("A stock request is awaiting confirmation.", cut.Markup));
         await cut.InvokeAsync(() => cut.Find("button").Click());
 
         cut.WaitForAssertion(() => Assert.EndsWith("/inventory", context.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri));
-        Assert.Equal(10, await StockOf(context, "Paneer 200g"));
+        Assert.Equal(before + 2, await StockOf(context, "Paneer 200g"));
         Assert.Contains(store.Invocations, invocation => invocation.Identifier == "remove" && Equals(invocation.Arguments[1], request.OperationId));
     }
 }

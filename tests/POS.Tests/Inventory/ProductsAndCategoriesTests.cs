@@ -9,7 +9,7 @@ namespace POS.Tests.Inventory;
 public sealed class ProductsAndCategoriesTests(StandInServer standIn) : IClassFixture<StandInServer>
 {
     [Fact]
-    public async Task A_product_is_saved_from_the_edit_dialog()
+    public async Task A_product_is_saved_from_the_edit_dialog_with_its_category_and_opening_stock()
     {
         await using var context = await InventoryTestHost.CreateAsync(standIn);
         var cut = context.RenderWithProviders<ProductsPage>();
@@ -25,11 +25,14 @@ public sealed class ProductsAndCategoriesTests(StandInServer standIn) : IClassFi
         dialog.Instance.Model.Name = " Ginger Tea ";
         dialog.Instance.Model.CategoryId = 1;
         dialog.Instance.Model.SellingPrice = 25;
+        (dialog.Instance.Model.TrackStock, dialog.Instance.Model.StockQuantity) = (true, 12);
         cut.ClickButton("Save", ".mud-dialog");
 
         cut.WaitForAssertion(() => Assert.Contains("Product saved successfully.", context.Snacks()));
         var products = await context.Api<ProductsApiClient>().GetAllAsync();
-        Assert.Contains(products.Data!, product => product.Name == "Ginger Tea" && product.OutletId == outletId && product.CategoryId == 1);
+        Assert.Contains(products.Data!, product => product.Name == "Ginger Tea" && product.OutletId == outletId && product.CategoryId == 1 && product.CategoryName == "Beverages");
+        var stock = (await context.Api<InventoryApiClient>().SearchItemsAsync(outletId, "Ginger Tea")).Data!.Single();
+        Assert.Equal((12, "Beverages"), (stock.StockQuantity, stock.CategoryName));
     }
 
     [Fact]
@@ -67,6 +70,22 @@ public sealed class ProductsAndCategoriesTests(StandInServer standIn) : IClassFi
         var categories = (await context.Api<CategoriesApiClient>().GetAllAsync()).Data!;
         var parent = categories.Single(category => category.Name == "Desserts");
         Assert.Equal(["Ice Cream", "Cakes"], categories.Where(category => category.ParentCategoryId == parent.Id).Select(category => category.Name));
+    }
+
+    [Fact]
+    public async Task A_category_with_products_or_sub_categories_cannot_be_deleted()
+    {
+        await using var context = await InventoryTestHost.CreateAsync(standIn);
+        var cut = context.RenderWithProviders<CategoriesPage>();
+        cut.WaitForAssertion(() => Assert.Contains("Seasonal", cut.Markup));
+        var categories = (await context.Api<CategoriesApiClient>().GetAllAsync()).Data!;
+        var beverages = categories.Single(category => category.Name == "Beverages");
+        Assert.True(beverages.ProductCount > 0);
+        Assert.Equal((2, "Beverages"), (beverages.SubCategoryCount, categories.Single(category => category.Name == "Coffee").ParentCategoryName));
+
+        Assert.True(cut.ButtonsNear("Hot and cold drinks").Last().HasAttribute("disabled"));
+        Assert.False(cut.ButtonsNear("Seasonal").Last().HasAttribute("disabled"));
+        await Assert.ThrowsAnyAsync<Exception>(() => context.Api<CategoriesApiClient>().DeleteAsync(1));
     }
 
     [Fact]

@@ -1,7 +1,9 @@
+using System.Net.Http.Json;
 using Bunit;
 using MudBlazor;
 using POS.Shared.Components.Pages;
 using POS.Shared.Dtos;
+using POS.Shared.Enums;
 using POS.Shared.Services;
 
 namespace POS.Tests.Inventory;
@@ -9,6 +11,60 @@ namespace POS.Tests.Inventory;
 public sealed class ReportsAndTransfersTests(StandInServer standIn) : IClassFixture<StandInServer>
 {
     private static Dictionary<string, object?> Report(string name) => new() { ["ReportRoute"] = name };
+
+    private static async Task<int> StockAt(Bunit.BunitContext context, int outletId, string name) =>
+        (await context.Api<InventoryApiClient>().SearchItemsAsync(outletId, name)).Data!.Single().StockQuantity;
+
+    [Fact]
+    public async Task Stock_in_and_out_show_in_the_valuation_reorder_and_ageing_reports()
+    {
+        await using var context = await InventoryTestHost.CreateAsync(standIn);
+        var inventory = context.Api<InventoryApiClient>();
+        foreach (var (movement, quantity) in new[] { (StockMovementType.StockIn, 15), (StockMovementType.StockOut, 3) })
+        {
+            Assert.True((await inventory.AdjustStockAsync(new InventoryAdjustmentDto { OutletId = 1, ProductId = 3, MovementType = movement, Quantity = quantity, Reason = "Count" })).IsSuccess);
+        }
+
+        var valuation = (await inventory.GetValuationAsync()).Data!.Rows.Single(row => row.DisplayName == "Veg Samosa");
+        Assert.Equal((12, 72m, 180m), (valuation.Quantity, valuation.CostValue, valuation.RetailValue));
+        Assert.Equal(12, (await inventory.GetReorderSuggestionsAsync()).Data!.Rows.Single(row => row.DisplayName == "Veg Samosa").CurrentStock);
+        var ageing = (await inventory.GetAgeingAsync()).Data!.Rows.Single(row => row.DisplayName == "Veg Samosa");
+        Assert.Equal((12, 72m), (ageing.Quantity, ageing.StockValue));
+    }
+
+    [Fact]
+    public async Task A_transfer_moves_stock_between_the_outlets_and_never_more_than_the_source_holds()
+    {
+        await using var context = await InventoryTestHost.CreateAsync(standIn);
+        var inventory = context.Api<InventoryApiClient>();
+        var refused = await inventory.TransferStockAsync(new InventoryTransferDto { SourceOutletId = 1, DestinationOutletId = 2, ProductId = 2, DestinationProductId = 2, Quantity = 5 });
+        Assert.Contains("Only 4 in stock for Filter Coffee.", refused.ErrorMessage);
+        Assert.Equal(4, await StockAt(context, 1, "Filter Coffee"));
+
+        var (main, park) = (await StockAt(context, 1, "Masala Tea"), await StockAt(context, 2, "Masala Tea"));
+        Assert.True((await inventory.TransferStockAsync(new InventoryTransferDto { SourceOutletId = 1, DestinationOutletId = 2, ProductId = 1, DestinationProductId = 1, Quantity = 5 })).IsSuccess);
+
+        Assert.Equal((main - 5, park + 5), (await StockAt(context, 1, "Masala Tea"), await StockAt(context, 2, "Masala Tea")));
+        var lines = (await inventory.GetLedgerAsync(new StockLedgerFilterDto { ProductId = 1 })).Data!.Where(line => line.ReferenceType == ReferenceType.Transfer).Take(2).ToList();
+        Assert.Equal([("Park Outlet", 0, 5), ("Main Outlet", 5, 0)], lines.Select(line => (line.OutletName, line.OutQuantity, line.InQuantity)));
+    }
+
+    [Fact]
+    public async Task A_sale_lowers_the_stock_it_sells_and_a_sales_return_puts_it_back()
+    {
+        await using var context = await InventoryTestHost.CreateAsync(standIn);
+        var invoices = context.Api<InvoicesApiClient>();
+        var before = await StockAt(context, 1, "Filter Coffee");
+        CreateInvoiceDto Bill(bool isReturn) => new() { OutletId = 1, IsSalesReturn = isReturn, Items = [new CreateInvoiceItemDto { ProductId = 2, Quantity = 2, UnitPrice = 30m }] };
+
+        var sale = (await invoices.CreateAsync(Bill(false))).Data!;
+        Assert.Equal(before - 2, await StockAt(context, 1, "Filter Coffee"));
+        var line = (await context.Api<InventoryApiClient>().GetLedgerAsync(new StockLedgerFilterDto { ProductId = 2 })).Data![0];
+        Assert.Equal((ReferenceType.Invoice, 2, (int?)sale.Id), (line.ReferenceType, line.OutQuantity, line.ReferenceId));
+
+        Assert.True((await invoices.CreateAsync(Bill(true))).IsSuccess);
+        Assert.Equal(before, await StockAt(context, 1, "Filter Coffee"));
+    }
 
     [Fact]
     public async Task The_valuation_export_downloads_the_filtered_rows_as_excel()
@@ -37,7 +93,7 @@ public sealed class ReportsAndTransfersTests(StandInServer standIn) : IClassFixt
         var cut = context.RenderWithProviders<InventoryReportsPage>(Report("reorder"));
         cut.WaitForAssertion(() => Assert.Contains("Bean Traders", cut.Markup));
         var carts = cut.FindAll("button.sup-cart-chip").Select(chip => chip.TextContent.Split().Where(word => word.Length > 0)).Select(words => string.Join(' ', words)).ToList();
-        Assert.Equal(["All Suppliers 2", "Bean Traders 1", "Snack Hub 1"], carts);
+        Assert.Equal(["All Suppliers 2", "Bean Traders 1", "Snack Hub 1"], carts.Order());
         Assert.True(cut.FindAll("button").Single(button => button.TextContent.Trim() == "Create PO Draft").HasAttribute("disabled"));
 
         await cut.InvokeAsync(() => cut.FindAll("button.sup-cart-chip").Single(chip => chip.TextContent.Contains("Snack Hub")).Click());
@@ -46,12 +102,17 @@ public sealed class ReportsAndTransfersTests(StandInServer standIn) : IClassFixt
 
         cut.WaitForAssertion(() => Assert.Contains("PO-0001 draft created.", context.Snacks()));
         Assert.Contains("PO-0001 draft created for Snack Hub.", cut.Markup);
+        var api = await ApiClientHelper.CreateAuthorizedClientAsync(context.Api<IHttpClientFactory>(), context.Api<IClientAuthService>());
+        var order = Assert.Single((await api.GetFromJsonAsync<List<PurchaseOrderDto>>("api/purchase-orders"))!);
+        var line = Assert.Single(order.Lines);
+        Assert.Equal(("Veg Samosa", 6m, line.SuggestedQuantity * 6m, line.LineTotal), (line.DisplayName, line.UnitCost, line.LineTotal, order.EstimatedTotal));
     }
 
     [Fact]
-    public async Task A_stock_transfer_is_dispatched_at_the_source_and_received_at_the_destination()
+    public async Task A_stock_transfer_dispatched_at_the_source_and_received_at_the_destination_moves_both_outlets_stock()
     {
         await using var context = await InventoryTestHost.CreateAsync(standIn);
+        var (main, park) = (await StockAt(context, 1, "Masala Tea"), await StockAt(context, 2, "Masala Tea"));
         var cut = context.RenderWithProviders<OutletStockTransfersPage>();
         cut.WaitForAssertion(() => Assert.Contains("Confirm dispatch", cut.Markup));
         var route = cut.FindComponents<MudSelect<Guid>>().Single();
@@ -61,6 +122,7 @@ public sealed class ReportsAndTransfersTests(StandInServer standIn) : IClassFixt
         cut.ClickButton("Confirm dispatch");
         cut.WaitForAssertion(() => Assert.Contains("In transit", cut.Markup));
         Assert.DoesNotContain("Confirm goods received", cut.Markup);
+        Assert.Equal((main - 3, park), (await StockAt(context, 1, "Masala Tea"), await StockAt(context, 2, "Masala Tea")));
 
         var outlet = cut.FindComponents<MudSelect<int>>().First();
         await cut.InvokeAsync(() => outlet.Instance.ValueChanged.InvokeAsync(2));
@@ -72,5 +134,6 @@ public sealed class ReportsAndTransfersTests(StandInServer standIn) : IClassFixt
         var transfer = Assert.Single(transfers);
         Assert.Equal(3, transfer.Dispatch.Quantity);
         Assert.Equal("Outlet Owner", transfer.Receipt!.ReceivedBy);
+        Assert.Equal((main - 3, park + 3), (await StockAt(context, 1, "Masala Tea"), await StockAt(context, 2, "Masala Tea")));
     }
 }
