@@ -8,8 +8,8 @@ namespace PosApi;
 
 /// <summary>
 /// Valuation, reorder plan and ageing of the tracked stock items (of the outlet asked for, else the user's), narrowed by
-/// category and search; the transfer choices of an outlet; and the catalogue's side of stock: a saved product carries
-/// its category name and, tracked, gets its outlet's stock item; categories carry their counts and refuse a delete while used.
+/// category and search; the transfer choices of an outlet; and the catalogue's side of stock: products show their outlet's
+/// stock, a saved product carries its category name and, tracked, gets its outlet's stock item; categories carry their counts and refuse a delete while used.
 /// </summary>
 public static partial class InventoryRoutes
 {
@@ -29,6 +29,22 @@ public static partial class InventoryRoutes
         app.MapGet("api/outlet-stock-transfers/configuration/items", (int outletId, DocumentStore documents) =>
             Results.Json(Book(documents).Products.Where(item => item.OutletId == outletId && item.TrackStock)
                 .Select(item => new OutletStockChoiceDto(item.Key, null, item.DisplayName, item.Uom, item.TrackingMode)).ToList(), Web));
+
+        // The catalogue's stock of a product is its outlet's stock item.
+        app.MapGet("api/products", (HttpRequest http, AuthSessions auth, DocumentStore documents) =>
+        {
+            var (_, products) = Catalogue(http, auth, documents);
+            var book = Book(documents);
+            foreach (var product in products.OfType<JsonObject>())
+            {
+                if (Find(book, Int(product["outletId"]) ?? 0, Int(product["id"]) ?? 0, null) is { } item)
+                {
+                    product["stockQuantity"] = item.StockQuantity;
+                }
+            }
+
+            return Api.Json(products);
+        });
 
         app.MapPost("api/products", SaveProductAsync);
         app.MapPut("api/products/{id:int}", SaveProductAsync);
@@ -104,7 +120,7 @@ public static partial class InventoryRoutes
                 CurrentStock = item.StockQuantity, ReorderLevel = item.ReorderLevel, Sold30Days = sold, UnitsSold30Days = sold, AverageDailySale = daily,
                 SuggestedOrderQuantity = suggested, PurchasePrice = item.PurchasePrice, EstimatedPurchaseCost = suggested * item.PurchasePrice,
                 Priority = item.StockQuantity <= 0 ? "Urgent" : item.StockQuantity * 2 <= item.ReorderLevel ? "High" : "Normal",
-                Reason = item.StockQuantity <= 0 ? "Out of stock" : "Below reorder level"
+                Reason = item.StockQuantity <= 0 ? "Out of stock" : item.StockQuantity < item.ReorderLevel ? "Below reorder level" : "At reorder level"
             };
         }).ToList();
         return new InventoryReorderReportDto
@@ -123,7 +139,7 @@ public static partial class InventoryRoutes
         };
     }
 
-    /// <summary>Items in stock by days since their last sale (or, never sold, their last receipt): Fresh to 30 days, Slow to 90, then Dormant.</summary>
+    /// <summary>Items in stock by days since their last sale (or, never sold, their last receipt): Fresh to 30 days, Watch to 60, Slow to 90, then Dormant.</summary>
     private static InventoryAgeingReportDto Ageing(DocumentStore documents, StockQuery query)
     {
         var lines = Lines(documents);
@@ -132,7 +148,7 @@ public static partial class InventoryRoutes
             var lastSold = Last(lines, item, line => line.ReferenceType == ReferenceType.Invoice);
             var lastReceived = Last(lines, item, line => line.InQuantity > 0 && line.ReferenceType != ReferenceType.Return);
             var days = (lastSold ?? lastReceived) is { } since ? Math.Max(0, (int)(DateTime.UtcNow - since).TotalDays) : 365;
-            var bucket = days <= 30 ? FreshBucket : days <= 90 ? SlowBucket : DormantBucket;
+            var bucket = days <= 30 ? FreshBucket : days <= 60 ? "Watch" : days <= 90 ? SlowBucket : DormantBucket;
             return new InventoryAgeingRowDto
             {
                 ProductId = item.ProductId, ProductVariantId = item.ProductVariantId, DisplayName = item.DisplayName, CategoryName = item.CategoryName,
@@ -140,7 +156,7 @@ public static partial class InventoryRoutes
                 TaxRate = item.TaxRate, Quantity = item.StockQuantity, PurchasePrice = item.PurchasePrice, StockValue = item.StockQuantity * item.PurchasePrice,
                 LastSoldAt = lastSold, LastReceivedAt = lastReceived, DaysSinceLastSale = days, QuantitySold30Days = Sold(lines, item, 30),
                 QuantitySold90Days = Sold(lines, item, 90), Bucket = bucket, SupplierName = item.SupplierName,
-                Recommendation = bucket == FreshBucket ? "Keep stocking" : bucket == SlowBucket ? "Order less next time" : "Run a promotion or return to supplier"
+                Recommendation = bucket switch { FreshBucket => "Keep stocking", "Watch" => "Watch before reordering", SlowBucket => "Order less next time", _ => "Run a promotion or return to supplier" }
             };
         }).ToList();
         return new InventoryAgeingReportDto
