@@ -1,7 +1,9 @@
 // Stand-in for the POS cloud API and outlet hub, not the real server: custom (cake) orders and their workflow rules.
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using POS.Shared.Dtos;
 using POS.Shared.Entities;
+using POS.Shared.Enums;
 
 namespace PosApi;
 
@@ -41,9 +43,11 @@ public sealed class CustomOrderBook
     {
         if (store.TryGet("api/custom-orders", out var seed) && seed is not null)
         {
-            foreach (var order in seed.Deserialize<List<CustomOrder>>(JsonSerializerOptions.Web) ?? [])
+            foreach (var node in seed.AsArray())
             {
-                _orders.Add(new Entry { Order = order, ProductId = null });
+                var entry = new Entry { Order = node.Deserialize<CustomOrder>(JsonSerializerOptions.Web)!, ProductId = null };
+                entry.Photos.AddRange(node?["photos"]?.Deserialize<List<CustomOrderPhoto>>(JsonSerializerOptions.Web) ?? []);
+                _orders.Add(entry);
             }
         }
     }
@@ -163,11 +167,11 @@ public sealed class CustomOrderBook
                 x.Order.ConfirmedAtUtc = now;
                 x.Timeline.Add(new("Confirmed", "Quote accepted by the customer", "Customer", now));
                 return null;
-            case "ApproveProof" when x.Order.Status == "ProofApproval" && x.Order.ProofStatus == "Submitted":
+            case "ApproveProof" when x.Order.Status == "ProofApproval" && x.Order.ProofStatus == "Pending":
                 x.Order.ProofStatus = "Approved";
                 x.Timeline.Add(new("ProofApproval", "Design proof approved by the customer", "Customer", now));
                 return null;
-            case "RequestProofChanges" when x.Order.Status == "ProofApproval" && x.Order.ProofStatus == "Submitted":
+            case "RequestProofChanges" when x.Order.Status == "ProofApproval" && x.Order.ProofStatus == "Pending":
                 x.Order.ProofStatus = "ChangesRequested";
                 x.Timeline.Add(new("ProofApproval", "Customer asked for proof changes", "Customer", now));
                 return null;
@@ -216,21 +220,29 @@ public static class CustomOrderRoutes
                 orders.GroupBy(x => x.Status).ToDictionary(g => g.Key, g => g.Sum(x => x.TotalAmount)));
         })));
 
-        // The intake catalogue is the outlet's saved settings.
-        group.MapGet("intake-catalogue", (DocumentStore store) =>
-            store.TryGet("api/custom-orders/settings", out var settings) ? Api.Json(settings) : Api.NotFound("No custom-order settings."));
-
-        group.MapGet("image-storage", (DateTime cutoffUtc, CustomOrderBook book) => Results.Json(book.Read(list =>
+        // The order settings are kept per outlet (api/custom-orders/settings/{outletId}); the intake catalogue is the outlet's saved settings.
+        IResult Settings(int outletId, DocumentStore store) =>
+            store.TryGet($"api/custom-orders/settings/{outletId}", out var settings) ? Api.Json(settings) : Api.NotFound("No custom-order settings.");
+        group.MapGet("settings", (int outletId, DocumentStore store) => Settings(outletId, store));
+        group.MapGet("intake-catalogue", (int outletId, DocumentStore store) => Settings(outletId, store));
+        group.MapPut("settings", (int outletId, JsonObject settings, DocumentStore store) =>
         {
-            var photos = list.SelectMany(x => x.Photos.Select(p => (x.Order.UpdatedAtUtc, Bytes: (long)(p.ContentBase64.Length * 3 / 4)))).ToList();
-            var old = photos.Where(p => p.UpdatedAtUtc < cutoffUtc).ToList();
+            settings["outletId"] = outletId;
+            return Api.Json(store.Put($"api/custom-orders/settings/{outletId}", settings));
+        });
+
+        group.MapGet("image-storage", (int? outletId, DateTime cutoffUtc, CustomOrderBook book) => Results.Json(book.Read(list =>
+        {
+            var photos = list.Where(x => outletId is null || x.Order.OutletId == outletId)
+                .SelectMany(x => x.Photos.Select(p => (x.Order.UpdatedAtUtc, x.Order.Status, Bytes: (long)(p.ContentBase64.Length * 3 / 4)))).ToList();
+            var old = photos.Where(p => p.UpdatedAtUtc < cutoffUtc && p.Status is "Completed" or "Cancelled").ToList();
             return new CustomOrderStorageSummary { CutoffUtc = cutoffUtc, ImageCount = photos.Count, StoredBytes = photos.Sum(p => p.Bytes), EligibleImages = old.Count, EligibleBytes = old.Sum(p => p.Bytes) };
         })));
 
-        group.MapPost("image-storage/cleanup", (CustomOrderImageCleanupRequest request, CustomOrderBook book) => Results.Json(book.Read(list =>
+        group.MapPost("image-storage/cleanup", (int? outletId, CustomOrderImageCleanupRequest request, CustomOrderBook book) => Results.Json(book.Read(list =>
         {
             var result = new CustomOrderImageCleanupResult();
-            foreach (var entry in list.Where(x => x.Order.UpdatedAtUtc < request.CutoffUtc && x.Order.Status is "Completed" or "Cancelled"))
+            foreach (var entry in list.Where(x => (outletId is null || x.Order.OutletId == outletId) && x.Order.UpdatedAtUtc < request.CutoffUtc && x.Order.Status is "Completed" or "Cancelled"))
             {
                 result.RemovedImages += entry.Photos.Count;
                 result.ReleasedBytes += entry.Photos.Sum(p => (long)(p.ContentBase64.Length * 3 / 4));
@@ -239,17 +251,18 @@ public static class CustomOrderRoutes
             return result;
         })));
 
-        group.MapPost("quote", (CustomOrderQuoteRequest r, CustomOrderBook book) => Reply(book.Apply(r.CommandId, r.OrderId, x =>
+        group.MapPost("quote", (CustomOrderQuoteRequest r, HttpRequest request, AuthSessions auth, DocumentStore store, CustomOrderBook book) => Reply(book.Apply(r.CommandId, r.OrderId, x =>
         {
             if (x.Order.Status is not ("Draft" or "Enquiry" or "Quoted")) return $"An order in {x.Order.Status} can no longer be quoted.";
             if (x.Order.UpdatedAtUtc != r.ExpectedUpdatedAtUtc) return "The order changed since it was opened. Reload it and quote again.";
             if (r.Price <= 0 || r.AdvanceRequired < 0 || r.AdvanceRequired > r.Price + r.DeliveryFee) return "Enter a price above zero and an advance no larger than the total.";
+            x.ProductId = r.ProductId > 0 ? r.ProductId : x.ProductId;
             x.Order.Subtotal = r.Price;
             x.Order.DeliveryFee = r.DeliveryFee;
-            x.Order.TotalAmount = r.Price + r.DeliveryFee;
+            x.Order.TaxAmount = Math.Round(r.Price * TaxRate(request, auth, store, x.ProductId) / 100m, 2);
+            x.Order.TotalAmount = r.Price + x.Order.TaxAmount + r.DeliveryFee;
             x.Order.AdvanceRequired = r.AdvanceRequired;
             x.Order.AssignedTo = r.AssignedTo ?? "";
-            x.ProductId = r.ProductId > 0 ? r.ProductId : x.ProductId;
             x.Order.Status = "Quoted";
             x.Timeline.Add(new("Quoted", string.IsNullOrWhiteSpace(r.Note) ? "Quote prepared" : r.Note, "owner", DateTime.UtcNow));
             return null;
@@ -289,14 +302,14 @@ public static class CustomOrderRoutes
             if (x.Order.Status is not ("Confirmed" or "ProofApproval")) return "Proofs are shared after confirmation and before production.";
             if (r.Action == "Approve")
             {
-                if (x.Order.ProofStatus != "Submitted") return "There is no submitted proof to approve.";
+                if (x.Order.ProofStatus != "Pending") return "There is no submitted proof to approve.";
                 x.Order.ProofStatus = "Approved";
             }
             else
             {
                 if (r.Attachments.Count == 0) return "Add at least one proof photo.";
                 x.Photos.AddRange(r.Attachments.Select(a => new CustomOrderPhoto(Guid.NewGuid(), a.FileName, "Proof", a.ContentType, a.ContentBase64)));
-                x.Order.ProofStatus = "Submitted";
+                x.Order.ProofStatus = "Pending";
                 x.Order.Status = "ProofApproval";
             }
             x.Timeline.Add(new("ProofApproval", string.IsNullOrWhiteSpace(r.Note) ? "Proof " + r.Action.ToLowerInvariant() : r.Note, "owner", DateTime.UtcNow));
@@ -317,13 +330,13 @@ public static class CustomOrderRoutes
             return null;
         })));
 
-        group.MapPost("complete", (CustomOrderCompleteRequest r, CustomOrderBook book) => Reply(book.Apply(r.CommandId, r.OrderId, x =>
+        group.MapPost("complete", (CustomOrderCompleteRequest r, HttpRequest request, AuthSessions auth, DocumentStore store, CustomOrderBook book) => Reply(book.Apply(r.CommandId, r.OrderId, x =>
         {
             if (x.Order.Status is not ("Ready" or "OutForDelivery")) return "Only a ready or dispatched order can be completed.";
             if (x.Order.TotalAmount - x.Order.PaidAmount > 0) return "Collect the balance before the final invoice.";
             x.Order.Status = "Completed";
             x.Order.CompletedAtUtc = DateTime.UtcNow;
-            x.InvoiceNumber = "INV-" + x.Order.OrderNumber;
+            x.InvoiceNumber = x.Order.InvoiceNumber = StoreInvoice(request, auth, store, x);
             x.Timeline.Add(new("Completed", "Final invoice " + x.InvoiceNumber, "owner", DateTime.UtcNow));
             return null;
         })));
@@ -341,6 +354,29 @@ public static class CustomOrderRoutes
             var (order, error, status) = book.Apply(action.ActionId, id.Value, x => CustomOrderBook.CustomerDecision(x, action.Action));
             return order is null ? Api.Problem(status, "Not accepted", error!) : Results.Json(new { actionId = action.ActionId });
         });
+    }
+
+    /// <summary>The tax rate of the order's billing product in the business's catalogue (0 without one).</summary>
+    private static decimal TaxRate(HttpRequest request, AuthSessions auth, DocumentStore store, int? productId) =>
+        store.TryGet(TenantRoutes.Resolve(request, auth, store, $"api/products/{productId}"), out var product) ? (decimal?)product?["taxRate"] ?? 0 : 0;
+
+    /// <summary>The final invoice of a completed order, stored with the business's invoices (api/invoices) so it counts in sales; returns its number.</summary>
+    private static string StoreInvoice(HttpRequest request, AuthSessions auth, DocumentStore store, CustomOrderBook.Entry x)
+    {
+        var path = TenantRoutes.Resolve(request, auth, store, "api/invoices");
+        var o = x.Order;
+        var items = new List<InvoiceItemDto> { new() { ProductId = x.ProductId ?? 0, ProductName = o.DesignTitle, Quantity = 1, UnitPrice = o.Subtotal, TaxableAmount = o.Subtotal,
+            TaxRate = TaxRate(request, auth, store, x.ProductId), TaxAmount = o.TaxAmount, LineTotal = o.Subtotal } };
+        if (o.DeliveryFee > 0) items.Add(new() { ProductName = "Delivery fee", Quantity = 1, UnitPrice = o.DeliveryFee, TaxableAmount = o.DeliveryFee, LineTotal = o.DeliveryFee });
+        var invoice = JsonSerializer.SerializeToNode(new InvoiceDetailDto
+        {
+            OutletId = o.OutletId, InvoiceDate = DateTime.UtcNow, CustomerName = o.CustomerName, CustomerPhoneNumber = o.Mobile, ServiceMode = "Custom Order",
+            InvoiceNumber = $"INV-{(store.TryGet(path, out var stored) && stored is JsonArray list ? list.Count : 0) + 1:000000}",
+            SubTotal = o.Subtotal + o.DeliveryFee, Tax = o.TaxAmount, GrandTotal = o.TotalAmount, PaidAmount = o.PaidAmount, PaymentStatus = PaymentStatus.Paid, ItemCount = items.Count, Items = items,
+            Payments = x.Payments.Select(p => new PaymentDto { PaymentDate = p.AtUtc, Amount = p.Amount, Method = Enum.TryParse<PaymentMethod>(p.Method, true, out var m) ? m : PaymentMethod.Cash, ReferenceNumber = p.Reference }).ToList()
+        }, JsonSerializerOptions.Web)!.AsObject();
+        TenantRoutes.NumberFromSeriesAndSplitTax(request, auth, store, invoice);
+        return (string)store.Post(path, invoice)!["invoiceNumber"]!;
     }
 
     private static IResult Reply((CustomOrder? Order, string? Error, int Status) result) =>

@@ -229,6 +229,27 @@ public static class CustomerLinkRoutes
                 || $"{x.JobsheetNumber} {x.CustomerName} {x.Mobile} {x.Brand} {x.ModelName} {x.SerialOrImei}".Contains(search.Trim(), StringComparison.OrdinalIgnoreCase)).ToList());
         });
 
+        // The customer's repair status page: the jobsheet with that public token and its workflow.
+        app.MapGet("api/customer-documents/repair/{token:guid}", (Guid token, DocumentStore store) =>
+        {
+            var job = (store.Read<List<JobsheetDto>>("api/jobsheets") ?? []).FirstOrDefault(x => x.PublicToken == token);
+            if (job is null) return Api.NotFound("Document not found.");
+            var flow = store.Read<JobsheetWorkflowDto>($"api/jobsheets/{job.Id}/workflow") ?? new() { Jobsheet = job };
+            var delivery = flow.Delivery;
+            var total = flow.PartsTotal - (delivery?.BargainAmount ?? 0);
+            var paid = job.AdvanceAmount + flow.VerifiedGatewayPayments + flow.OutstandingPaymentsCollected
+                + (delivery is null ? 0 : delivery.CashAmount + delivery.OnlineAmount - delivery.ReturnAmount);
+            return Results.Json(new CustomerDocumentDto
+            {
+                Title = "Repair jobsheet", Number = job.JobsheetNumber, ShopName = job.OutletName, Status = job.Status, Device = $"{job.Brand} {job.ModelName}",
+                Advance = job.AdvanceAmount, ReportedIssue = job.ReportedFault, Date = job.ReceivedAt, ExpectedDeliveryAt = job.ExpectedDeliveryAt,
+                RepairEvents = flow.History.Select(h => new CustomerRepairEventDto { Status = h.ToStatus, Date = h.CreatedAt }).ToList(),
+                Lines = flow.RepairItems.Select(i => new CustomerDocumentLineDto { Description = $"{i.ProductName} {i.VariantName}".Trim(), Quantity = i.Quantity, UnitPrice = i.UnitPrice, Total = i.LineTotal }).ToList(),
+                IsFinal = job.Status is "Ready for Delivery" or "Delivered", Subtotal = flow.PartsTotal, Discount = delivery?.BargainAmount ?? 0,
+                Total = total, Paid = paid, Balance = total - paid, IsRefund = paid < 0
+            });
+        });
+
         IResult Change(DocumentStore store, int id, Guid operationId, Func<JobsheetWorkflowDto, string?> change)
         {
             lock (gate)

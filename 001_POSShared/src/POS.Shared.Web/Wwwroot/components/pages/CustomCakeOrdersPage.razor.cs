@@ -42,7 +42,7 @@ public partial class CustomCakeOrdersPage : ComponentBase
     private void SelectSettings(string key) { _settingsSection = key; ResetStoragePreview(); }
     private static string FormatBytes(long value) => value < 1048576 ? $"{value/1024m:0.0} KB" : $"{value/1048576m:0.0} MB";
     private async Task PreviewStorage()
-    { if (_outletId is not { } outlet || !RetentionDirty) return; _storageBusy = true; _confirmCleanup = false; var result = await Api.StorageAsync(outlet, DateTime.UtcNow.AddHours(-_retentionHours)); _storageBusy = false; if (_outletId != outlet) return; _storage = result.Data; _storageMessage = result.IsSuccess ? "Preview ready. No photos have been removed." : result.ErrorMessage ?? "Unable to load storage."; }
+    { if (_outletId is not { } outlet || RetentionDirty) return; _storageBusy = true; _confirmCleanup = false; var result = await Api.StorageAsync(outlet, DateTime.UtcNow.AddHours(-_retentionHours)); _storageBusy = false; if (_outletId != outlet) return; _storage = result.Data; _storageMessage = result.IsSuccess ? "Preview ready. No photos have been removed." : result.ErrorMessage ?? "Unable to load storage."; }
     private async Task SavePhotoRetentionCore()
     { if (_settings is null || _outletId is not { } outlet) return; ResetStoragePreview(); var result = await Api.SaveSettingsAsync(outlet,_settings with { PhotoRetentionHours=_retentionHours }); if (!result.IsSuccess||result.Data is null){Snackbar.Add(result.ErrorMessage??"Unable to save photo retention policy",Severity.Error);return;} _settings=result.Data;_retentionHours=result.Data.PhotoRetentionHours??24;Snackbar.Add("Photo retention policy saved for this outlet",Severity.Success); }
     private async Task CleanupPhotosCore()
