@@ -3,6 +3,7 @@ using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using POS.Shared.Components.Pages;
 using POS.Shared.Dtos;
+using POS.Shared.Enums;
 using POS.Shared.Services;
 
 namespace POS.Tests.Customers;
@@ -68,9 +69,7 @@ public sealed class CustomOrderTests(StandInServer standIn) : IClassFixture<Stan
     {
         await using var context = await CustomerAreaContext.CreateAsync(standIn);
         var api = context.Services.GetRequiredService<CustomOrdersApiClient>();
-        var request = new CustomOrderCreateRequest(Guid.NewGuid(), "Walk-in", "", null, null, "Cake", null, null, null, null, null, null, null,
-            1, 10, DateTime.UtcNow.AddDays(2), "Pickup", null, null, null, null, null, null, null, null, 0, 0, null, null, null, 0, 0, 0, null,
-            [new CustomOrderLineInput("Custom cake", 1, 900)], []);
+        var request = NewOrder("");
         var created = await api.CreateAsync(1, request);
         Assert.False(created.IsSuccess);
 
@@ -82,6 +81,74 @@ public sealed class CustomOrderTests(StandInServer standIn) : IClassFixture<Stan
         var answer = await api.CustomerActionAsync(fresh.Data.CustomerToken, new(Guid.NewGuid(), "ApproveQuote", "too early"));
         Assert.False(answer.IsSuccess);
     }
+
+    [Fact]
+    public async Task A_quote_adds_the_tax_of_the_billing_product_on_the_price()
+    {
+        await using var context = await CustomerAreaContext.CreateAsync(standIn);
+        var api = context.Services.GetRequiredService<CustomOrdersApiClient>();
+        var order = (await api.CreateAsync(1, NewOrder("9847000002"))).Data!;
+
+        var quoted = (await api.QuoteAsync(1, new(Guid.NewGuid(), order.Id, order.UpdatedAtUtc, 1300, 0, 80, 1, "", ""))).Data!;
+
+        Assert.Equal(65, quoted.TaxAmount);
+        Assert.Equal(1445, quoted.TotalAmount);
+    }
+
+    [Fact]
+    public async Task Each_outlet_keeps_its_own_order_settings()
+    {
+        await using var context = await CustomerAreaContext.CreateAsync(standIn);
+        var api = context.Services.GetRequiredService<CustomOrdersApiClient>();
+        var park = (await api.SettingsAsync(2)).Data!;
+
+        await api.SaveSettingsAsync(2, park with { DailyCapacity = 5 });
+
+        Assert.Equal(5, (await api.IntakeCatalogueAsync(2)).Data!.DailyCapacity);
+        Assert.Equal(12, (await api.SettingsAsync(1)).Data!.DailyCapacity);
+    }
+
+    [Fact]
+    public async Task Completing_an_order_stores_its_final_invoice_with_the_payments()
+    {
+        await using var context = await CustomerAreaContext.CreateAsync(standIn);
+        var api = context.Services.GetRequiredService<CustomOrdersApiClient>();
+        var order = (await api.CreateAsync(1, NewOrder("9847000003"))).Data!;
+        await api.QuoteAsync(1, new(Guid.NewGuid(), order.Id, order.UpdatedAtUtc, 1000, 0, 0, 1, "", ""));
+        await api.AcceptAsync(1, new(Guid.NewGuid(), order.Id, "Confirmed", "ok"));
+        foreach (var stage in new[] { "Production", "QualityCheck", "Ready" }) await api.TransitionAsync(1, new(Guid.NewGuid(), order.Id, stage, stage));
+        await api.PaymentAsync(1, new(Guid.NewGuid(), order.Id, 1050, "UPI", "UPI-77", "Final"));
+
+        Assert.True((await api.CompleteAsync(1, new(Guid.NewGuid(), order.Id))).IsSuccess);
+
+        var number = (await api.DetailsAsync(1, order.Id)).Data!.InvoiceNumber;
+        var invoices = context.Services.GetRequiredService<InvoicesApiClient>();
+        var invoice = (await invoices.GetAllAsync()).Data!.Single(x => x.InvoiceNumber == number);
+        Assert.Equal((1050m, 1050m, 50m), (invoice.GrandTotal, invoice.PaidAmount, invoice.Tax));
+        var payment = Assert.Single((await invoices.GetByIdAsync(invoice.Id)).Data!.Payments);
+        Assert.Equal((PaymentMethod.Upi, 1050m), (payment.Method, payment.Amount));
+    }
+
+    [Fact]
+    public async Task The_photo_cleanup_previews_and_removes_the_expired_photos_of_the_saved_policy()
+    {
+        await using var context = await CustomerAreaContext.CreateAsync(standIn);
+        var page = context.Render<CustomCakeOrdersPage>();
+        page.WaitForAssertion(() => Assert.Contains("CO-0001", page.Markup));
+        page.FindAll(".view-tabs button").First(b => b.TextContent.Contains("Order settings")).Click();
+        page.WaitForAssertion(() => page.FindAll(".configuration-tabs button").First(b => b.TextContent.Contains("Photo storage")).Click());
+
+        page.FindAll("button").First(b => b.TextContent.Contains("Preview cleanup")).Click();
+        page.WaitForAssertion(() => Assert.Contains("1 eligible", page.Find(".storage-totals").TextContent));
+        page.FindAll(".configuration-check input").Last().Change(true);
+        page.FindAll("button").First(b => b.TextContent.Contains("Delete expired photos")).Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Removed 1 photos", page.Markup));
+    }
+
+    internal static CustomOrderCreateRequest NewOrder(string mobile) => new(Guid.NewGuid(), "Walk-in", mobile, null, null, "Cake", null, null, null, null, null, null, null,
+        1, 10, DateTime.UtcNow.AddDays(2), "Pickup", null, null, null, null, null, null, null, null, 0, 0, null, null, null, 0, 0, 0, null,
+        [new CustomOrderLineInput("Custom cake", 1, 900)], []);
 
     [Fact]
     public void Pricing_takes_the_weight_price_first_then_the_flavour_rate()

@@ -6,6 +6,7 @@ using POS.Shared.Components.Pages;
 using POS.Shared.Components.Shared;
 using POS.Shared.Constants;
 using POS.Shared.Dtos;
+using POS.Shared.Services;
 
 namespace POS.Tests.Customers;
 
@@ -29,6 +30,29 @@ public sealed class CustomerPortalTests(StandInServer standIn) : IClassFixture<S
         page.Find(".short-card form").Submit();
         page.WaitForAssertion(() => Assert.Contains("Charging port loose", page.Markup));
         Assert.Contains("Replace charging port", page.Markup);
+    }
+
+    [Fact]
+    public async Task The_customer_approves_a_design_proof_through_the_short_link()
+    {
+        await using var context = await CustomerAreaContext.CreateAsync(standIn);
+        var orders = context.Services.GetRequiredService<CustomOrdersApiClient>();
+        var order = (await orders.CreateAsync(1, CustomOrderTests.NewOrder("9847066605"))).Data!;
+        await orders.QuoteAsync(1, new(Guid.NewGuid(), order.Id, order.UpdatedAtUtc, 900, 0, 0, 0, "", ""));
+        await orders.AcceptAsync(1, new(Guid.NewGuid(), order.Id, "Confirmed", "ok"));
+        await orders.ProofAsync(1, new(Guid.NewGuid(), order.Id, "Proof", [new("Proof", "", "proof.png", "image/png", "", 1, "AA==")]));
+        var link = (await context.Services.GetRequiredService<CustomerDocumentsApiClient>().OrderLinkAsync(order.CustomerToken)).Data!;
+        var page = context.Render<CustomerShortLinkPage>(p => p.Add(x => x.Code, link[3..]));
+        page.WaitForAssertion(() => Assert.NotNull(page.Find("#customer-mobile")));
+        await RequestCodeAsync(page, "9847066605");
+        page.Find(".short-card form input").Change(await LastCodeAsync());
+        page.Find(".short-card form").Submit();
+
+        page.WaitForAssertion(() => page.Find(".estimate-confirm input").Change(true));
+        page.FindAll("button").First(b => b.TextContent.Contains("Approve design")).Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Your approval was received", page.Markup));
+        Assert.Equal("Approved", (await orders.CustomerViewAsync(order.CustomerToken)).Data!.ProofStatus);
     }
 
     [Fact]
@@ -70,9 +94,9 @@ public sealed class CustomerPortalTests(StandInServer standIn) : IClassFixture<S
         Assert.DoesNotContain("Festive cakes", live.Markup);
     }
 
-    private async Task RequestCodeAsync(IRenderedComponent<CustomerShortLinkPage> page)
+    private async Task RequestCodeAsync(IRenderedComponent<CustomerShortLinkPage> page, string mobile = "98470 66604")
     {
-        page.Find("#customer-mobile").Change("98470 66604");
+        page.Find("#customer-mobile").Change(mobile);
         page.Find(".short-card form").Submit();
         page.WaitForAssertion(() => Assert.Contains("a code has been sent", page.Markup));
         await Task.CompletedTask;

@@ -72,3 +72,24 @@ public sealed class JobsheetDeliveryTests(StandInServer standIn) : IClassFixture
         return context.Render<JobsheetDeliveryPage>();
     }
 }
+
+public sealed class RepairStatusTests(StandInServer standIn) : IClassFixture<StandInServer>
+{
+    [Fact]
+    public async Task The_repair_status_follows_the_jobsheet_delivery()
+    {
+        await using var context = await CustomerAreaContext.CreateAsync(standIn);
+        var token = Guid.Parse("a1b2c3d4-0000-4000-8000-000000000001");
+        var page = context.Render<RepairStatusPage>(p => p.Add(x => x.PublicToken, token));
+        page.WaitForAssertion(() => Assert.Contains("3,000.00", page.Find(".balance").TextContent));
+        Assert.Contains("Your device is ready", page.Markup);
+
+        using var api = CustomerAreaContext.Api(standIn);
+        (await api.PostAsJsonAsync("api/jobsheets/deliver", new JobsheetDeliveryRequestDto { JobsheetId = 1, CashAmount = 3000 })).EnsureSuccessStatusCode();
+
+        page = context.Render<RepairStatusPage>(p => p.Add(x => x.PublicToken, token));
+        page.WaitForAssertion(() => Assert.Equal("Delivered", page.Find(".status").TextContent));
+        Assert.Contains("0.00", page.Find(".balance").TextContent);
+        Assert.Contains("Delivered", page.Find(".repair-timeline").TextContent);
+    }
+}
