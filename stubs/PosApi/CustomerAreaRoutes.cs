@@ -246,7 +246,7 @@ public static class CustomerLinkRoutes
                 RepairEvents = flow.History.Select(h => new CustomerRepairEventDto { Status = h.ToStatus, Date = h.CreatedAt }).ToList(),
                 Lines = flow.RepairItems.Select(i => new CustomerDocumentLineDto { Description = $"{i.ProductName} {i.VariantName}".Trim(), Quantity = i.Quantity, UnitPrice = i.UnitPrice, Total = i.LineTotal }).ToList(),
                 IsFinal = job.Status is "Ready for Delivery" or "Delivered", Subtotal = flow.PartsTotal, Discount = delivery?.BargainAmount ?? 0,
-                Total = total, Paid = paid, Balance = total - paid, IsRefund = paid < 0
+                Total = total, Paid = paid, Balance = total - paid
             });
         });
 
