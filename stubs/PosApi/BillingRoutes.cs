@@ -210,6 +210,7 @@ public static class BillingRoutes
 
             var existing = documents.TryGet(TenantRoutes.Resolve(request, auth, documents, "api/invoices"), out var stored) && stored is JsonArray list ? list.Count : 0;
             var grandTotal = Math.Max(0m, subTotal - Number(invoice["discount"]) - Number(invoice["bargainDiscount"]) + Number(invoice["tax"]));
+            grandTotal = CouponRoutes.GstRoundOff(invoice, grandTotal);
             var paid = Number(invoice["amountPaid"]);
             var customerId = Api.IdText(invoice["customerId"]);
             var customer = customerId is null || !documents.TryGet(TenantRoutes.Resolve(request, auth, documents, $"api/customers/{customerId}"), out var found) ? null : found;

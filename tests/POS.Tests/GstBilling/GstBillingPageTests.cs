@@ -99,6 +99,47 @@ public sealed class GstBillingPageTests(StandInServer standIn) : IClassFixture<S
     }
 
     [Fact]
+    public async Task Bills_paid_in_full_are_stored_paid_with_the_rounded_total()
+    {
+        await using var desk = await OpenAsync();
+        // 1,200.00 less 10 % + 18 % = 1,274.40, shown as 1,274; 500.00 less 7 % + 18 % = 548.70, shown as 549.
+        foreach (var (product, discount, total, done) in new[] { (1, "10", 1274m, 1), (2, "7", 549m, 2) })
+        {
+            await desk.AddAsync(product);
+            desk.Root.FindAll(".line-row input")[2].Input(discount);
+            desk.Root.FindAll("button.gst-tender")[0].Click();
+            desk.Button("Create tax invoice").Click();
+            desk.Root.WaitForAssertion(() => Assert.Equal(done, desk.Messages.Count(m => m.StartsWith("Invoice MC/26-27/", StringComparison.Ordinal))), TimeSpan.FromSeconds(10));
+            var saved = (await desk.Invoices())[^1]!;
+            Assert.Equal(total, saved["grandTotal"]!.GetValue<decimal>());
+            Assert.Equal(total, saved["paidAmount"]!.GetValue<decimal>());
+            Assert.Equal(3, saved["paymentStatus"]!.GetValue<int>()); // Paid
+        }
+    }
+
+    [Fact]
+    public async Task Coupon_gives_its_discount_over_its_minimum_bill_and_is_refused_below_it_with_the_reason()
+    {
+        await using var desk = await OpenAsync();
+        await desk.Pick(await desk.Customer(1));
+        await desk.AddAsync(1);
+        desk.Root.Find(".gst-offer-box").Click();
+        var dialog = desk.Root.WaitForComponent<BillDiscountDialog>();
+        dialog.FindAll(".offer-modes button")[2].Click();
+        dialog.WaitForAssertion(() => Assert.Equal("SERVICE5", dialog.Find(".coupon-list strong").TextContent)); // the GST business's own coupon
+        dialog.Find(".coupon-list button").Click();
+        dialog.WaitForAssertion(() => Assert.Contains("₹60.00", dialog.Find(".offer-summary").TextContent)); // 5 % of 1,200.00
+        dialog.FindAll("button").Single(b => b.TextContent.Trim() == "Apply").Click();
+        desk.Root.WaitForAssertion(() => Assert.Contains("Coupon · SERVICE5", desk.Root.Find(".summary-card").TextContent));
+
+        desk.Root.FindAll(".gst-line-actions button")[1].Click();
+        await desk.AddAsync(2);
+        desk.Root.Find(".gst-offer-box").Click();
+        dialog = desk.Root.WaitForComponent<BillDiscountDialog>();
+        dialog.WaitForAssertion(() => Assert.Contains("Coupon SERVICE5 needs a bill of at least ₹1,000.00; this bill is ₹500.00.", dialog.Find(".offer-warning").TextContent));
+    }
+
+    [Fact]
     public async Task Summary_splits_line_tax_within_the_state_and_across_states_with_the_amount_in_words()
     {
         await using var desk = await OpenAsync();

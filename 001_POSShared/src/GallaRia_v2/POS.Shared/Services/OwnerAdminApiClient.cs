@@ -173,6 +173,7 @@ public class OwnerAdminApiClient
     {
         var response = await ApiClientHelper.CreateAuthorizedClientAsync(_httpClientFactory, _authService)
             .PostAsJsonAsync($"api/owner-admin/discount-coupons/quote?bestOffer={bestOffer.ToString().ToLowerInvariant()}", request, cancellationToken);
+        await ApiClientHelper.EnsureSuccessOrThrowFriendlyAsync(response);
         var responseBody = await response.Content.ReadAsStringAsync(cancellationToken);
         if (string.IsNullOrWhiteSpace(responseBody) || string.Equals(responseBody.Trim(), "null", System.StringComparison.OrdinalIgnoreCase))
         {
