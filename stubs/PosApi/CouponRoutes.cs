@@ -18,8 +18,8 @@ public static class CouponRoutes
     {
         app.MapGet(CouponsPath, (bool? activeOnly, int? outletId, HttpRequest request, AuthSessions auth, DocumentStore documents) =>
         {
-            var now = DateTime.UtcNow;
             var coupons = Coupons(request, auth, documents);
+            var now = DateTime.UtcNow; // after the read: a coupon without a start date starts when read
             coupons.ForEach(coupon => coupon.IsCurrentlyRedeemable = Closed(coupon, now) is null);
             return Results.Json(coupons.Where(coupon => (activeOnly != true || coupon.IsCurrentlyRedeemable)
                 && (outletId is null || AppliesAt(coupon, outletId.Value))).ToList());
@@ -27,9 +27,9 @@ public static class CouponRoutes
 
         app.MapPost(CouponsPath + "/quote", (CouponRedemptionQuoteDto bill, bool? bestOffer, HttpRequest request, AuthSessions auth, DocumentStore documents) =>
         {
-            var now = DateTime.UtcNow;
             var candidates = Coupons(request, auth, documents)
                 .Where(coupon => bestOffer == true || coupon.Code.Equals(bill.Code.Trim(), StringComparison.OrdinalIgnoreCase)).ToList();
+            var now = DateTime.UtcNow;
             var quotes = candidates.Where(coupon => Refusal(coupon, bill, now) is null).Select(coupon =>
             {
                 var discount = coupon.DiscountType.Equals("Percent", StringComparison.OrdinalIgnoreCase) ? bill.SubTotal * coupon.Value / 100 : coupon.Value;
@@ -37,7 +37,7 @@ public static class CouponRoutes
                 coupon.IsCurrentlyRedeemable = true;
                 return coupon;
             }).OrderByDescending(coupon => coupon.QuotedDiscount).ToList();
-            var reason = candidates.Count == 0 ? bestOffer == true ? "No coupon applies to this bill." : $"Coupon {bill.Code.Trim()} was not found."
+            var reason = candidates.Count == 0 ? bestOffer == true ? "No coupon applies to this bill." : $"{bill.Code.Trim()} was not found."
                 : quotes.Count == 0 ? Refusal(candidates[0], bill, now) : null;
             return reason is null ? Results.Json(quotes[0]) : Api.Problem(StatusCodes.Status422UnprocessableEntity, "Coupon not applicable", reason);
         });
@@ -51,16 +51,16 @@ public static class CouponRoutes
 
     /// <summary>Why the coupon cannot be redeemed at all now; null when it can.</summary>
     private static string? Closed(DiscountCouponDto coupon, DateTime now) =>
-        !coupon.IsActive ? $"Coupon {coupon.Code} is not active."
-        : coupon.StartsAt > now ? $"Coupon {coupon.Code} starts on {coupon.StartsAt:dd MMM yyyy}."
-        : coupon.ExpiresAt <= now ? $"Coupon {coupon.Code} expired on {coupon.ExpiresAt:dd MMM yyyy}."
+        !coupon.IsActive ? $"{coupon.Code} is not active."
+        : coupon.StartsAt > now ? $"{coupon.Code} starts on {coupon.StartsAt:dd MMM yyyy}."
+        : coupon.ExpiresAt <= now ? $"{coupon.Code} expired on {coupon.ExpiresAt:dd MMM yyyy}."
         : null;
 
     /// <summary>Why the coupon does not apply to this bill; null when it does.</summary>
     private static string? Refusal(DiscountCouponDto coupon, CouponRedemptionQuoteDto bill, DateTime now) =>
         Closed(coupon, now)
-        ?? (!AppliesAt(coupon, bill.OutletId) ? $"Coupon {coupon.Code} does not apply at this outlet."
-        : bill.SubTotal < coupon.MinimumSubtotal ? $"Coupon {coupon.Code} needs a bill of at least {Money(coupon.MinimumSubtotal)}; this bill is {Money(bill.SubTotal)}."
+        ?? (!AppliesAt(coupon, bill.OutletId) ? $"{coupon.Code} does not apply at this outlet."
+        : bill.SubTotal < coupon.MinimumSubtotal ? $"{coupon.Code} needs a bill of at least {Money(coupon.MinimumSubtotal)}; this bill is {Money(bill.SubTotal)}."
         : null);
 
     private static string Money(decimal value) => "₹" + value.ToString("N2", CultureInfo.InvariantCulture);

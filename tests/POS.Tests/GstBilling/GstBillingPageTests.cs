@@ -136,7 +136,7 @@ public sealed class GstBillingPageTests(StandInServer standIn) : IClassFixture<S
         await desk.AddAsync(2);
         desk.Root.Find(".gst-offer-box").Click();
         dialog = desk.Root.WaitForComponent<BillDiscountDialog>();
-        dialog.WaitForAssertion(() => Assert.Contains("Coupon SERVICE5 needs a bill of at least ₹1,000.00; this bill is ₹500.00.", dialog.Find(".offer-warning").TextContent));
+        dialog.WaitForAssertion(() => Assert.Contains("SERVICE5 needs a bill of at least ₹1,000.00; this bill is ₹500.00.", dialog.Find(".offer-warning").TextContent));
     }
 
     [Fact]
