@@ -37,7 +37,7 @@ public static class CouponRoutes
                 coupon.IsCurrentlyRedeemable = true;
                 return coupon;
             }).OrderByDescending(coupon => coupon.QuotedDiscount).ToList();
-            var reason = candidates.Count == 0 ? bestOffer == true ? "No coupon applies to this bill." : $"{bill.Code.Trim()} was not found."
+            var reason = candidates.Count == 0 ? bestOffer == true ? "No coupon applies to this bill." : $"There is no coupon {bill.Code.Trim()}."
                 : quotes.Count == 0 ? Refusal(candidates[0], bill, now) : null;
             return reason is null ? Results.Json(quotes[0]) : Api.Problem(StatusCodes.Status422UnprocessableEntity, "Coupon not applicable", reason);
         });
