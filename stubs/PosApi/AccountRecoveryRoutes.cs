@@ -34,6 +34,7 @@ public static class AccountRecoveryRoutes
                 {
                     ["userName"] = user.UserName,
                     ["templateCode"] = "PASSWORD_RESET_OTP",
+                    ["createdAt"] = DateTime.UtcNow.ToString("O"),
                     ["text"] = $"{code} is your GaldaNo password reset code. It expires in 10 minutes. Do not share it."
                 });
             }

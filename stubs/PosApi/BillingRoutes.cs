@@ -156,7 +156,8 @@ public static class BillingRoutes
                 ["id"] = id.ToString(),
                 ["code"] = code,
                 ["amount"] = body?["amount"]?.DeepClone(),
-                ["actionCode"] = body?["actionCode"]?.DeepClone()
+                ["actionCode"] = body?["actionCode"]?.DeepClone(),
+                ["createdAt"] = DateTime.UtcNow.ToString("O")
             });
             return Api.Json(new JsonObject { ["id"] = id.ToString(), ["approverRoleName"] = approverRole ?? "Owner" });
         });

@@ -71,6 +71,7 @@ app.MapCustomOrderRoutes();
 app.MapCustomerLinkRoutes();
 app.MapFinanceRoutes();
 app.MapInventoryRoutes();
+app.MapPlatformRoutes();
 
 // Every other api/... path: the generic document store.
 app.MapMethods("api/{**path}", ["GET", "POST", "PUT", "DELETE"], async (HttpContext context, DocumentStore documents, AuthSessions auth) =>

@@ -1,11 +1,13 @@
-using System.Net.Http.Json;
 using Bunit;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 using MudBlazor;
 using POS.Shared.Components.Dialogs;
 using POS.Shared.Components.Layout;
 using POS.Shared.Components.Pages;
+using POS.Shared.Dtos;
+using POS.Shared.Services;
 
 namespace POS.Tests.Shell;
 
@@ -14,10 +16,10 @@ public sealed class PlatformComponentsTests(StandInServer standIn) : IClassFixtu
     private static readonly RenderFragment Body = builder => builder.AddContent(0, "page body");
 
     [Fact]
-    public async Task Auth_layout_shows_upcoming_maintenance_with_the_start_in_the_schedule_time_zone()
+    public async Task Auth_layout_shows_a_saved_maintenance_coming_up_within_its_notice_with_the_start_in_the_schedule_time_zone()
     {
-        await using var shell = ShellContext.Anonymous(standIn);
-        await PutMaintenanceAsync(shell, isActive: false);
+        await using var shell = await ShellContext.SignedInAsync(standIn, "superadmin", "Super@123");
+        await SaveScheduleAsync(shell, TimeSpan.FromMinutes(45.5), TimeSpan.FromHours(2));
         shell.Bunit.JSInterop.Setup<string>("posTime.formatUtc", call => (string)call.Arguments[1]! == "Asia/Kolkata").SetResult("11 Dec 2026, 00:59 GMT+5:30");
 
         var layout = shell.Bunit.Render<AuthLayout>(p => p.Add(x => x.Body, Body));
@@ -26,24 +28,24 @@ public sealed class PlatformComponentsTests(StandInServer standIn) : IClassFixtu
         var notice = layout.Find("aside[role=alert]").TextContent;
         Assert.Contains("Database upgrade tonight.", notice);
         Assert.Contains("11 Dec 2026, 00:59 GMT+5:30", notice);
-        Assert.Contains("Starts in 45m 0s", notice);
+        Assert.Contains("Starts in 45m", notice);
         Assert.Contains("page body", layout.Markup);
     }
 
     [Fact]
-    public async Task Auth_layout_falls_back_to_utc_text_when_the_time_helper_fails_and_hides_the_banner_without_notice()
+    public async Task Auth_layout_falls_back_to_utc_text_when_the_time_helper_fails_and_shows_no_banner_for_a_past_schedule()
     {
-        await using var shell = ShellContext.Anonymous(standIn);
-        await PutMaintenanceAsync(shell, isActive: true);
+        await using var shell = await ShellContext.SignedInAsync(standIn, "superadmin", "Super@123");
+        var status = await SaveScheduleAsync(shell, TimeSpan.FromMinutes(-5), TimeSpan.FromMinutes(60.5));
         shell.Bunit.JSInterop.Setup<string>("posTime.formatUtc", _ => true).SetException(new JSException("posTime is not loaded"));
 
         var layout = shell.Bunit.Render<AuthLayout>(p => p.Add(x => x.Body, Body));
 
         layout.WaitForAssertion(() => Assert.Contains("Scheduled maintenance is in progress", layout.Find("aside[role=alert]").TextContent));
-        Assert.Contains("10 Dec 2026, 20:00 UTC", layout.Find(".auth-maintenance-resume").TextContent);
+        Assert.Contains($"{status.EndsAtUtc:dd MMM yyyy, HH:mm} UTC", layout.Find(".auth-maintenance-resume").TextContent);
         Assert.Contains("About 1h 0m remaining", layout.Find(".auth-maintenance-resume").TextContent);
 
-        await shell.Api.PutAsJsonAsync("api/platform/maintenance/status", new { shouldNotify = false });
+        await SaveScheduleAsync(shell, TimeSpan.FromHours(-2), TimeSpan.FromHours(-1));
         await using var quiet = ShellContext.Anonymous(standIn);
         var plain = quiet.Bunit.Render<AuthLayout>(p => p.Add(x => x.Body, Body));
         plain.WaitForAssertion(() => Assert.Contains("page body", plain.Markup));
@@ -101,18 +103,13 @@ public sealed class PlatformComponentsTests(StandInServer standIn) : IClassFixtu
         Assert.Empty(panel.FindAll("table"));
     }
 
-    private static Task PutMaintenanceAsync(ShellContext shell, bool isActive) =>
-        shell.Api.PutAsJsonAsync("api/platform/maintenance/status", new
+    private static async Task<PlatformMaintenanceStatusDto> SaveScheduleAsync(ShellContext shell, TimeSpan startsIn, TimeSpan endsIn)
+    {
+        var saved = await shell.Bunit.Services.GetRequiredService<PlatformMaintenanceApiClient>().SaveAsync(new PlatformMaintenanceUpdateDto
         {
-            isEnabled = true,
-            isScheduled = true,
-            isActive,
-            shouldNotify = true,
-            startsAtUtc = "2026-12-10T19:29:00Z",
-            endsAtUtc = "2026-12-10T20:00:00Z",
-            scheduleTimeZone = "Asia/Kolkata",
-            message = "Database upgrade tonight.",
-            secondsUntilStart = 2700,
-            secondsUntilEnd = 3600
+            IsEnabled = true, StartsAtUtc = DateTime.UtcNow.Add(startsIn), EndsAtUtc = DateTime.UtcNow.Add(endsIn), Message = "Database upgrade tonight."
         });
+        Assert.True(saved.IsSuccess, saved.ErrorMessage);
+        return saved.Data!;
+    }
 }

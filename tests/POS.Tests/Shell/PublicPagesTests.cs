@@ -3,6 +3,7 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using POS.Shared.Components.Pages;
+using POS.Web.Components;
 
 namespace POS.Tests.Shell;
 
@@ -38,6 +39,21 @@ public sealed class PublicPagesTests(StandInServer standIn) : IClassFixture<Stan
 
         Assert.StartsWith(heading, page.Find("h1").TextContent);
         Assert.Empty(page.FindAll(".mkt-pricing"));
+    }
+
+    [Fact]
+    public async Task Moving_between_the_public_pages_shows_each_page()
+    {
+        await using var shell = ShellContext.Anonymous(standIn);
+        var navigation = shell.Bunit.Services.GetRequiredService<NavigationManager>();
+        navigation.NavigateTo("/pricing");
+        var routes = shell.Bunit.Render<Routes>();
+        routes.WaitForAssertion(() => Assert.StartsWith("Start with the capabilities", routes.Find("h1").TextContent));
+
+        await routes.InvokeAsync(() => navigation.NavigateTo("/contact"));
+        routes.WaitForAssertion(() => Assert.StartsWith("Tell us how your counters work", routes.Find("h1").TextContent));
+        await routes.InvokeAsync(() => navigation.NavigateTo("/support"));
+        routes.WaitForAssertion(() => Assert.StartsWith("Operational help", routes.Find("h1").TextContent));
     }
 
     [Fact]

@@ -3,8 +3,10 @@ using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
 using POS.Shared.Components.Pages;
 using POS.Shared.Dtos;
+using POS.Shared.Services;
 
 namespace POS.Tests.Shell;
 
@@ -47,7 +49,7 @@ public sealed class SmsPagesTests(StandInServer standIn) : IClassFixture<StandIn
         await using var shell = await ShellContext.SignedInAsync(standIn);
         await shell.Api.PutAsJsonAsync("api/sms/owner-usage/reminders", new SmsReminderPolicyDto { Allowed = true, AssignedOutlets = ["Main Outlet"] });
         var page = shell.Bunit.Render<SmsOwnerUsagePage>();
-        page.WaitForAssertion(() => Assert.Contains("874", page.Find(".usage-metrics").TextContent));
+        page.WaitForAssertion(() => Assert.Contains("segments remaining · BUSINESS", page.Find(".usage-metrics").TextContent));
         Assert.Equal(["Billing"], page.FindAll(".usage-modules h3").Select(h => h.TextContent));
 
         await page.InvokeAsync(() => page.FindComponent<MudBlazor.MudSelect<int>>().Instance.ValueChanged.InvokeAsync(1));
@@ -58,6 +60,26 @@ public sealed class SmsPagesTests(StandInServer standIn) : IClassFixture<StandIn
 
         page.WaitForAssertion(() => Assert.Contains("Reminder schedule saved.", page.Markup));
         Assert.True((await shell.Api.GetFromJsonAsync<SmsReminderPolicyDto>("api/sms/owner-usage/reminders"))!.Enabled);
+    }
+
+    [Fact]
+    public async Task Usage_counts_the_codes_sent_for_the_business_at_the_plan_price_once_the_provider_is_on()
+    {
+        await using var admin = await ShellContext.SignedInAsync(standIn, "superadmin", "Super@123");
+        await admin.Bunit.Services.GetRequiredService<SmsApiClient>().SaveProviderAsync(new SmsProviderConfigDto { Enabled = true, ApiKey = "msg91-key" });
+        foreach (var user in new[] { "owner", "owner", "gst" })
+        {
+            await admin.Api.PostAsJsonAsync("api/account-recovery/request", new { userName = user });
+        }
+
+        await using var shell = await ShellContext.SignedInAsync(standIn);
+        var page = shell.Bunit.Render<SmsOwnerUsagePage>();
+
+        // The GST business's code is not Demo Foods's: two segments at ₹0.25.
+        page.WaitForAssertion(() => Assert.Contains("998 segments remaining", page.Find(".usage-metrics").TextContent));
+        Assert.Contains("₹0.50", page.Find(".usage-metrics").TextContent);
+        Assert.Equal(2, page.FindAll("tbody tr").Count(r => r.TextContent.Contains("Password reset code") && r.TextContent.Contains("Accepted")));
+        Assert.DoesNotContain("SMS delivery is currently unavailable", page.Markup);
     }
 
     [Theory]
