@@ -90,7 +90,7 @@ public static class PlatformRoutes
         return text is null || text.Length <= single ? 1 : (text.Length + part - 1) / part;
     }
 
-    private static IEnumerable<JsonObject> Items(DocumentStore documents, string path) =>
+    internal static IEnumerable<JsonObject> Items(DocumentStore documents, string path) =>
         documents.TryGet(path, out var stored) && stored is JsonArray list ? list.OfType<JsonObject>() : [];
 
     /// <summary>A stored time in UTC; a message kept without one counts as now.</summary>

@@ -72,6 +72,7 @@ app.MapCustomerLinkRoutes();
 app.MapFinanceRoutes();
 app.MapInventoryRoutes();
 app.MapPlatformRoutes();
+app.MapPaymentProviderRoutes();
 
 // Every other api/... path: the generic document store.
 app.MapMethods("api/{**path}", ["GET", "POST", "PUT", "DELETE"], async (HttpContext context, DocumentStore documents, AuthSessions auth) =>
