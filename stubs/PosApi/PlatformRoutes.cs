@@ -43,16 +43,16 @@ public static class PlatformRoutes
             var month = DateTime.UtcNow;
             var kept = Items(documents, "api/stand-in/sms-outbox")
                 .Where(m => Api.IdMatches(auth.Find(Api.IdText(m["userName"]))?.User?["clientTenantId"], tenant))
-                .Select(m => (Date(m["createdAt"]), "Password reset code", Api.IdText(m["userName"]), Api.IdText(m["text"])))
+                .Select(m => (At: Date(m["createdAt"]), Notification: "Password reset code", Recipient: Api.IdText(m["userName"]), Text: Api.IdText(m["text"])))
                 .Concat(Items(documents, Resolve("api/sms/local-inbox")).Select(m => (Date(m["at"]), "Customer link code", Api.IdText(m["to"]), Api.IdText(m["message"]))))
                 .Concat(Items(documents, Resolve("api/owner-admin/approval-otp-messages")).Select(m => (Date(m["createdAt"]), "Credit sale approval code", "Approver", (string?)null)))
-                .Where(m => m.Item1.Year == month.Year && m.Item1.Month == month.Month)
-                .OrderByDescending(m => m.Item1).ToList();
-            usage.UsedSegments = kept.Sum(m => Segments(m.Item4));
+                .Where(m => m.At.Year == month.Year && m.At.Month == month.Month)
+                .OrderByDescending(m => m.At).ToList();
+            usage.UsedSegments = kept.Sum(m => Segments(m.Text));
             usage.ReservedCost = usage.UsedSegments * ((decimal?)settings?["segmentPrice"] ?? 0);
             usage.Messages = kept.Take(50).Select(m => new SmsOwnerMessageDto
             {
-                CreatedAt = m.Item1, Notification = m.Item2, Recipient = m.Item3 ?? "", Status = usage.ProviderAvailable ? "Accepted" : "Failed"
+                CreatedAt = m.At, Notification = m.Notification, Recipient = m.Recipient ?? "", Status = usage.ProviderAvailable ? "Accepted" : "Failed"
             }).ToList();
             return Results.Json(usage);
         });
