@@ -43,9 +43,9 @@ public static class PlatformRoutes
             var month = DateTime.UtcNow;
             var kept = Items(documents, "api/stand-in/sms-outbox")
                 .Where(m => Api.IdMatches(auth.Find(Api.IdText(m["userName"]))?.User?["clientTenantId"], tenant))
-                .Select(m => (At: Date(m["createdAt"]), Notification: "Password reset code", Recipient: Api.IdText(m["userName"]), Text: Api.IdText(m["text"])))
-                .Concat(Items(documents, Resolve("api/sms/local-inbox")).Select(m => (Date(m["at"]), "Customer link code", Api.IdText(m["to"]), Api.IdText(m["message"]))))
-                .Concat(Items(documents, Resolve("api/owner-admin/approval-otp-messages")).Select(m => (Date(m["createdAt"]), "Credit sale approval code", "Approver", (string?)null)))
+                .Select(m => new Kept(Date(m["createdAt"]), "Password reset code", Api.IdText(m["userName"]), Api.IdText(m["text"])))
+                .Concat(Items(documents, Resolve("api/sms/local-inbox")).Select(m => new Kept(Date(m["at"]), "Customer link code", Api.IdText(m["to"]), Api.IdText(m["message"]))))
+                .Concat(Items(documents, Resolve("api/owner-admin/approval-otp-messages")).Select(m => new Kept(Date(m["createdAt"]), "Credit sale approval code", "Approver", null)))
                 .Where(m => m.At.Year == month.Year && m.At.Month == month.Month)
                 .OrderByDescending(m => m.At).ToList();
             usage.UsedSegments = kept.Sum(m => Segments(m.Text));
@@ -66,6 +66,8 @@ public static class PlatformRoutes
 
         app.MapGet(Schedule + "/status", (DocumentStore documents) => Results.Json(Status(documents)));
     }
+
+    private sealed record Kept(DateTime At, string Notification, string? Recipient, string? Text);
 
     /// <summary>Upcoming (shown from the notice window on, or at once when asked), active until its end, or none.</summary>
     private static PlatformMaintenanceStatusDto Status(DocumentStore documents)
