@@ -192,7 +192,7 @@ public static class BillingRoutes
 
             var existing = documents.TryGet(TenantRoutes.Resolve(request, auth, documents, "api/invoices"), out var stored) && stored is JsonArray list ? list.Count : 0;
             var grandTotal = Math.Max(0m, subTotal - Number(invoice["discount"]) - Number(invoice["bargainDiscount"]) + Number(invoice["tax"]));
-            grandTotal = CouponRoutes.GstRoundOff(invoice, grandTotal);
+            grandTotal = GstRoundOff(invoice, grandTotal);
             var paid = Number(invoice["amountPaid"]);
             var customerId = Api.IdText(invoice["customerId"]);
             var customer = customerId is null || !documents.TryGet(TenantRoutes.Resolve(request, auth, documents, $"api/customers/{customerId}"), out var found) ? null : found;
@@ -213,6 +213,9 @@ public static class BillingRoutes
         var gst = documents.TryGet(TenantRoutes.Resolve(request, auth, documents, "api/owner-admin/settings/tax-profile"), out var profile)
             && profile?["isGstRegistered"]?.GetValue<bool>() == true;
         var lines = invoice["items"]!.AsArray().OfType<JsonObject>().ToList();
+        // The GST page takes its bill discount off before tax (GstBillingPage Tax); the counter taxes the lines as they are.
+        var preBill = lines.Sum(line => Number(line["taxableAmount"]));
+        var share = IsGstBilling(invoice) && preBill > 0 ? Math.Max(0m, preBill - Number(invoice["discount"])) / preBill : 1m;
         foreach (var line in lines)
         {
             if (!gst)
@@ -220,12 +223,29 @@ public static class BillingRoutes
                 line["taxRate"] = 0;
             }
 
-            line["taxAmount"] = Math.Round(Number(line["taxableAmount"]) * Number(line["taxRate"]) / 100, 2);
+            line["taxAmount"] = Math.Round(Number(line["taxableAmount"]) * Number(line["taxRate"]) / 100 * share, 2);
             line["lineTotal"] = Number(line["taxableAmount"]) + Number(line["taxAmount"]);
         }
 
         invoice["itemCount"] = (int)lines.Sum(line => Number(line["quantity"]));
-        invoice["tax"] = lines.Sum(line => Number(line["taxAmount"]));
+        invoice["tax"] = share == 1m
+            ? lines.Sum(line => Number(line["taxAmount"]))
+            : Math.Round(lines.Sum(line => Number(line["taxableAmount"]) * Number(line["taxRate"]) / 100) * share, 2);
+    }
+
+    private static bool IsGstBilling(JsonObject invoice) => string.Equals(Api.IdText(invoice["serviceMode"]), "GST Billing", StringComparison.OrdinalIgnoreCase);
+
+    /// <summary>A bill of the GST billing page (service mode "GST Billing") is rounded to the rupee as the page shows it; other bills stay as they are.</summary>
+    private static decimal GstRoundOff(JsonObject invoice, decimal grandTotal)
+    {
+        if (!IsGstBilling(invoice))
+        {
+            return grandTotal;
+        }
+
+        var rounded = Math.Round(grandTotal, 0, MidpointRounding.AwayFromZero);
+        invoice["roundOff"] = rounded - grandTotal;
+        return rounded;
     }
 
     private static async Task<JsonObject?> ReadObjectAsync(HttpRequest request) => (await Api.ReadBodyAsync(request)).Body as JsonObject;

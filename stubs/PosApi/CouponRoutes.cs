@@ -1,6 +1,5 @@
-// Stand-in for the POS cloud API, not the real server: discount coupons quoted by their own rules, and the GST bill's round-off.
+// Stand-in for the POS cloud API, not the real server: discount coupons quoted by their own rules.
 using System.Globalization;
-using System.Text.Json.Nodes;
 using POS.Shared.Dtos;
 
 namespace PosApi;
@@ -64,17 +63,4 @@ public static class CouponRoutes
         : null);
 
     private static string Money(decimal value) => "₹" + value.ToString("N2", CultureInfo.InvariantCulture);
-
-    /// <summary>A bill of the GST billing page (service mode "GST Billing") is rounded to the rupee as the page shows it; other bills stay as they are.</summary>
-    public static decimal GstRoundOff(JsonObject invoice, decimal grandTotal)
-    {
-        if (!string.Equals(Api.IdText(invoice["serviceMode"]), "GST Billing", StringComparison.OrdinalIgnoreCase))
-        {
-            return grandTotal;
-        }
-
-        var rounded = Math.Round(grandTotal, 0, MidpointRounding.AwayFromZero);
-        invoice["roundOff"] = rounded - grandTotal;
-        return rounded;
-    }
 }

@@ -376,7 +376,7 @@ public static class CustomOrderRoutes
             Payments = x.Payments.Select(p => new PaymentDto { PaymentDate = p.AtUtc, Amount = p.Amount, Method = Enum.TryParse<PaymentMethod>(p.Method, true, out var m) ? m : PaymentMethod.Cash, ReferenceNumber = p.Reference }).ToList()
         }, JsonSerializerOptions.Web)!.AsObject();
         TenantRoutes.NumberFromSeriesAndSplitTax(request, auth, store, invoice);
-        return (string)store.Post(path, invoice)!["invoiceNumber"]!;
+        return (string)InventoryRoutes.MoveSoldStock(store, store.Post(path, invoice))!["invoiceNumber"]!;
     }
 
     private static IResult Reply((CustomOrder? Order, string? Error, int Status) result) =>
