@@ -85,10 +85,10 @@ public sealed class ApiClientGroupTests(StandInServer standIn) : IClassFixture<S
     public async Task Shift_opens_with_the_opening_cash()
     {
         var shifts = await Client<ShiftsApiClient>();
-        var shift = Ok(await shifts.OpenAsync(new OpenShiftDto { OutletId = 1, OpeningCash = 1500m, Notes = "Morning" }));
+        var shift = Ok(await shifts.OpenAsync(new OpenShiftDto { OutletId = 2, OpeningCash = 1500m, Notes = "Morning" }));
 
         Assert.True(shift.Id > 0);
-        Assert.Equal((1, 1500m), (shift.OutletId, shift.OpeningCash));
+        Assert.Equal((2, 1500m), (shift.OutletId, shift.OpeningCash));
     }
 
     [Fact]

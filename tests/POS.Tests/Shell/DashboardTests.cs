@@ -21,7 +21,7 @@ public sealed class DashboardTests(StandInServer standIn) : IClassFixture<StandI
 
         var page = shell.Bunit.Render<DashboardPage>();
 
-        // Yesterday's bill is not today's; Filter Coffee (4 of 10) and Veg Samosa (0 of 12) are at or below their reorder level.
-        page.WaitForAssertion(() => Assert.Equal(["₹500.00", "1", $"{products + 1}", "2"], page.FindAll(".stat-card .fw-bold").Select(v => v.TextContent)));
+        // Today's bill with its 5 % GST; yesterday's is not today's; Filter Coffee (4 of 10) and Veg Samosa (0 of 12) are at or below their reorder level.
+        page.WaitForAssertion(() => Assert.Equal(["₹525.00", "1", $"{products + 1}", "2"], page.FindAll(".stat-card .fw-bold").Select(v => v.TextContent)));
     }
 }
