@@ -129,7 +129,7 @@ public static class FinanceRoutes
             }
 
             var nature = Ledger.DebitNature(account.AccountType) ? 1 : -1;
-            var change = nature * request.Amount - books.Postings.Where(p => p.Reference == $"Opening:{account.Id}").Sum(p => p.Debit - p.Credit);
+            var change = nature * request.Amount - books.Postings.Where(p => p.AccountId == account.Id && p.Reference == $"Opening:{account.Id}").Sum(p => p.Debit - p.Credit);
             var outlet = account.OutletId ?? 0;
             Ledger.Post(documents, [
                 Ledger.Side(account.Id, change, request.AsOfDate, outlet, $"Opening:{account.Id}", "Opening balance"),

@@ -29,9 +29,8 @@ public sealed class FinancialAccountsPageTests(StandInServer standIn) : IClassFi
         Click(cut, "Post transfer");
 
         cut.WaitForAssertion(() => Assert.Contains("Fund transfer posted.", host.Snacks));
-        var stored = await host.StoredAsync("api/financial-accounts/transfers");
-        Assert.Equal(5000m, stored![0]!["amount"]!.GetValue<decimal>());
-        Assert.Equal(2, stored[0]!["toAccountId"]!.GetValue<int>());
+        var accounts = (await host.Http.GetFromJsonAsync<FinancialAccountSummaryDto>("api/financial-accounts"))!.Accounts;
+        Assert.Equal((20030m - 5000m, 140000m + 5000m), (accounts.Single(a => a.Id == 1).Balance, accounts.Single(a => a.Id == 2).Balance));
     }
 
     [Fact]
@@ -63,9 +62,12 @@ public sealed class FinancialAccountsPageTests(StandInServer standIn) : IClassFi
         Click(cut, "Save period");
 
         cut.WaitForAssertion(() => Assert.Contains(host.Snacks, x => x.StartsWith("Close requested.")));
-        var period = (await host.StoredAsync("api/financial-accounts/periods"))![0]!;
-        Assert.True(period["closePeriod"]!.GetValue<bool>());
-        Assert.Equal("Dec 2026", period["name"]!.GetValue<string>());
+        async Task<AccountingPeriodDto> Saved() => (await host.Http.GetFromJsonAsync<AccountingWorkspaceDto>("api/financial-accounts/workspace"))!.Periods[^1];
+        Assert.Equal(("Dec 2026", "Closed"), ((await Saved()).Name, (await Saved()).Status));
+
+        cut.WaitForAssertion(() => cut.FindAll("tr").Last(r => r.TextContent.Contains("Dec 2026")).QuerySelector("button")!.Click());
+        cut.WaitForAssertion(() => Assert.Contains(host.Snacks, x => x.StartsWith("Closing cancelled.")));
+        Assert.Equal("Open", (await Saved()).Status);
     }
 
     [Fact]
@@ -122,14 +124,22 @@ public sealed class ReceivableCollectionTests(StandInServer standIn) : IClassFix
     public async Task Collecting_a_balance_stops_without_success_when_an_invoice_fails()
     {
         await using var host = await SignedInAsync(standIn);
+        // Two credit sales of Ravi Kumar (the stored reports' outstanding invoices point at them).
+        var reports = await host.Http.GetFromJsonAsync<FinancialReportDto>("api/financial-accounts/reports");
+        foreach (var outstanding in reports!.OutstandingInvoices.Where(x => x.CustomerName == "Ravi Kumar").OrderBy(x => x.InvoiceDate))
+        {
+            var sale = await host.Http.PostAsJsonAsync("api/invoices", new { outletId = 1, invoiceDate = outstanding.InvoiceDate, items = new[] { new { productId = 1, quantity = 1, unitPrice = outstanding.BalanceDue } } });
+            outstanding.InvoiceId = (await sale.Content.ReadFromJsonAsync<InvoiceDetailDto>())!.Id;
+        }
+
+        await host.Http.PutAsJsonAsync("api/financial-accounts/reports", reports);
         var cut = Open(host, "Reports");
         cut.WaitForAssertion(() => Assert.Contains("Ledger summary", cut.Markup));
         Click(cut, "Borrow / outstanding");
 
-        // The newer invoice of Ravi Kumar is settled elsewhere after the page loaded: the stand-in no longer has it.
-        var reports = await host.Http.GetFromJsonAsync<FinancialReportDto>("api/financial-accounts/reports");
-        reports!.OutstandingInvoices.RemoveAll(x => x.InvoiceId == 101);
-        await host.Http.PutAsJsonAsync("api/financial-accounts/reports", reports);
+        // The newer invoice is settled elsewhere after the page loaded: the stand-in has no balance due on it.
+        var (older, newer) = (reports.OutstandingInvoices.First(x => x.InvoiceNumber == "INV-0990"), reports.OutstandingInvoices.First(x => x.InvoiceNumber == "INV-1001"));
+        await host.Http.PostAsJsonAsync($"api/invoices/{newer.InvoiceId}/payments", new { amount = newer.BalanceDue, method = 1 });
 
         cut.FindAll(".mud-paper").First(p => p.TextContent.Contains("Ravi Kumar"))
             .QuerySelectorAll("button").First(b => b.TextContent.Contains("Collect balance")).Click();
@@ -139,7 +149,6 @@ public sealed class ReceivableCollectionTests(StandInServer standIn) : IClassFix
 
         cut.WaitForAssertion(() => Assert.Contains(host.Snacks, x => x.Contains("has no balance due")));
         Assert.DoesNotContain("Collection allocated to the oldest outstanding invoices first.", host.Snacks);
-        var after = await host.Http.GetFromJsonAsync<FinancialReportDto>("api/financial-accounts/reports");
-        Assert.DoesNotContain(after!.OutstandingInvoices, x => x.InvoiceId == 90);
+        Assert.Equal(older.BalanceDue, (await host.Http.GetFromJsonAsync<InvoiceDetailDto>($"api/invoices/{older.InvoiceId}"))!.PaidAmount);
     }
 }
