@@ -46,7 +46,12 @@ public static class FinanceRoutes
 
         // Balances as of toDate, the period's revenue and expenses between fromDate and toDate, for one outlet or all.
         app.MapGet(Accounts, (HttpRequest http, AuthSessions auth, DocumentStore documents, int? outletId, DateTime? fromDate, DateTime? toDate) =>
-            Results.Json(Summary(Books.Read(http, auth, documents, outletId), fromDate, toDate), Web));
+        {
+            var books = Books.Read(http, auth, documents, outletId);
+            var summary = Node(Summary(books, fromDate, toDate))!;
+            summary["accounts"] = Node(books.Balances(toDate)); // as stored (with the business they were added for), balances worked out
+            return Api.Json(summary);
+        });
 
         app.MapGet($"{Accounts}/workspace", (HttpRequest http, AuthSessions auth, DocumentStore documents, int? outletId) => Results.Json(new AccountingWorkspaceDto
         {

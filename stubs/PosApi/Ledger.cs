@@ -15,6 +15,7 @@ public sealed class LedgerAccount : FinancialAccountDto
 {
     public decimal OpeningBalance { get; set; }
     public DateTime OpeningDate { get; set; }
+    public int? ClientTenantId { get; set; }
 }
 
 public static class Ledger
