@@ -8,6 +8,9 @@ using POS.Shared.Enums;
 
 namespace PosApi;
 
+/// <summary>One side of an entry. Reference is "Kind:id": Opening:{accountId}, Invoice:{invoiceId} (sale, its payments and later collections,
+/// kept on the invoice as "collections"), Expense:{expenseId}, Transfer:{id}, Journal:{id}, Operation:{id} (money desk),
+/// SupplierPayment:{id} (the request, with its supplierId, stored at api/financial-accounts/supplier-payments).</summary>
 public sealed record LedgerPosting(int AccountId, decimal Debit, decimal Credit, DateTime Date, int OutletId, string Reference, string Narration);
 
 /// <summary>An account as the seed and POST api/financial-accounts hold it, with its opening balance (in its own nature) and date.</summary>
