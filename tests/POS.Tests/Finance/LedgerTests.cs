@@ -126,6 +126,25 @@ public sealed class LedgerTests(StandInServer standIn) : IClassFixture<StandInSe
     }
 
     [Fact]
+    public async Task A_payment_routing_sends_sales_to_its_account_and_a_reconciliation_compares_the_ledger()
+    {
+        var (host, api) = await OpenAsync(standIn);
+        await using var _ = host;
+        var invoices = host.Context.Services.GetRequiredService<InvoicesApiClient>();
+        Assert.True((await api.SaveMappingAsync(new() { OutletId = 2, PaymentMethod = "Upi", FinancialAccountId = Cash })).IsSuccess);
+        Assert.Equal("Cash in hand", (await api.GetWorkspaceAsync(2)).Data!.PaymentMappings.Single(m => m.PaymentMethod == "Upi").AccountName);
+        var before = await BalancesAsync(api);
+
+        await invoices.CreateAsync(new() { OutletId = 2, PaymentMethod = PaymentMethod.Upi, AmountPaid = 120m, Items = [new() { ProductId = 1, Quantity = 1, UnitPrice = 120m }] });
+        Assert.Equal((before[Cash] + 120m, before[Bank]), ((await BalancesAsync(api))[Cash], (await BalancesAsync(api))[Bank]));
+
+        var ledger = (await BalancesAsync(api, null, DateTime.Today))[Bank];
+        Assert.True((await api.ReconcileAsync(new() { FinancialAccountId = Bank, StatementDate = DateTime.Today, StatementBalance = ledger - 50m })).IsSuccess);
+        var reconciliation = (await api.GetWorkspaceAsync()).Data!.Reconciliations[0];
+        Assert.Equal((ledger, -50m, "Draft"), (reconciliation.LedgerBalance, reconciliation.Difference, reconciliation.Status));
+    }
+
+    [Fact]
     public async Task A_closed_period_makes_the_invoice_readiness_refuse_until_its_close_is_cancelled()
     {
         var (host, api) = await OpenAsync(standIn);
