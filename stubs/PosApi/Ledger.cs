@@ -74,18 +74,9 @@ public static class Ledger
         documents.Put(at(PostingsPath), JsonSerializer.SerializeToNode(stored, Web));
     }
 
-    /// <summary>The accounts (seeded and added) with their balance from <paramref name="postings"/>, in each account's own nature.</summary>
-    public static List<LedgerAccount> Accounts(DocumentStore documents, Func<string, string> at, IEnumerable<LedgerPosting>? postings = null)
-    {
-        var accounts = documents.Read<FinancialAccountSummaryLedger>(at(AccountsPath))?.Accounts ?? [];
-        if (postings is not null)
-        {
-            var sums = postings.GroupBy(p => p.AccountId).ToDictionary(g => g.Key, g => g.Sum(p => p.Debit - p.Credit));
-            accounts.ForEach(a => a.Balance = (DebitNature(a.AccountType) ? 1 : -1) * sums.GetValueOrDefault(a.Id));
-        }
-
-        return accounts;
-    }
+    /// <summary>The accounts, seeded and added (their Balance is left for the reader to work out from the postings).</summary>
+    public static List<LedgerAccount> Accounts(DocumentStore documents, Func<string, string> at) =>
+        documents.Read<AccountsDocument>(at(AccountsPath))?.Accounts ?? [];
 
     /// <summary>Assets and expenses grow with debits; liabilities, equity and income with credits.</summary>
     public static bool DebitNature(string? accountType) => accountType is "Asset" or "Expense";
@@ -138,7 +129,7 @@ public static class Ledger
         }
     }
 
-    private sealed class FinancialAccountSummaryLedger
+    private sealed class AccountsDocument
     {
         public List<LedgerAccount> Accounts { get; set; } = [];
     }
