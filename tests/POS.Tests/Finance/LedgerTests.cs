@@ -113,12 +113,12 @@ public sealed class LedgerTests(StandInServer standIn) : IClassFixture<StandInSe
         var before = await BalancesAsync(api);
 
         var sale = await invoices.CreateAsync(new() { OutletId = 1, PaymentMethod = PaymentMethod.Credit, Items = [new() { ProductId = 1, Quantity = 2, UnitPrice = 250m }] });
-        Assert.Equal(500m, (await BalancesAsync(api))[Receivable] - before[Receivable]);
+        Assert.Equal(525m, (await BalancesAsync(api))[Receivable] - before[Receivable]); // 500 and 5 % GST
         Assert.False((await invoices.CollectPaymentAsync(sale.Data!.Id, new() { Amount = 600m, Method = PaymentMethod.Upi })).IsSuccess);
         Assert.True((await invoices.CollectPaymentAsync(sale.Data!.Id, new() { Amount = 200m, Method = PaymentMethod.Upi })).IsSuccess);
 
         var after = await BalancesAsync(api);
-        Assert.Equal((before[Sales] + 500m, before[Receivable] + 300m, before[Bank] + 200m), (after[Sales], after[Receivable], after[Bank]));
+        Assert.Equal((before[Sales] + 500m, before[Receivable] + 325m, before[Bank] + 200m), (after[Sales], after[Receivable], after[Bank]));
         var today = (await api.GetAsync(null, DateTime.Today, DateTime.Today)).Data!;
         var tomorrow = (await api.GetAsync(null, DateTime.Today.AddDays(1), DateTime.Today.AddDays(1))).Data!;
         Assert.True(today.SalesRevenue >= 500m);
