@@ -155,27 +155,7 @@ public static class FinanceRoutes
             });
         }
 
-        // Operating expenses: totals and outlet names kept by the server; account-managed and shared expenses are not edited here.
-        app.MapGet($"{Expenses}/summary", (DocumentStore documents) =>
-        {
-            var expenses = documents.Read<List<OperatingExpenseDto>>(Expenses) ?? [];
-            return Results.Json(new OperatingExpenseSummaryDto
-            {
-                Amount = expenses.Sum(x => x.Amount),
-                TaxAmount = expenses.Sum(x => x.TaxAmount),
-                TotalAmount = expenses.Sum(x => x.TotalAmount),
-                Count = expenses.Count,
-                Categories = expenses.GroupBy(x => x.Category).Select(g => new OperatingExpenseCategorySummaryDto
-                {
-                    Category = g.Key,
-                    Count = g.Count(),
-                    Amount = g.Sum(x => x.Amount),
-                    TaxAmount = g.Sum(x => x.TaxAmount),
-                    TotalAmount = g.Sum(x => x.TotalAmount)
-                }).OrderByDescending(x => x.TotalAmount).ToList()
-            }, Web);
-        });
-
+        // Operating expenses: outlet names kept by the server; account-managed and shared expenses are not edited here.
         app.MapPost(Expenses, (OperatingExpenseUpsertDto request, DocumentStore documents) =>
             Api.Json(documents.Post(Expenses, Node(ToExpense(request, documents)))));
 

@@ -70,6 +70,7 @@ app.MapSmsProviderRoutes();
 app.MapCustomOrderRoutes();
 app.MapCustomerLinkRoutes();
 app.MapFinanceRoutes();
+app.MapFinanceReportRoutes();
 app.MapInventoryRoutes();
 
 // Every other api/... path: the generic document store.
