@@ -42,19 +42,21 @@ public static class FinanceReportRoutes
             var to = toDate?.Date ?? today;
             return Results.Json(ProfitLoss(new Books(request, auth, documents), name, from, to, outletId), Web);
         });
+
+        app.MapGet($"{Ledger.AccountsPath}/reports", (DateTime? fromDate, DateTime? toDate, int? outletId, HttpRequest request, AuthSessions auth, DocumentStore documents) =>
+            Results.Json(Reports(new Books(request, auth, documents), fromDate?.Date ?? DateTime.MinValue, toDate?.Date ?? DateTime.Today, outletId), Web));
     }
 
     /// <summary>What a report reads: the business's invoices, products, customers and outlets, the jobsheets and the expenses.</summary>
     private sealed class Books(HttpRequest request, AuthSessions auth, DocumentStore documents)
     {
         public DocumentStore Documents { get; } = documents;
-        public List<JsonObject> Invoices { get; } = List(documents, TenantRoutes.Resolve(request, auth, documents, "api/invoices"));
+        public Func<string, string> At { get; } = path => TenantRoutes.Resolve(request, auth, documents, path);
+        public List<JsonObject> Invoices => List(Documents, At("api/invoices"));
         public List<JsonObject> Products { get; } = List(documents, TenantRoutes.Resolve(request, auth, documents, "api/products"));
-        public List<JsonObject> Categories { get; } = List(documents, TenantRoutes.Resolve(request, auth, documents, "api/categories"));
-        public List<JsonObject> Customers { get; } = List(documents, TenantRoutes.Resolve(request, auth, documents, "api/customers"));
-        public List<OutletDto> Outlets { get; } = documents.Read<List<OutletDto>>(TenantRoutes.Resolve(request, auth, documents, "api/owner-admin/outlets")) ?? [];
-
-        public string Outlet(JsonNode? id) => Outlets.FirstOrDefault(x => Api.IdMatches(id, x.Id.ToString(CultureInfo.InvariantCulture)))?.Name ?? string.Empty;
+        public List<JsonObject> Categories => List(Documents, At("api/categories"));
+        public List<JsonObject> Customers => List(Documents, At("api/customers"));
+        public List<OutletDto> Outlets => Documents.Read<List<OutletDto>>(At("api/owner-admin/outlets")) ?? [];
 
         public JsonObject? Find(List<JsonObject> list, JsonNode? id) => list.FirstOrDefault(x => Api.IdMatches(x["id"], Api.IdText(id)));
 
@@ -140,6 +142,161 @@ public static class FinanceReportRoutes
             }).OrderByDescending(x => x.NetRevenue).ToList(),
             OperatingExpenses = ByCategory<ProfitLossExpenseCategoryDto>(expenses)
         };
+    }
+
+    /// <summary>
+    /// The accounts' reports: the trial balance (the period's debits and credits, the balance at its end), profit and loss (the period's net of
+    /// income and expense accounts), balance sheet (balances at the end, with the earnings to date), cash flow (cash and bank in the period);
+    /// receivables from the ledger's balance of each invoice, outstanding and profitable repairs from the jobsheets, payables from the purchases.
+    /// </summary>
+    private static FinancialReportDto Reports(Books books, DateTime from, DateTime to, int? outletId)
+    {
+        var accounts = Ledger.Accounts(books.Documents, books.At);
+        var postings = Ledger.All(books.Documents, books.At).Where(p => p.Date.Date <= to && (outletId is not > 0 || p.OutletId == outletId)).ToList();
+        var rows = accounts.Select(a =>
+        {
+            var mine = postings.Where(p => p.AccountId == a.Id).ToList();
+            var period = mine.Where(p => p.Date.Date >= from).ToList();
+            var nature = Ledger.DebitNature(a.AccountType) ? 1 : -1;
+            return new FinancialReportRowDto
+            {
+                AccountName = a.Name, AccountCode = a.Code, AccountType = a.AccountType, OutletName = a.OutletName,
+                Debit = period.Sum(p => p.Debit), Credit = period.Sum(p => p.Credit), Balance = nature * mine.Sum(p => p.Debit - p.Credit)
+            };
+        }).Where(r => r.Debit != 0 || r.Credit != 0 || r.Balance != 0).ToList();
+        FinancialReportRowDto Net(FinancialReportRowDto r, decimal balance) => new()
+        {
+            AccountName = r.AccountName, AccountCode = r.AccountCode, AccountType = r.AccountType, OutletName = r.OutletName, Debit = r.Debit, Credit = r.Credit, Balance = balance
+        };
+        var earnings = rows.Where(r => r.AccountType == "Income").Sum(r => r.Balance) - rows.Where(r => r.AccountType == "Expense").Sum(r => r.Balance);
+
+        var report = new FinancialReportDto
+        {
+            TrialBalance = rows,
+            ProfitAndLoss = rows.Where(r => r.AccountType is "Income" or "Expense")
+                .Select(r => Net(r, (r.AccountType == "Expense" ? 1 : -1) * (r.Debit - r.Credit))).ToList(),
+            BalanceSheet = [.. rows.Where(r => r.AccountType is "Asset" or "Liability" or "Equity"),
+                new() { AccountName = "Current period earnings", AccountCode = "RETAINED_EARNINGS", AccountType = "Equity", Balance = earnings }],
+            CashFlow = rows.Where(r => r.AccountCode is "CASH" or "BANK").Select(r => Net(r, r.Debit - r.Credit)).ToList()
+        };
+        Receivables(books, report, postings, accounts, to, outletId);
+        Repairs(books, report, from, to, outletId);
+        Payables(books, report, to, outletId);
+        return report;
+    }
+
+    /// <summary>Each invoice's balance is its receivable in the ledger; a customer's balance is aged by the days past its due date (invoice date plus credit days).</summary>
+    private static void Receivables(Books books, FinancialReportDto report, List<LedgerPosting> postings, List<LedgerAccount> accounts, DateTime to, int? outletId)
+    {
+        var receivable = accounts.Where(a => a.Code == "ACCOUNTS_RECEIVABLE").Select(a => a.Id).ToHashSet();
+        var due = postings.Where(p => receivable.Contains(p.AccountId)).GroupBy(p => p.Reference).ToDictionary(g => g.Key, g => g.Sum(p => p.Debit - p.Credit));
+        var outlets = books.Outlets;
+        var customers = books.Customers;
+        foreach (var invoice in books.InvoicesIn(DateTime.MinValue, to, outletId))
+        {
+            if (due.GetValueOrDefault($"Invoice:{Api.IdText(invoice["id"])}") is not (> 0.005m and var balance))
+            {
+                continue;
+            }
+
+            var customer = books.Find(customers, invoice["customerId"]);
+            var total = Number(invoice["grandTotal"]);
+            var row = new OutstandingInvoiceDto
+            {
+                InvoiceId = (int)Number(invoice["id"]), PartyId = (int)Number(invoice["customerId"]), InvoiceNumber = Api.IdText(invoice["invoiceNumber"]) ?? string.Empty,
+                CustomerName = Api.IdText(invoice["customerName"]) ?? string.Empty, PhoneNumber = Api.IdText(customer?["phoneNumber"]) ?? string.Empty,
+                OutletName = outlets.FirstOrDefault(o => AtOutlet(invoice["outletId"], o.Id))?.Name ?? string.Empty,
+                InvoiceDate = Date(invoice["invoiceDate"]), DueDate = Date(invoice["invoiceDate"]).Date.AddDays((double)Number(customer?["creditDays"])),
+                InvoiceTotal = total, PaidAmount = total - balance, BalanceDue = balance, CreditLimit = Number(customer?["creditLimit"])
+            };
+            report.OutstandingInvoices.Add(row);
+            Age(report.Receivables, row.PartyId, row.CustomerName, balance, row.DueDate, to);
+        }
+    }
+
+    /// <summary>Delivered repairs: those left outstanding (less what was collected since) and each one's profit from its parts' purchase prices.</summary>
+    private static void Repairs(Books books, FinancialReportDto report, DateTime from, DateTime to, int? outletId)
+    {
+        foreach (var flow in books.Jobsheets(outletId).Where(x => x.Delivery is { } d && d.DeliveredAt.Date <= to && x.Jobsheet.Status != "Cancelled"))
+        {
+            var (job, delivered) = (flow.Jobsheet, flow.Delivery!.DeliveredAt);
+            if (flow.IsPaymentDue)
+            {
+                report.OutstandingJobsheets.Add(new OutstandingJobsheetDto
+                {
+                    JobsheetId = job.Id, JobsheetNumber = job.JobsheetNumber, CustomerName = job.CustomerName, PhoneNumber = job.Mobile, OutletName = job.OutletName,
+                    DeliveredAt = delivered, DueDate = delivered, RepairTotal = flow.PartsTotal, PaidAmount = flow.PartsTotal - flow.OutstandingBalance, BalanceDue = flow.OutstandingBalance
+                });
+            }
+
+            if (delivered.Date >= from)
+            {
+                var parts = flow.RepairItems.Sum(item => item.Quantity * Number(books.Products.FirstOrDefault(p => Api.IdText(p["name"]) == item.ProductName)?["purchasePrice"]));
+                report.JobsheetProfitability.Add(new JobsheetProfitabilityDto
+                {
+                    JobsheetId = job.Id, JobsheetNumber = job.JobsheetNumber, OutletName = job.OutletName, CustomerName = job.CustomerName,
+                    Revenue = flow.PartsTotal, PartsCost = parts, GrossProfit = flow.PartsTotal - parts, MarginPercent = Percent(flow.PartsTotal - parts, flow.PartsTotal)
+                });
+            }
+        }
+    }
+
+    /// <summary>A supplier owes what its purchases (GRNs) left unpaid less its later payments, which settle the oldest purchases first.</summary>
+    private static void Payables(Books books, FinancialReportDto report, DateTime to, int? outletId)
+    {
+        var receipts = (books.Documents.Read<List<GrnDetailDto>>(books.At("api/grn")) ?? []).Where(g => g.GrnDate.Date <= to && (outletId is not > 0 || g.OutletId == outletId)).ToList();
+        var payments = (books.Documents.Read<List<SupplierPaymentRequestDto>>(books.At($"{Ledger.AccountsPath}/supplier-payments")) ?? [])
+            .Where(p => p.PaymentDate.Date <= to && (outletId is not > 0 || p.OutletId == outletId)).ToList();
+        foreach (var supplier in List(books.Documents, books.At("api/grn/suppliers")))
+        {
+            var id = (int)Number(supplier["id"]);
+            var bought = receipts.Where(g => g.SupplierId == id).OrderBy(g => g.GrnDate).ToList();
+            var paid = payments.Where(p => p.SupplierId == id).ToList();
+            var account = new SupplierAccountDto
+            {
+                SupplierId = id, SupplierName = Api.IdText(supplier["name"]) ?? string.Empty, PhoneNumber = Api.IdText(supplier["phoneNumber"]) ?? string.Empty,
+                Gstin = Api.IdText(supplier["gstin"]) ?? string.Empty, TotalPurchases = bought.Sum(g => g.GrandTotal), PaidAtReceipt = bought.Sum(g => g.AmountPaid),
+                LaterPayments = paid.Sum(p => p.Amount),
+                Activities = [.. bought.Select(g => new SupplierAccountActivityDto { ActivityType = "PURCHASE", DocumentNumber = g.GrnNumber, Amount = g.GrandTotal, OccurredAt = g.GrnDate }),
+                    .. paid.Select(p => new SupplierAccountActivityDto { ActivityType = "PAYMENT", DocumentNumber = p.ReferenceNumber, Amount = p.Amount, OccurredAt = p.PaymentDate })]
+            };
+            account.Activities = account.Activities.OrderByDescending(x => x.OccurredAt).ToList();
+            account.OutstandingBalance = account.TotalPurchases - account.PaidAtReceipt - account.LaterPayments;
+            account.LastActivityAt = account.Activities.FirstOrDefault()?.OccurredAt;
+            if (account.Activities.Count == 0)
+            {
+                continue;
+            }
+
+            report.SupplierAccounts.Add(account);
+            var settled = account.LaterPayments;
+            foreach (var grn in bought)
+            {
+                var open = grn.GrandTotal - grn.AmountPaid;
+                var cleared = Math.Min(open, settled);
+                settled -= cleared;
+                Age(report.Payables, id, account.SupplierName, open - cleared, grn.DueDate, to);
+            }
+        }
+    }
+
+    /// <summary>Adds an open amount to a party's row: to its total, and to the bucket of its days past due (nothing when not yet due).</summary>
+    private static void Age(List<PartyAgeingRowDto> rows, int partyId, string partyName, decimal amount, DateTime due, DateTime asOf)
+    {
+        if (amount <= 0)
+        {
+            return;
+        }
+
+        var row = rows.FirstOrDefault(r => r.PartyId == partyId);
+        if (row is null)
+        {
+            rows.Add(row = new PartyAgeingRowDto { PartyId = partyId, PartyName = partyName });
+        }
+
+        var days = (asOf.Date - due.Date).Days;
+        row.Total += amount;
+        _ = days > 90 ? row.Over90Days += amount : days > 60 ? row.Days61To90 += amount : days > 30 ? row.Days31To60 += amount : days > 0 ? row.Days1To30 += amount : 0;
     }
 
     /// <summary>The stored expenses dated in the period, at the outlet, in the report category (or purpose) and matching the search; newest first.</summary>
