@@ -53,6 +53,23 @@ public sealed class ExpensesTests(StandInServer standIn) : IClassFixture<StandIn
         Assert.Contains((await host.Http.GetFromJsonAsync<List<OperatingExpenseDto>>("api/operating-expenses"))!, x => x.Id == 1 && x.Description == "Electricity bill");
     }
 
+    [Fact]
+    public async Task Lists_and_totals_the_expenses_of_the_dates_outlet_category_and_search_asked()
+    {
+        await using var host = await SignedInAsync(standIn);
+        var api = host.Context.Services.GetRequiredService<OperatingExpensesApiClient>();
+        async Task<OperatingExpenseListResultDto> Get(OperatingExpenseFilterDto filter) => (await api.GetAsync(filter)).Data!;
+        var december = new OperatingExpenseFilterDto { FromDate = new DateTime(2026, 12, 1), ToDate = new DateTime(2026, 12, 8) };
+
+        Assert.Equal((2, 4970m), ((await Get(december)).TotalCount, (await Get(december)).Summary.TotalAmount));
+        var late = await Get(new() { FromDate = new DateTime(2026, 12, 6), ToDate = december.ToDate });
+        Assert.Equal(("Deep cleaning", 1770m), (Assert.Single(late.Expenses).Description, late.Summary.TotalAmount));
+        var utilities = await Get(new() { FromDate = december.FromDate, ToDate = december.ToDate, Category = "Utilities" });
+        Assert.Equal(("Electricity bill", "Utilities"), (Assert.Single(utilities.Expenses).Description, Assert.Single(utilities.Summary.Categories).Category));
+        Assert.Equal("Deep cleaning", Assert.Single((await Get(new() { Search = "sparkle" })).Expenses).Description);
+        Assert.Equal(0, (await Get(new() { OutletId = 2, FromDate = december.FromDate, ToDate = december.ToDate })).Summary.Count);
+    }
+
     [Theory]
     [InlineData("FUEL", "Transport", "TRAVEL_CONVEYANCE")]
     [InlineData("HOUSEKEEPING", "Cleaning", "HOUSEKEEPING")]

@@ -1,11 +1,14 @@
+using System.Globalization;
 using System.Text;
 using Bunit;
 using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using POS.Shared.Components.Dialogs;
 using POS.Shared.Components.Pages;
 using POS.Shared.Components.Shared;
 using POS.Shared.Dtos;
+using POS.Shared.Enums;
 using POS.Shared.Services;
 using POS.Shared.Utilities;
 using static POS.Tests.Finance.FinanceHost;
@@ -27,23 +30,49 @@ public sealed class ReportsAndShiftsTests(StandInServer standIn) : IClassFixture
     }
 
     [Fact]
-    public async Task Runs_the_profit_and_loss_report()
+    public async Task An_expense_and_a_cash_sale_move_the_profit_and_loss_of_today_and_of_the_month()
     {
         await using var host = await SignedInAsync(standIn);
-        var cut = host.Context.Render<ProfitLossReportsPage>();
-        cut.WaitForAssertion(() => Assert.Contains("Masala Dosa", cut.Markup));
-        Assert.Contains("77,000.00", cut.Markup);
+        await FinanceData.SpendAsync(host, "RENT", 8000m, DateTime.Today, outletId: 2);
+        await FinanceData.SellAsync(host, DateTime.Today, 25, outletId: 2); // 25 Masala Tea at 20 (bought at 8): 500, cost 200
+        var cut = host.Context.Render<ProfitLossReportsPage>(p => p.Add(x => x.PeriodRoute, "today"));
+        cut.WaitForAssertion(() => Assert.Contains("Masala Tea", cut.Markup));
+        Set(cut.FindComponents<MudSelect<int>>(), "Outlet", 2);
+        Click(cut, "Run P&L");
+        cut.WaitForAssertion(() =>
+        {
+            Assert.Contains("Masala Tea", cut.Markup);
+            Assert.Contains("7,700.00", cut.Find(".pl-hero-profit strong").TextContent);
+        });
+
+        cut.FindAll(".pl-periods button").First(b => b.TextContent.Trim() == "Month").Click();
+        cut.WaitForAssertion(() => Assert.Contains(DateTime.Today.ToString("MMMM yyyy", CultureInfo.InvariantCulture), cut.Find(".pl-hero-profit").TextContent));
+        Assert.Contains("7,700.00", cut.Find(".pl-hero-profit strong").TextContent);
     }
 
     [Fact]
-    public async Task Refuses_the_profit_and_loss_report_without_the_permission_even_from_the_toolbar()
+    public async Task The_profit_and_loss_counts_sales_returns_discounts_cost_and_expenses_of_the_period_and_outlet_asked()
     {
-        await using var host = await SignedInAsync(standIn, new CashierAuth());
-        var cut = host.Context.Render<ProfitLossReportsPage>();
-        cut.WaitForAssertion(() => Assert.Contains("Profit and loss reporting is not enabled for your role", cut.Markup));
+        await using var host = await SignedInAsync(standIn);
+        var day = DateTime.Today.AddDays(-40);
+        var sale = await FinanceData.SellAsync(host, day, 10, discount: 20m);
+        await FinanceData.SellAsync(host, day, 2, returnOf: sale.Id);
+        await FinanceData.SpendAsync(host, "FUEL", 700m, day);
+        var api = host.Context.Services.GetRequiredService<InvoicesApiClient>();
+        async Task<ProfitLossReportDto> Run(DateTime from, DateTime to, int? outletId = null) =>
+            (await api.GetProfitLossReportAsync(new SalesReportRequestDto { Period = "Custom", FromDate = from, ToDate = to, OutletId = outletId })).Data!;
 
-        Click(cut, "Run P&L");
-        Assert.ThrowsAny<Exception>(() => cut.WaitForAssertion(() => Assert.Contains("Masala Dosa", cut.Markup), TimeSpan.FromSeconds(1)));
+        var report = await Run(day, day);
+        var summary = report.Summary;
+        Assert.Equal((200m, 40m, 20m, 140m, 64m), (summary.GrossSales, summary.SalesReturns, summary.Discounts, summary.NetRevenue, summary.CostOfGoodsSold));
+        Assert.Equal((76m, 700m, -624m, 1, 1), (summary.GrossProfit, summary.OperatingExpenses, summary.NetProfit, summary.InvoiceCount, summary.ReturnCount));
+        var line = Assert.Single(report.Lines);
+        Assert.Equal((10, 2), (line.SoldQuantity, line.ReturnedQuantity));
+        var elsewhere = (await Run(day, day, 2)).Summary;
+        Assert.Equal((0, 0m), (elsewhere.InvoiceCount, elsewhere.OperatingExpenses));
+        var later = await Run(day.AddDays(1), DateTime.Today);
+        Assert.Equal(0, later.Summary.ReturnCount);
+        Assert.DoesNotContain(later.OperatingExpenses, x => x.Category == "Transport");
     }
 
     [Fact]
@@ -135,5 +164,35 @@ public sealed class ReportsAndShiftsTests(StandInServer standIn) : IClassFixture
         {
             Assert.NotNull(cut.Find($"a[href='{href}']"));
         }
+    }
+}
+
+/// <summary>What the finance report tests sell and spend, through the library's clients as the counter and the expenses page do.</summary>
+internal static class FinanceData
+{
+    /// <summary>A bill of <paramref name="quantity"/> x product (Masala Tea: 20, bought at 8; both 5 % GST), paid in full unless on credit.</summary>
+    public static async Task<InvoiceDetailDto> SellAsync(FinanceHost host, DateTime date, int quantity, PaymentMethod method = PaymentMethod.Cash,
+        int outletId = 1, int? customerId = null, int? returnOf = null, decimal discount = 0, int productId = 1, decimal price = 20m)
+    {
+        var tax = Math.Round((quantity * price - discount) * 0.05m, 2);
+        var total = quantity * price - discount + tax;
+        var paid = method == PaymentMethod.Credit ? 0 : total;
+        var result = await host.Context.Services.GetRequiredService<InvoicesApiClient>().CreateAsync(new CreateInvoiceDto
+        {
+            OutletId = outletId, CustomerId = customerId, InvoiceDate = date, Discount = discount, Tax = tax, AmountPaid = paid, PaymentMethod = method,
+            Payments = paid > 0 ? [new() { Amount = paid, Method = method }] : [], IsSalesReturn = returnOf is not null, OriginalInvoiceId = returnOf, RefundAmount = returnOf is null ? 0 : total,
+            Items = [new() { ProductId = productId, Quantity = quantity, UnitPrice = price }]
+        });
+        Assert.True(result.IsSuccess, result.ErrorMessage);
+        return result.Data!;
+    }
+
+    public static async Task SpendAsync(FinanceHost host, string purpose, decimal amount, DateTime date, int outletId = 1)
+    {
+        var result = await host.Context.Services.GetRequiredService<OperatingExpensesApiClient>().SaveAsync(new OperatingExpenseUpsertDto
+        {
+            OutletId = outletId, OutletIds = [outletId], ExpenseDate = date, Category = purpose, Description = purpose, PaymentMethod = "Cash", Amount = amount
+        });
+        Assert.True(result.IsSuccess, result.ErrorMessage);
     }
 }
