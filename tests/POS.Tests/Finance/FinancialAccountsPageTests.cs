@@ -29,9 +29,8 @@ public sealed class FinancialAccountsPageTests(StandInServer standIn) : IClassFi
         Click(cut, "Post transfer");
 
         cut.WaitForAssertion(() => Assert.Contains("Fund transfer posted.", host.Snacks));
-        var stored = await host.StoredAsync("api/financial-accounts/transfers");
-        Assert.Equal(5000m, stored![0]!["amount"]!.GetValue<decimal>());
-        Assert.Equal(2, stored[0]!["toAccountId"]!.GetValue<int>());
+        var accounts = (await host.Http.GetFromJsonAsync<FinancialAccountSummaryDto>("api/financial-accounts"))!.Accounts;
+        Assert.Equal((20030m - 5000m, 140000m + 5000m), (accounts.Single(a => a.Id == 1).Balance, accounts.Single(a => a.Id == 2).Balance));
     }
 
     [Fact]
@@ -63,8 +62,11 @@ public sealed class FinancialAccountsPageTests(StandInServer standIn) : IClassFi
         Click(cut, "Save period");
 
         cut.WaitForAssertion(() => Assert.Contains(host.Snacks, x => x.StartsWith("Close requested.")));
-        var period = (await host.StoredAsync("api/financial-accounts/periods"))![0]!;
-        Assert.True(period["closePeriod"]!.GetValue<bool>());
-        Assert.Equal("Dec 2026", period["name"]!.GetValue<string>());
+        async Task<AccountingPeriodDto> Saved() => (await host.Http.GetFromJsonAsync<AccountingWorkspaceDto>("api/financial-accounts/workspace"))!.Periods[^1];
+        Assert.Equal(("Dec 2026", "Closed"), ((await Saved()).Name, (await Saved()).Status));
+
+        cut.WaitForAssertion(() => cut.FindAll("tr").Last(r => r.TextContent.Contains("Dec 2026")).QuerySelector("button")!.Click());
+        cut.WaitForAssertion(() => Assert.Contains(host.Snacks, x => x.StartsWith("Closing cancelled.")));
+        Assert.Equal("Open", (await Saved()).Status);
     }
 }
