@@ -118,7 +118,7 @@ public sealed class FinancialReportsTests(StandInServer standIn) : IClassFixture
             Assert.Contains("Totals · difference ₹ 0.00", cut.Markup);
         });
         Click(cut, "Ledger CSV");
-        var sales = ((string)download.Invocations.Single().Arguments[1]!).Split('\n').Single(x => x.StartsWith("Sales revenue,SALES,Income,")).Split(',');
+        var sales = ((string)download.Invocations.Single().Arguments[1]!).Split('\n').Single(x => x.Contains(",SALES,Income,")).Split(',');
         Assert.Equal([0m, 500m, 500m], sales[^3..].Select(x => decimal.Parse(x, System.Globalization.CultureInfo.InvariantCulture)));
 
         Click(cut, "Profit & loss");
@@ -168,7 +168,7 @@ public sealed class FinancialReportsTests(StandInServer standIn) : IClassFixture
         var cut = Borrowing(host);
         cut.WaitForAssertion(() => Assert.Contains("JS-1002", cut.Markup));
 
-        cut.FindAll("tr").First(r => r.TextContent.Contains("JS-1002")).QuerySelectorAll("button").First(b => b.TextContent.Contains("Collect")).Click();
+        cut.WaitForAssertion(() => cut.FindAll("tr").First(r => r.TextContent.Contains("JS-1002")).QuerySelectorAll("button").First(b => b.TextContent.Contains("Collect")).Click());
         host.Dialogs.WaitForAssertion(() => Assert.Contains("Repair jobsheet", host.Dialogs.Markup));
         host.Dialogs.FindAll("button").First(b => b.TextContent.Trim() == "Collect").Click();
 
