@@ -60,9 +60,9 @@ public static class FinanceReportRoutes
 
         public JsonObject? Find(List<JsonObject> list, JsonNode? id) => list.FirstOrDefault(x => Api.IdMatches(x["id"], Api.IdText(id)));
 
-        /// <summary>The sale lines of the invoices dated in the period at the outlet asked.</summary>
+        /// <summary>The invoices (sales and returns) dated in the period at the outlet asked.</summary>
         public IEnumerable<JsonObject> InvoicesIn(DateTime from, DateTime to, int? outletId) =>
-            Invoices.Where(x => Date(x["invoiceDate"]).Date >= from && Date(x["invoiceDate"]).Date <= to && AtOutlet(x["outletId"], outletId));
+            Invoices.Where(x => InvoiceDate(x).Date >= from && InvoiceDate(x).Date <= to && AtOutlet(x["outletId"], outletId));
 
         /// <summary>Every stored jobsheet's workflow (items, delivery and collections).</summary>
         public IEnumerable<JobsheetWorkflowDto> Jobsheets(int? outletId) =>
@@ -206,7 +206,7 @@ public static class FinanceReportRoutes
                 InvoiceId = (int)Number(invoice["id"]), PartyId = (int)Number(invoice["customerId"]), InvoiceNumber = Api.IdText(invoice["invoiceNumber"]) ?? string.Empty,
                 CustomerName = Api.IdText(invoice["customerName"]) ?? string.Empty, PhoneNumber = Api.IdText(customer?["phoneNumber"]) ?? string.Empty,
                 OutletName = outlets.FirstOrDefault(o => AtOutlet(invoice["outletId"], o.Id))?.Name ?? string.Empty,
-                InvoiceDate = Date(invoice["invoiceDate"]), DueDate = Date(invoice["invoiceDate"]).Date.AddDays((double)Number(customer?["creditDays"])),
+                InvoiceDate = InvoiceDate(invoice), DueDate = InvoiceDate(invoice).Date.AddDays((double)Number(customer?["creditDays"])),
                 InvoiceTotal = total, PaidAmount = total - balance, BalanceDue = balance, CreditLimit = Number(customer?["creditLimit"])
             };
             report.OutstandingInvoices.Add(row);
@@ -327,6 +327,8 @@ public static class FinanceReportRoutes
 
     private static decimal Number(JsonNode? node) =>
         decimal.TryParse(Api.IdText(node), NumberStyles.Float, CultureInfo.InvariantCulture, out var value) ? value : 0m;
+
+    private static DateTime InvoiceDate(JsonObject invoice) => Date(invoice["invoiceDate"] ?? invoice["createdAt"]);
 
     private static DateTime Date(JsonNode? node) =>
         DateTime.TryParse(Api.IdText(node), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var value) ? value : DateTime.MinValue;
