@@ -45,7 +45,7 @@ public sealed class ReportsAndShiftsTests(StandInServer standIn) : IClassFixture
             Assert.Contains("7,700.00", cut.Find(".pl-hero-profit strong").TextContent);
         });
 
-        cut.FindAll(".pl-periods button").First(b => b.TextContent.Trim() == "Month").Click();
+        cut.WaitForAssertion(() => cut.FindAll(".pl-periods button").First(b => b.TextContent.Trim() == "Month").Click());
         cut.WaitForAssertion(() => Assert.Contains(DateTime.Today.ToString("MMMM yyyy", CultureInfo.InvariantCulture), cut.Find(".pl-hero-profit").TextContent));
         Assert.Contains("7,700.00", cut.Find(".pl-hero-profit strong").TextContent);
     }
