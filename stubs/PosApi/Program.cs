@@ -71,6 +71,7 @@ app.MapSmsProviderRoutes();
 app.MapCustomOrderRoutes();
 app.MapCustomerLinkRoutes();
 app.MapFinanceRoutes();
+app.MapFinanceReportRoutes();
 app.MapInventoryRoutes();
 app.MapCouponRoutes();
 app.MapPlatformRoutes();
