@@ -47,6 +47,7 @@ public sealed class CustomOrderBook
             {
                 var entry = new Entry { Order = node.Deserialize<CustomOrder>(JsonSerializerOptions.Web)!, ProductId = null };
                 entry.Photos.AddRange(node?["photos"]?.Deserialize<List<CustomOrderPhoto>>(JsonSerializerOptions.Web) ?? []);
+                entry.Payments.AddRange(node?["payments"]?.Deserialize<List<CustomOrderReceipt>>(JsonSerializerOptions.Web) ?? []);
                 _orders.Add(entry);
             }
         }
