@@ -88,7 +88,7 @@ public static class BillingRoutes
             order["kotSentTotal"] = previous?["kotSentTotal"]?.DeepClone();
             documents.Put(path, order);
             var total = OrderTotal(order);
-            SetTableStatus(documents, code, outletId, total <= 0 ? 0 : total <= Number(order["kotSentTotal"]) ? 2 : 1, total);
+            SetTableStatus(documents, code, outletId, total <= 0 ? 0 : total <= Api.Number(order["kotSentTotal"]) ? 2 : 1, total);
             return Api.Json(order);
         });
 
@@ -177,7 +177,7 @@ public static class BillingRoutes
                 var product = products.FirstOrDefault(candidate => Api.IdMatches(candidate["id"], Api.IdText(item["productId"])));
                 var variant = (product?["variants"] as JsonArray)?.OfType<JsonObject>()
                     .FirstOrDefault(candidate => Api.IdMatches(candidate["id"], Api.IdText(item["productVariantId"])));
-                var lineSubTotal = Number(item["quantity"]) * Number(item["unitPrice"]) - Number(item["discount"]);
+                var lineSubTotal = Api.Number(item["quantity"]) * Api.Number(item["unitPrice"]) - Api.Number(item["discount"]);
                 item["productName"] = product?["name"]?.DeepClone() ?? $"Item {Api.IdText(item["productId"])}";
                 item["variantName"] = variant?["name"]?.DeepClone() ?? string.Empty;
                 item["hsnCode"] = product?["hsnCode"]?.DeepClone() ?? string.Empty;
@@ -191,9 +191,9 @@ public static class BillingRoutes
             ShiftRoutes.StampShift(request, auth, documents, invoice);
 
             var existing = documents.TryGet(TenantRoutes.Resolve(request, auth, documents, "api/invoices"), out var stored) && stored is JsonArray list ? list.Count : 0;
-            var grandTotal = Math.Max(0m, subTotal - Number(invoice["discount"]) - Number(invoice["bargainDiscount"]) + Number(invoice["tax"]));
+            var grandTotal = Math.Max(0m, subTotal - Api.Number(invoice["discount"]) - Api.Number(invoice["bargainDiscount"]) + Api.Number(invoice["tax"]));
             grandTotal = GstRoundOff(invoice, grandTotal);
-            var paid = Number(invoice["amountPaid"]);
+            var paid = Api.Number(invoice["amountPaid"]);
             var customerId = Api.IdText(invoice["customerId"]);
             var customer = customerId is null || !documents.TryGet(TenantRoutes.Resolve(request, auth, documents, $"api/customers/{customerId}"), out var found) ? null : found;
             invoice["invoiceNumber"] = $"INV-{existing + 1:000000}";
@@ -214,8 +214,8 @@ public static class BillingRoutes
             && profile?["isGstRegistered"]?.GetValue<bool>() == true;
         var lines = invoice["items"]!.AsArray().OfType<JsonObject>().ToList();
         // The GST page takes its bill discount off before tax (GstBillingPage Tax); the counter taxes the lines as they are.
-        var preBill = lines.Sum(line => Number(line["taxableAmount"]));
-        var share = IsGstBilling(invoice) && preBill > 0 ? Math.Max(0m, preBill - Number(invoice["discount"])) / preBill : 1m;
+        var preBill = lines.Sum(line => Api.Number(line["taxableAmount"]));
+        var share = IsGstBilling(invoice) && preBill > 0 ? Math.Max(0m, preBill - Api.Number(invoice["discount"])) / preBill : 1m;
         foreach (var line in lines)
         {
             if (!gst)
@@ -223,14 +223,14 @@ public static class BillingRoutes
                 line["taxRate"] = 0;
             }
 
-            line["taxAmount"] = Math.Round(Number(line["taxableAmount"]) * Number(line["taxRate"]) / 100 * share, 2);
-            line["lineTotal"] = Number(line["taxableAmount"]) + Number(line["taxAmount"]);
+            line["taxAmount"] = Math.Round(Api.Number(line["taxableAmount"]) * Api.Number(line["taxRate"]) / 100 * share, 2);
+            line["lineTotal"] = Api.Number(line["taxableAmount"]) + Api.Number(line["taxAmount"]);
         }
 
-        invoice["itemCount"] = (int)lines.Sum(line => Number(line["quantity"]));
+        invoice["itemCount"] = (int)lines.Sum(line => Api.Number(line["quantity"]));
         invoice["tax"] = share == 1m
-            ? lines.Sum(line => Number(line["taxAmount"]))
-            : Math.Round(lines.Sum(line => Number(line["taxableAmount"]) * Number(line["taxRate"]) / 100) * share, 2);
+            ? lines.Sum(line => Api.Number(line["taxAmount"]))
+            : Math.Round(lines.Sum(line => Api.Number(line["taxableAmount"]) * Api.Number(line["taxRate"]) / 100) * share, 2);
     }
 
     private static bool IsGstBilling(JsonObject invoice) => string.Equals(Api.IdText(invoice["serviceMode"]), "GST Billing", StringComparison.OrdinalIgnoreCase);
@@ -267,12 +267,12 @@ public static class BillingRoutes
         {
             sent["kotSentTotal"] = OrderTotal(sent);
             documents.Put($"api/table-orders/{code}", sent);
-            SetTableStatus(documents, code, (int)Number(job["outletId"]), 2, OrderTotal(sent));
+            SetTableStatus(documents, code, (int)Api.Number(job["outletId"]), 2, OrderTotal(sent));
         }
     }
 
     private static decimal OrderTotal(JsonNode? order) =>
-        (order?["items"] as JsonArray)?.OfType<JsonObject>().Sum(item => Number(item["quantity"]) * Number(item["unitPrice"])) ?? 0m;
+        (order?["items"] as JsonArray)?.OfType<JsonObject>().Sum(item => Api.Number(item["quantity"]) * Api.Number(item["unitPrice"])) ?? 0m;
 
     private static void SetTableStatus(DocumentStore documents, string code, int? outletId, int status, decimal total)
     {
@@ -291,7 +291,4 @@ public static class BillingRoutes
 
         documents.Put("api/table-orders/tables", tables);
     }
-
-    internal static decimal Number(JsonNode? node) =>
-        decimal.TryParse(Api.IdText(node), NumberStyles.Number, CultureInfo.InvariantCulture, out var value) ? value : 0m;
 }

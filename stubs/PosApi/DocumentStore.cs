@@ -218,6 +218,14 @@ public static class Api
         }
         : null;
 
+    /// <summary>A scalar as a number (a string's digits too); 0 when it is none.</summary>
+    public static decimal Number(JsonNode? node) =>
+        decimal.TryParse(IdText(node), System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out var value) ? value : 0m;
+
+    /// <summary>A scalar as a date, kind as written; DateTime.MinValue when it is none.</summary>
+    public static DateTime Date(JsonNode? node) =>
+        DateTime.TryParse(IdText(node), System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.RoundtripKind, out var value) ? value : DateTime.MinValue;
+
     /// <summary>Ids match as numbers or as strings (case-insensitive).</summary>
     public static bool IdMatches(JsonNode? node, string? id)
     {

@@ -73,7 +73,7 @@ public static class FinanceReportRoutes
         {
             var product = Find(Products, productId);
             var variant = (product?["variants"] as JsonArray)?.OfType<JsonObject>().FirstOrDefault(x => Api.IdMatches(x["id"], Api.IdText(variantId)));
-            return Number(variant?["purchasePrice"] ?? product?["purchasePrice"]);
+            return Api.Number(variant?["purchasePrice"] ?? product?["purchasePrice"]);
         }
     }
 
@@ -83,10 +83,10 @@ public static class FinanceReportRoutes
         var lines = invoices.SelectMany(invoice => (invoice["items"] as JsonArray ?? []).OfType<JsonObject>().Select(item =>
         {
             var sign = invoice["isSalesReturn"]?.GetValue<bool>() == true ? -1 : 1;
-            var quantity = Number(item["quantity"]);
+            var quantity = Api.Number(item["quantity"]);
             var product = books.Find(books.Products, item["productId"]);
             var category = Api.IdText(product?["categoryName"]) ?? Api.IdText(books.Find(books.Categories, product?["categoryId"])?["name"]) ?? "Uncategorised";
-            return (Item: item, Sign: sign, Quantity: quantity, Gross: quantity * Number(item["unitPrice"]), Discount: Number(item["discount"]),
+            return (Item: item, Sign: sign, Quantity: quantity, Gross: quantity * Api.Number(item["unitPrice"]), Discount: Api.Number(item["discount"]),
                 Cost: quantity * books.PurchasePrice(item["productId"], item["productVariantId"]), Category: category);
         })).ToList();
         var sales = invoices.Where(x => x["isSalesReturn"]?.GetValue<bool>() != true).ToList();
@@ -98,13 +98,13 @@ public static class FinanceReportRoutes
         {
             GrossSales = lines.Where(x => x.Sign > 0).Sum(x => x.Gross),
             SalesReturns = lines.Where(x => x.Sign < 0).Sum(x => x.Gross - x.Discount),
-            Discounts = lines.Where(x => x.Sign > 0).Sum(x => x.Discount) + sales.Sum(x => Number(x["discount"]) + Number(x["bargainDiscount"])),
+            Discounts = lines.Where(x => x.Sign > 0).Sum(x => x.Discount) + sales.Sum(x => Api.Number(x["discount"]) + Api.Number(x["bargainDiscount"])),
             RepairRevenue = repairs.Sum(x => x.PartsTotal),
-            TaxCollected = sales.Sum(x => Number(x["tax"])) - returns.Sum(x => Number(x["tax"])),
+            TaxCollected = sales.Sum(x => Api.Number(x["tax"])) - returns.Sum(x => Api.Number(x["tax"])),
             CostOfGoodsSold = lines.Sum(x => x.Sign * x.Cost),
             OperatingExpenses = expenses.Sum(x => x.Amount),
             OperatingExpenseTax = expenses.Sum(x => x.TaxAmount),
-            RefundedAmount = returns.Sum(x => Number(x["refundAmount"])),
+            RefundedAmount = returns.Sum(x => Api.Number(x["refundAmount"])),
             InvoiceCount = sales.Count,
             ReturnCount = returns.Count
         };
@@ -200,14 +200,14 @@ public static class FinanceReportRoutes
             }
 
             var customer = books.Find(customers, invoice["customerId"]);
-            var total = Number(invoice["grandTotal"]);
+            var total = Api.Number(invoice["grandTotal"]);
             var row = new OutstandingInvoiceDto
             {
-                InvoiceId = (int)Number(invoice["id"]), PartyId = (int)Number(invoice["customerId"]), InvoiceNumber = Api.IdText(invoice["invoiceNumber"]) ?? string.Empty,
+                InvoiceId = (int)Api.Number(invoice["id"]), PartyId = (int)Api.Number(invoice["customerId"]), InvoiceNumber = Api.IdText(invoice["invoiceNumber"]) ?? string.Empty,
                 CustomerName = Api.IdText(invoice["customerName"]) ?? string.Empty, PhoneNumber = Api.IdText(customer?["phoneNumber"]) ?? string.Empty,
                 OutletName = outlets.FirstOrDefault(o => AtOutlet(invoice["outletId"], o.Id))?.Name ?? string.Empty,
-                InvoiceDate = InvoiceDate(invoice), DueDate = InvoiceDate(invoice).Date.AddDays((double)Number(customer?["creditDays"])),
-                InvoiceTotal = total, PaidAmount = total - balance, BalanceDue = balance, CreditLimit = Number(customer?["creditLimit"])
+                InvoiceDate = InvoiceDate(invoice), DueDate = InvoiceDate(invoice).Date.AddDays((double)Api.Number(customer?["creditDays"])),
+                InvoiceTotal = total, PaidAmount = total - balance, BalanceDue = balance, CreditLimit = Api.Number(customer?["creditLimit"])
             };
             report.OutstandingInvoices.Add(row);
             Age(report.Receivables, row.PartyId, row.CustomerName, balance, row.DueDate, to);
@@ -231,7 +231,7 @@ public static class FinanceReportRoutes
 
             if (delivered.Date >= from)
             {
-                var parts = flow.RepairItems.Sum(item => item.Quantity * Number(books.Products.FirstOrDefault(p => Api.IdText(p["name"]) == item.ProductName)?["purchasePrice"]));
+                var parts = flow.RepairItems.Sum(item => item.Quantity * Api.Number(books.Products.FirstOrDefault(p => Api.IdText(p["name"]) == item.ProductName)?["purchasePrice"]));
                 report.JobsheetProfitability.Add(new JobsheetProfitabilityDto
                 {
                     JobsheetId = job.Id, JobsheetNumber = job.JobsheetNumber, OutletName = job.OutletName, CustomerName = job.CustomerName,
@@ -249,7 +249,7 @@ public static class FinanceReportRoutes
             .Where(p => p.PaymentDate.Date <= to && (outletId is not > 0 || p.OutletId == outletId)).ToList();
         foreach (var supplier in List(books.Documents, books.At("api/grn/suppliers")))
         {
-            var id = (int)Number(supplier["id"]);
+            var id = (int)Api.Number(supplier["id"]);
             var bought = receipts.Where(g => g.SupplierId == id).OrderBy(g => g.GrnDate).ToList();
             var paid = payments.Where(p => p.SupplierId == id).ToList();
             var account = new SupplierAccountDto
@@ -325,11 +325,5 @@ public static class FinanceReportRoutes
     private static List<JsonObject> List(DocumentStore documents, string path) =>
         documents.TryGet(path, out var node) && node is JsonArray list ? list.OfType<JsonObject>().ToList() : [];
 
-    private static decimal Number(JsonNode? node) =>
-        decimal.TryParse(Api.IdText(node), NumberStyles.Float, CultureInfo.InvariantCulture, out var value) ? value : 0m;
-
-    private static DateTime InvoiceDate(JsonObject invoice) => Date(invoice["invoiceDate"] ?? invoice["createdAt"]);
-
-    private static DateTime Date(JsonNode? node) =>
-        DateTime.TryParse(Api.IdText(node), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var value) ? value : DateTime.MinValue;
+    private static DateTime InvoiceDate(JsonObject invoice) => Api.Date(invoice["invoiceDate"] ?? invoice["createdAt"]);
 }

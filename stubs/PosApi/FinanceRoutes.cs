@@ -467,7 +467,7 @@ public static class FinanceRoutes
                 return Api.NotFound($"Invoice {invoiceId} does not exist.");
             }
 
-            var (total, paid) = (Number(invoice["grandTotal"]), Number(invoice["paidAmount"]));
+            var (total, paid) = (Api.Number(invoice["grandTotal"]), Api.Number(invoice["paidAmount"]));
             if (payment.Amount <= 0 || payment.Amount > total - paid)
             {
                 return total <= paid ? Api.NotFound($"Invoice {invoiceId} has no balance due.")
@@ -524,8 +524,6 @@ public static class FinanceRoutes
     /// <summary>The accounts money is kept in: cash, bank and the owner's own asset accounts (as the money desk offers them).</summary>
     private static bool IsMoneyAccount(LedgerAccount? account) =>
         account is { AccountType: "Asset" } && (account.Code is "CASH" or "BANK" || !account.IsSystem);
-
-    private static decimal Number(JsonNode? node) => decimal.TryParse(Api.IdText(node), System.Globalization.CultureInfo.InvariantCulture, out var value) ? value : 0m;
 
     private static FinancialAccountSummaryDto Summary(Books books, DateTime? from, DateTime? to)
     {

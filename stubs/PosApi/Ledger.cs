@@ -48,8 +48,8 @@ public static class Ledger
         {
             var outlet = Int(expense["outletId"]) ?? (expense["outletIds"] as JsonArray)?.Select(Int).FirstOrDefault() ?? 0;
             var paidFrom = Int(expense["paymentAccountId"]) is { } id and > 0 ? id : AccountFor(Text(expense["paymentMethod"]), outlet, accounts, mappings);
-            var date = Date(expense["expenseDate"]);
-            var total = Number(expense["totalAmount"]);
+            var date = Api.Date(expense["expenseDate"]);
+            var total = Api.Number(expense["totalAmount"]);
             var narration = $"Expense: {Text(expense["description"])}";
             postings.Add(Side(ByCode(accounts, "OPERATING_EXPENSE", outlet), total, date, outlet, $"Expense:{Int(expense["id"])}", narration));
             postings.Add(Side(paidFrom, -total, date, outlet, $"Expense:{Int(expense["id"])}", narration));
@@ -100,9 +100,9 @@ public static class Ledger
     private static IEnumerable<LedgerPosting> FromInvoice(JsonObject invoice, List<LedgerAccount> accounts, List<PaymentAccountMappingDto> mappings)
     {
         var outlet = Int(invoice["outletId"]) ?? 0;
-        var date = invoice["invoiceDate"] is null ? Date(invoice["createdAt"]) : Date(invoice["invoiceDate"]);
+        var date = invoice["invoiceDate"] is null ? Api.Date(invoice["createdAt"]) : Api.Date(invoice["invoiceDate"]);
         var sign = invoice["isSalesReturn"]?.GetValueKind() == JsonValueKind.True ? -1 : 1;
-        var (total, tax) = (Number(invoice["grandTotal"]), Number(invoice["tax"]));
+        var (total, tax) = (Api.Number(invoice["grandTotal"]), Api.Number(invoice["tax"]));
         var reference = $"Invoice:{Int(invoice["id"])}";
         var narration = $"{(sign > 0 ? "Sale" : "Sales return")} {Text(invoice["invoiceNumber"])}";
         var receivable = ByCode(accounts, "ACCOUNTS_RECEIVABLE", outlet);
@@ -111,13 +111,13 @@ public static class Ledger
         yield return Side(sales, -sign * (total - tax), date, outlet, reference, narration);
         yield return Side(ByCode(accounts, "OUTPUT_TAX", outlet) is > 0 and var gst ? gst : sales, -sign * tax, date, outlet, reference, narration);
 
-        var payments = (invoice["payments"] as JsonArray)?.OfType<JsonObject>().Select(p => (Method: p["method"], Amount: Number(p["amount"]), At: date)).ToList() ?? [];
+        var payments = (invoice["payments"] as JsonArray)?.OfType<JsonObject>().Select(p => (Method: p["method"], Amount: Api.Number(p["amount"]), At: date)).ToList() ?? [];
         if (payments.Count == 0)
         {
-            payments.Add(sign > 0 ? (invoice["paymentMethod"], Number(invoice["amountPaid"]), date) : (invoice["refundMethod"], Number(invoice["refundAmount"]), date));
+            payments.Add(sign > 0 ? (invoice["paymentMethod"], Api.Number(invoice["amountPaid"]), date) : (invoice["refundMethod"], Api.Number(invoice["refundAmount"]), date));
         }
 
-        payments.AddRange((invoice["collections"] as JsonArray)?.OfType<JsonObject>().Select(p => (p["method"], Number(p["amount"]), Date(p["paidAt"]))) ?? []);
+        payments.AddRange((invoice["collections"] as JsonArray)?.OfType<JsonObject>().Select(p => (p["method"], Api.Number(p["amount"]), Api.Date(p["paidAt"]))) ?? []);
         foreach (var (method, amount, at) in payments.Where(p => p.Amount != 0))
         {
             var account = AccountFor(MethodName(method), outlet, accounts, mappings);
@@ -144,10 +144,4 @@ public static class Ledger
     private static string Text(JsonNode? node) => Api.IdText(node) ?? string.Empty;
 
     private static int? Int(JsonNode? node) => int.TryParse(Api.IdText(node), NumberStyles.Integer, CultureInfo.InvariantCulture, out var value) ? value : null;
-
-    private static decimal Number(JsonNode? node) =>
-        decimal.TryParse(Api.IdText(node), NumberStyles.Number, CultureInfo.InvariantCulture, out var value) ? value : 0m;
-
-    private static DateTime Date(JsonNode? node) =>
-        DateTime.TryParse(Api.IdText(node), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out var value) ? value : DateTime.MinValue;
 }

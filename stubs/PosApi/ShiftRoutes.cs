@@ -60,7 +60,7 @@ public static class ShiftRoutes
                 ["openedByUserId"] = user?["userId"]?.DeepClone(),
                 ["openedByName"] = user?["displayName"]?.DeepClone() ?? "Cashier"
             })!.AsObject();
-            shift["shiftNumber"] = $"SH-{Number(shift["id"]):0000}";
+            shift["shiftNumber"] = $"SH-{Api.Number(shift["id"]):0000}";
             documents.Put($"{path}/{Api.IdText(shift["id"])}", shift.DeepClone());
             return Api.Json(Summary(request, auth, documents, shift));
         });
@@ -68,7 +68,7 @@ public static class ShiftRoutes
         app.MapPost(Shifts + "/close", async (HttpRequest request, AuthSessions auth, DocumentStore documents) =>
         {
             var (_, body) = await Api.ReadBodyAsync(request);
-            if (Find(request, auth, documents, (int)Number(body?["shiftId"])) is not { } shift)
+            if (Find(request, auth, documents, (int)Api.Number(body?["shiftId"])) is not { } shift)
             {
                 return Api.NotFound($"Shift {Api.IdText(body?["shiftId"])} was not found.");
             }
@@ -81,7 +81,7 @@ public static class ShiftRoutes
             var user = User(request, auth);
             shift["status"] = "Closed";
             shift["closedAt"] = DateTime.UtcNow.ToString("O");
-            shift["countedCash"] = Number(body?["countedCash"]);
+            shift["countedCash"] = Api.Number(body?["countedCash"]);
             shift["closingNotes"] = body?["notes"]?.DeepClone() ?? string.Empty;
             shift["reconciliationLines"] = body?["reconciliationLines"]?.DeepClone() ?? new JsonArray();
             shift["closedByUserId"] = user?["userId"]?.DeepClone();
@@ -102,23 +102,23 @@ public static class ShiftRoutes
     private static JsonObject Summary(HttpRequest request, AuthSessions auth, DocumentStore documents, JsonObject shift)
     {
         var summary = (JsonObject)shift.DeepClone();
-        var invoices = Invoices(request, auth, documents, (int)Number(shift["id"]));
+        var invoices = Invoices(request, auth, documents, (int)Api.Number(shift["id"]));
         var sales = invoices.Where(invoice => invoice["isSalesReturn"]?.GetValue<bool>() != true).ToList();
         var paid = sales.SelectMany(invoice => invoice["payments"] as JsonArray ?? []).OfType<JsonObject>().ToList();
-        decimal Tender(int method, string name) => paid.Where(payment => Is(payment["method"], method.ToString(CultureInfo.InvariantCulture)) || Is(payment["method"], name)).Sum(payment => Number(payment["amount"]));
-        var cashRefunds = invoices.Except(sales).Where(invoice => Is(invoice["refundMethod"], "1") || Is(invoice["refundMethod"], "Cash")).Sum(invoice => Number(invoice["refundAmount"]));
-        var expected = Number(shift["openingCash"]) + Tender(1, "Cash") - cashRefunds;
+        decimal Tender(int method, string name) => paid.Where(payment => Is(payment["method"], method.ToString(CultureInfo.InvariantCulture)) || Is(payment["method"], name)).Sum(payment => Api.Number(payment["amount"]));
+        var cashRefunds = invoices.Except(sales).Where(invoice => Is(invoice["refundMethod"], "1") || Is(invoice["refundMethod"], "Cash")).Sum(invoice => Api.Number(invoice["refundAmount"]));
+        var expected = Api.Number(shift["openingCash"]) + Tender(1, "Cash") - cashRefunds;
         var user = User(request, auth);
         var owned = user is not null && Api.IdMatches(shift["openedByUserId"], Api.IdText(user["userId"]));
         summary["outletName"] = OutletName(request, auth, documents, Api.IdText(shift["outletId"]));
-        summary["totalSales"] = sales.Sum(invoice => Number(invoice["grandTotal"]));
+        summary["totalSales"] = sales.Sum(invoice => Api.Number(invoice["grandTotal"]));
         summary["cashSales"] = Tender(1, "Cash");
         summary["cardSales"] = Tender(2, "Card");
         summary["upiSales"] = Tender(3, "Upi");
-        summary["creditSales"] = sales.Sum(invoice => Math.Max(0m, Number(invoice["grandTotal"]) - Number(invoice["paidAmount"])));
+        summary["creditSales"] = sales.Sum(invoice => Math.Max(0m, Api.Number(invoice["grandTotal"]) - Api.Number(invoice["paidAmount"])));
         summary["invoiceCount"] = sales.Count;
         summary["expectedCash"] = expected;
-        summary["cashVariance"] = Is(shift["status"], "Closed") ? Number(shift["countedCash"]) - expected : 0m;
+        summary["cashVariance"] = Is(shift["status"], "Closed") ? Api.Number(shift["countedCash"]) - expected : 0m;
         summary["isOwnedByCurrentUser"] = owned;
         summary["canCloseCurrentUser"] = owned || IsOwnerOrManager(user);
         summary["canEditOpeningCash"] = IsOwnerOrManager(user);
@@ -150,6 +150,4 @@ public static class ShiftRoutes
     private static bool Is(JsonNode? node, string text) => string.Equals(Api.IdText(node), text, StringComparison.OrdinalIgnoreCase);
 
     private static JsonNode? User(HttpRequest request, AuthSessions auth) => BillingRoutes.User(request, auth);
-
-    private static decimal Number(JsonNode? node) => BillingRoutes.Number(node);
 }

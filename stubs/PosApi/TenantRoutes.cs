@@ -64,7 +64,7 @@ public static class TenantRoutes
             documents.Put(seriesPath + "/" + Api.IdText(series["id"]), series.DeepClone());
         }
 
-        var tax = Number(invoice["tax"]);
+        var tax = Api.Number(invoice["tax"]);
         var interstate = IsInterstate(request, auth, documents, invoice, outletId);
         invoice["igstAmount"] = interstate ? tax : 0m;
         invoice["cgstAmount"] = interstate ? 0m : Math.Round(tax / 2, 2);
@@ -74,9 +74,6 @@ public static class TenantRoutes
 
     private static string InvoiceNumber(JsonNode series, long number, int padding) =>
         $"{series["invoicePrefix"]?.GetValue<string>()}{number.ToString(CultureInfo.InvariantCulture).PadLeft(padding, '0')}";
-
-    private static decimal Number(JsonNode? node) =>
-        decimal.TryParse(Api.IdText(node), NumberStyles.Number, CultureInfo.InvariantCulture, out var value) ? value : 0m;
 
     /// <summary>Inter-state when the customer is SEZ or its place of supply is another state than the outlet's.</summary>
     private static bool IsInterstate(HttpRequest request, AuthSessions auth, DocumentStore documents, JsonObject invoice, string? outletId)
