@@ -298,6 +298,9 @@ public static class CustomerLinkRoutes
             if (!flow.IsPaymentDue) return "This repair has no outstanding balance.";
             if (r.Amount <= 0 || r.Amount > flow.OutstandingBalance + 0.01m) return "The amount must be above zero and no more than the outstanding balance.";
             flow.OutstandingPaymentsCollected += r.Amount;
+            var collections = store.Read<JsonArray>($"api/jobsheets/{r.JobsheetId}/collections") ?? []; // the ledger posts each one on its day
+            collections.Add(new JsonObject { ["amount"] = r.Amount, ["method"] = r.Method, ["referenceNumber"] = r.ReferenceNumber, ["paidAt"] = DateTime.UtcNow.ToString("O") });
+            store.Put($"api/jobsheets/{r.JobsheetId}/collections", collections);
             flow.History.Add(new JobsheetStatusHistoryDto { ToStatus = flow.Jobsheet.Status, UpdatedBy = "owner", Comment = $"Outstanding {r.Amount:0.00} collected by {r.Method}", CreatedAt = DateTime.UtcNow });
             return null;
         }));

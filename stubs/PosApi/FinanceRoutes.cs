@@ -20,7 +20,7 @@ public static class FinanceRoutes
     private const string Reconciliations = "api/financial-accounts/reconciliations";
     private const string Operations = "api/financial-accounts/operations";
     private const string Closes = "api/financial-accounts/period-closes";
-    private static readonly string[] ControlLists = ["recurring-expenses", "budgets", "receivable-allocations", "accountant-integrations", "approval-thresholds"];
+    private static readonly string[] ControlLists = ["recurring-expenses", "budgets", "accountant-integrations", "approval-thresholds"];
 
     public static void MapFinanceRoutes(this WebApplication app)
     {
@@ -369,27 +369,34 @@ public static class FinanceRoutes
                     return Refused("A recurring schedule needs a name and an amount above zero.");
                 }
 
-                documents.TryGet($"{Accounts}/controls", out var stored);
-                var controls = stored as JsonObject ?? [];
-                var key = JsonNamingPolicy.CamelCase.ConvertName(string.Concat(list.Split('-').Select(part => char.ToUpperInvariant(part[0]) + part[1..])));
-                var items = controls[key] as JsonArray ?? [];
-                var id = Api.IdText(item["id"]);
-                var existing = items.OfType<JsonObject>().FirstOrDefault(element => id is not (null or "0") && Api.IdMatches(element["id"], id));
-                if (existing is null)
-                {
-                    item["id"] = items.OfType<JsonObject>().Select(element => (long?)element["id"]?.GetValue<long>() ?? 0).DefaultIfEmpty(0).Max() + 1;
-                    items.Add(item);
-                }
-                else
-                {
-                    items[items.IndexOf(existing)] = item;
-                }
-
-                controls[key] = items.DeepClone();
-                documents.Put($"{Accounts}/controls", controls);
+                Keep(documents, list, item);
                 return Results.Json(true);
             });
         }
+
+        // Invoice allocation: a direct collection on that outlet's invoice, received into the chosen account, kept in the planning list with its invoice number.
+        app.MapPost($"{Accounts}/receivable-allocations", (ReceivableAllocationDto request, HttpRequest http, AuthSessions auth, DocumentStore documents) =>
+        {
+            var path = TenantRoutes.Resolve(http, auth, documents, $"api/invoices/{request.InvoiceId}");
+            if (!documents.TryGet(path, out var stored) || stored is not JsonObject invoice || !Api.IdMatches(invoice["outletId"], request.OutletId.ToString()))
+            {
+                return Refused($"Invoice {request.InvoiceId} does not exist at this outlet.");
+            }
+
+            if (Books.Read(http, auth, documents, null).Find(request.PaymentAccountId) is null)
+            {
+                return Refused("Choose the account the collection is received into.");
+            }
+
+            if (Collect(documents, path, invoice, request.Amount, new JsonObject { ["accountId"] = request.PaymentAccountId, ["referenceNumber"] = request.ReferenceNumber }) is { } refused)
+            {
+                return refused;
+            }
+
+            request.InvoiceNumber = Api.IdText(invoice["invoiceNumber"]) ?? string.Empty;
+            Keep(documents, "receivable-allocations", Node(request)!.AsObject());
+            return Results.Json(true);
+        });
 
         // Operating expenses: outlet names kept by the server; account-managed and shared expenses are not edited here.
         app.MapPost(Expenses, (OperatingExpenseUpsertDto request, DocumentStore documents) =>
@@ -467,21 +474,53 @@ public static class FinanceRoutes
                 return Api.NotFound($"Invoice {invoiceId} does not exist.");
             }
 
-            var (total, paid) = (Api.Number(invoice["grandTotal"]), Api.Number(invoice["paidAmount"]));
-            if (payment.Amount <= 0 || payment.Amount > total - paid)
-            {
-                return total <= paid ? Api.NotFound($"Invoice {invoiceId} has no balance due.")
-                    : Api.Problem(StatusCodes.Status400BadRequest, "Invalid amount", $"Collect between 0.01 and {total - paid:0.00}.");
-            }
-
-            var collections = invoice["collections"] as JsonArray ?? [];
-            collections.Add(new JsonObject { ["amount"] = payment.Amount, ["method"] = payment.Method.ToString(), ["referenceNumber"] = payment.ReferenceNumber, ["paidAt"] = DateTime.UtcNow.ToString("O") });
-            invoice["collections"] = collections.DeepClone();
-            invoice["paidAmount"] = paid + payment.Amount;
-            invoice["paymentStatus"] = paid + payment.Amount >= total ? 3 : 2;
-            documents.Put(path, invoice);
-            return Results.Json(new InvoiceDetailDto { Id = invoiceId, InvoiceNumber = Api.IdText(invoice["invoiceNumber"]) ?? string.Empty }, Web);
+            return Collect(documents, path, invoice, payment.Amount, new JsonObject { ["method"] = payment.Method.ToString(), ["referenceNumber"] = payment.ReferenceNumber })
+                ?? Results.Json(new InvoiceDetailDto { Id = invoiceId, InvoiceNumber = Api.IdText(invoice["invoiceNumber"]) ?? string.Empty }, Web);
         });
+    }
+
+    /// <summary>A collection of <paramref name="amount"/> on the invoice (never more than its balance due), kept on it for the ledger; null when taken.</summary>
+    private static IResult? Collect(DocumentStore documents, string path, JsonObject invoice, decimal amount, JsonObject collection)
+    {
+        var (total, paid) = (Api.Number(invoice["grandTotal"]), Api.Number(invoice["paidAmount"]));
+        if (amount <= 0 || amount > total - paid)
+        {
+            return total <= paid ? Api.NotFound($"Invoice {Api.IdText(invoice["id"])} has no balance due.")
+                : Api.Problem(StatusCodes.Status400BadRequest, "Invalid amount", $"Collect between 0.01 and {total - paid:0.00}.");
+        }
+
+        var collections = invoice["collections"] as JsonArray ?? [];
+        collection["amount"] = amount;
+        collection["paidAt"] = DateTime.UtcNow.ToString("O");
+        collections.Add(collection);
+        invoice["collections"] = collections.DeepClone();
+        invoice["paidAmount"] = paid + amount;
+        invoice["paymentStatus"] = paid + amount >= total ? 3 : 2;
+        documents.Put(path, invoice);
+        return null;
+    }
+
+    /// <summary>A saved planning control joins (or replaces by id) its list in the controls workspace.</summary>
+    private static void Keep(DocumentStore documents, string list, JsonObject item)
+    {
+        documents.TryGet($"{Accounts}/controls", out var stored);
+        var controls = stored as JsonObject ?? [];
+        var key = JsonNamingPolicy.CamelCase.ConvertName(string.Concat(list.Split('-').Select(part => char.ToUpperInvariant(part[0]) + part[1..])));
+        var items = controls[key] as JsonArray ?? [];
+        var id = Api.IdText(item["id"]);
+        var existing = items.OfType<JsonObject>().FirstOrDefault(element => id is not (null or "0") && Api.IdMatches(element["id"], id));
+        if (existing is null)
+        {
+            item["id"] = items.OfType<JsonObject>().Select(element => (long?)element["id"]?.GetValue<long>() ?? 0).DefaultIfEmpty(0).Max() + 1;
+            items.Add(item);
+        }
+        else
+        {
+            items[items.IndexOf(existing)] = item;
+        }
+
+        controls[key] = items.DeepClone();
+        documents.Put($"{Accounts}/controls", controls);
     }
 
     private static decimal Share(decimal total, int parts, int index)

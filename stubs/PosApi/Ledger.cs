@@ -1,5 +1,5 @@
 // Stand-in for the POS cloud API, not the real server: the finance ledger, one list of postings (the stored ones plus those worked out
-// from the accounts' opening balances, the stored invoices and the operating expenses) from which every balance and report is read.
+// from the accounts' opening balances, the stored invoices, the delivered jobsheets and the operating expenses) from which every balance and report is read.
 using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -9,7 +9,7 @@ using POS.Shared.Enums;
 namespace PosApi;
 
 /// <summary>One side of an entry. Reference is "Kind:id": Opening:{accountId}, Invoice:{invoiceId} (sale, its payments and later collections,
-/// kept on the invoice as "collections"), Expense:{expenseId}, Transfer:{id}, Journal:{id}, Operation:{id} (money desk),
+/// kept on the invoice as "collections"), Jobsheet:{jobsheetId} (a delivered repair and its payments), Expense:{expenseId}, Transfer:{id}, Journal:{id}, Operation:{id} (money desk),
 /// SupplierPayment:{id} (the request, with its supplierId, stored at api/financial-accounts/supplier-payments).</summary>
 public sealed record LedgerPosting(int AccountId, decimal Debit, decimal Credit, DateTime Date, int OutletId, string Reference, string Narration);
 
@@ -28,7 +28,7 @@ public static class Ledger
     public const string MappingsPath = "api/financial-accounts/payment-mappings";
     private static readonly JsonSerializerOptions Web = JsonSerializerOptions.Web;
 
-    /// <summary>Every posting: the stored ones plus those derived from the opening balances, stored invoices and operating expenses.</summary>
+    /// <summary>Every posting: the stored ones plus those derived from the opening balances, stored invoices, delivered jobsheets and operating expenses.</summary>
     public static List<LedgerPosting> All(DocumentStore documents) => All(documents, path => path);
 
     /// <summary>As <see cref="All(DocumentStore)"/>, reading each document at <paramref name="at"/>(path) (the business's copy).</summary>
@@ -53,6 +53,14 @@ public static class Ledger
             var narration = $"Expense: {Text(expense["description"])}";
             postings.Add(Side(ByCode(accounts, "OPERATING_EXPENSE", outlet), total, date, outlet, $"Expense:{Int(expense["id"])}", narration));
             postings.Add(Side(paidFrom, -total, date, outlet, $"Expense:{Int(expense["id"])}", narration));
+        }
+
+        foreach (var job in Array(documents, at("api/jobsheets")))
+        {
+            if (documents.Read<JobsheetWorkflowDto>(at($"api/jobsheets/{Int(job["id"])}/workflow")) is { Delivery: not null } flow)
+            {
+                postings.AddRange(FromJobsheet(flow, documents.Read<JsonArray>(at($"api/jobsheets/{flow.Jobsheet.Id}/collections")), accounts, mappings));
+            }
         }
 
         return postings;
@@ -111,21 +119,52 @@ public static class Ledger
         yield return Side(sales, -sign * (total - tax), date, outlet, reference, narration);
         yield return Side(ByCode(accounts, "OUTPUT_TAX", outlet) is > 0 and var gst ? gst : sales, -sign * tax, date, outlet, reference, narration);
 
-        var payments = (invoice["payments"] as JsonArray)?.OfType<JsonObject>().Select(p => (Method: p["method"], Amount: Api.Number(p["amount"]), At: date)).ToList() ?? [];
+        int Into(JsonNode? method) => AccountFor(MethodName(method), outlet, accounts, mappings);
+        var payments = (invoice["payments"] as JsonArray)?.OfType<JsonObject>().Select(p => (Account: Into(p["method"]), Amount: sign * Api.Number(p["amount"]), At: date)).ToList() ?? [];
         if (payments.Count == 0)
         {
-            payments.Add(sign > 0 ? (invoice["paymentMethod"], Api.Number(invoice["amountPaid"]), date) : (invoice["refundMethod"], Api.Number(invoice["refundAmount"]), date));
+            payments.Add(sign > 0 ? (Into(invoice["paymentMethod"]), Api.Number(invoice["amountPaid"]), date) : (Into(invoice["refundMethod"]), -Api.Number(invoice["refundAmount"]), date));
         }
 
-        payments.AddRange((invoice["collections"] as JsonArray)?.OfType<JsonObject>().Select(p => (p["method"], Api.Number(p["amount"]), Api.Date(p["paidAt"]))) ?? []);
-        foreach (var (method, amount, at) in payments.Where(p => p.Amount != 0))
+        // A collection names its method, or the account it was received into (an invoice allocation).
+        payments.AddRange((invoice["collections"] as JsonArray)?.OfType<JsonObject>().Select(p => (Int(p["accountId"]) ?? Into(p["method"]), sign * Api.Number(p["amount"]), Api.Date(p["paidAt"]))) ?? []);
+        foreach (var posting in Settle(payments, receivable, outlet, reference, $"Payment {Text(invoice["invoiceNumber"])}"))
         {
-            var account = AccountFor(MethodName(method), outlet, accounts, mappings);
-            if (account != receivable)
-            {
-                yield return Side(account, sign * amount, at, outlet, reference, $"Payment {Text(invoice["invoiceNumber"])}");
-                yield return Side(receivable, -sign * amount, at, outlet, reference, $"Payment {Text(invoice["invoiceNumber"])}");
-            }
+            yield return posting;
+        }
+    }
+
+    /// <summary>A delivered repair: receivable against repair revenue (less its bargain; none when cancelled), then the advance, the gateway payments,
+    /// the payment at delivery (less what was handed back) and each later collection (kept at api/jobsheets/{id}/collections) from receivable to its account.</summary>
+    private static IEnumerable<LedgerPosting> FromJobsheet(JobsheetWorkflowDto flow, JsonArray? collections, List<LedgerAccount> accounts, List<PaymentAccountMappingDto> mappings)
+    {
+        var (job, delivery) = (flow.Jobsheet, flow.Delivery!);
+        var reference = $"Jobsheet:{job.Id}";
+        var narration = $"Repair {job.JobsheetNumber}";
+        var receivable = ByCode(accounts, "ACCOUNTS_RECEIVABLE", job.OutletId);
+        var revenue = job.Status == "Cancelled" ? 0 : flow.PartsTotal - delivery.BargainAmount;
+        yield return Side(receivable, revenue, delivery.DeliveredAt, job.OutletId, reference, narration);
+        yield return Side(ByCode(accounts, "REPAIR_REVENUE", job.OutletId), -revenue, delivery.DeliveredAt, job.OutletId, reference, narration);
+        int Into(string method) => AccountFor(method, job.OutletId, accounts, mappings);
+        List<(int Account, decimal Amount, DateTime At)> payments =
+        [
+            (Into(job.AdvancePaymentMethod), job.AdvanceAmount, job.ReceivedAt), (Into("UPI"), flow.VerifiedGatewayPayments, delivery.DeliveredAt),
+            (Into("Cash"), delivery.CashAmount - delivery.ReturnAmount, delivery.DeliveredAt), (Into("Online"), delivery.OnlineAmount, delivery.DeliveredAt),
+            .. collections?.OfType<JsonObject>().Select(p => (Into(MethodName(p["method"])), Api.Number(p["amount"]), Api.Date(p["paidAt"]))) ?? []
+        ];
+        foreach (var posting in Settle(payments, receivable, job.OutletId, reference, $"Payment {job.JobsheetNumber}"))
+        {
+            yield return posting;
+        }
+    }
+
+    /// <summary>Each payment (negative: a refund) moves from receivable to its account; one received on account stays there.</summary>
+    private static IEnumerable<LedgerPosting> Settle(List<(int Account, decimal Amount, DateTime At)> payments, int receivable, int outlet, string reference, string narration)
+    {
+        foreach (var (account, amount, at) in payments.Where(p => p.Amount != 0 && p.Account != receivable))
+        {
+            yield return Side(account, amount, at, outlet, reference, narration);
+            yield return Side(receivable, -amount, at, outlet, reference, narration);
         }
     }
 

@@ -30,7 +30,7 @@ public sealed class FinancialAccountsPageTests(StandInServer standIn) : IClassFi
 
         cut.WaitForAssertion(() => Assert.Contains("Fund transfer posted.", host.Snacks));
         var accounts = (await host.Http.GetFromJsonAsync<FinancialAccountSummaryDto>("api/financial-accounts"))!.Accounts;
-        Assert.Equal((20030m - 5000m, 140000m + 5000m), (accounts.Single(a => a.Id == 1).Balance, accounts.Single(a => a.Id == 2).Balance));
+        Assert.Equal((21030m - 5000m, 140000m + 5000m), (accounts.Single(a => a.Id == 1).Balance, accounts.Single(a => a.Id == 2).Balance));
     }
 
     [Fact]

@@ -83,6 +83,32 @@ public sealed class FinancialPanelsTests(StandInServer standIn) : IClassFixture<
         Assert.Contains(controls!.RecurringExpenses, x => x.Name == "Broadband" && x.Amount == 999m && x.PaymentAccountId > 0);
         Assert.Contains(controls.Budgets, x => x.BudgetAmount == 5000m && x.FinancialAccountId > 0);
     }
+
+    [Fact]
+    public async Task Allocates_a_collection_to_a_credit_invoice_and_refuses_an_unknown_invoice()
+    {
+        await using var host = await SignedInAsync(standIn);
+        var sale = await host.Context.Services.GetRequiredService<InvoicesApiClient>().CreateAsync(new() { OutletId = 1, PaymentMethod = PaymentMethod.Credit, Items = [new() { ProductId = 1, Quantity = 2, UnitPrice = 250m }] });
+        var accounts = await AccountsAsync(host);
+        var before = accounts.ToDictionary(a => a.Id, a => a.Balance);
+        var cut = host.Context.Render<FinancialPlanningPanel>(p => p
+            .Add(x => x.Accounts, accounts)
+            .Add(x => x.Outlets, new List<(int Id, string Name)> { (1, "Main Outlet") }));
+
+        Set(cut.FindComponents<MudNumericField<int>>(), "Invoice ID", sale.Data!.Id);
+        Set(cut.FindComponents<MudNumericField<decimal>>(), "Amount received", 200m);
+        Set(cut.FindComponents<MudSelect<int>>(), "Receive into", 2);
+        Click(cut, "Allocate collection");
+        cut.WaitForAssertion(() => Assert.Contains("Receipt allocated to invoice.", host.Snacks));
+        var after = (await AccountsAsync(host)).ToDictionary(a => a.Id, a => a.Balance);
+        Assert.Equal((before[3] - 200m, before[2] + 200m), (after[3], after[2]));
+
+        Set(cut.FindComponents<MudNumericField<int>>(), "Invoice ID", 9999);
+        Click(cut, "Allocate collection");
+        cut.WaitForAssertion(() => Assert.Contains(host.Snacks, x => x.Contains("Invoice 9999 does not exist at this outlet.")));
+        var kept = (await host.Http.GetFromJsonAsync<FinancialControlWorkspaceDto>("api/financial-accounts/controls"))!.ReceivableAllocations;
+        Assert.Equal((sale.Data.InvoiceNumber, 200m), (Assert.Single(kept).InvoiceNumber, kept[0].Amount));
+    }
 }
 
 /// <summary>The accounts' reports tab over what the tests sell, spend and collect: a stand-in of its own, as these change the books.</summary>

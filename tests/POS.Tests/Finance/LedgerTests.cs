@@ -1,5 +1,6 @@
 using System.Net.Http.Json;
 using Microsoft.Extensions.DependencyInjection;
+using Bunit;
 using POS.Shared.Dtos;
 using POS.Shared.Enums;
 using POS.Shared.Services;
@@ -10,7 +11,7 @@ namespace POS.Tests.Finance;
 /// <summary>The stand-in's ledger through the library's clients: every post moves the balances, cashbook and history read from it.</summary>
 public sealed class LedgerTests(StandInServer standIn) : IClassFixture<StandInServer>
 {
-    private const int Cash = 1, Bank = 2, Receivable = 3, Sales = 4, Expense = 5, Salary = 6, Payable = 7, Deductions = 10, OtherIncome = 11;
+    private const int Cash = 1, Bank = 2, Receivable = 3, Sales = 4, Expense = 5, Salary = 6, Payable = 7, Deductions = 10, OtherIncome = 11, RepairRevenue = 12;
 
     private static async Task<Dictionary<int, decimal>> BalancesAsync(FinancialAccountsApiClient api, DateTime? from = null, DateTime? to = null) =>
         (await api.GetAsync(null, from, to)).Data!.Accounts.ToDictionary(a => a.Id, a => a.Balance);
@@ -184,5 +185,23 @@ public sealed class LedgerTests(StandInServer standIn) : IClassFixture<StandInSe
         var budget = (await api.GetControlsAsync(null)).Data!.Budgets.Single(b => b.PeriodStart == from);
         Assert.Equal(("Operating expenses", 1500m), (budget.AccountName, budget.ActualAmount));
         Assert.Contains("needs a name and an amount", (await api.SaveRecurringExpenseAsync(new() { Amount = 100m })).ErrorMessage);
+    }
+
+    [Fact]
+    public async Task A_delivered_repair_and_its_collections_post_repair_revenue_and_cash_and_the_trial_balance_balances()
+    {
+        var (host, api) = await OpenAsync(standIn);
+        await using var _ = host;
+        var before = await BalancesAsync(api);
+
+        (await host.Http.PostAsJsonAsync("api/jobsheets/deliver", new JobsheetDeliveryRequestDto { JobsheetId = 1, CashAmount = 2000m, IsOutstanding = true })).EnsureSuccessStatusCode();
+        (await host.Http.PostAsJsonAsync("api/jobsheets/collect-outstanding", new JobsheetReceivablePaymentDto { JobsheetId = 2, Amount = 500m })).EnsureSuccessStatusCode();
+
+        var after = await BalancesAsync(api);
+        Assert.Equal((before[RepairRevenue] + 3500m, before[Cash] + 500m + 2000m + 500m, before[Receivable] + 1000m - 500m), (after[RepairRevenue], after[Cash], after[Receivable]));
+        var cut = FinancialAccountsPageTests.Open(host, "Overview");
+        cut.WaitForAssertion(() => Assert.Contains($"Repair revenue</b><small>Jobsheets</small></div><strong>₹ {after[RepairRevenue]:N2}", cut.Markup.Replace("<!--!-->", string.Empty)));
+        var trial = (await api.GetReportsAsync(null, DateTime.MinValue, DateTime.Today)).Data!.TrialBalance;
+        Assert.Equal(trial.Sum(r => r.Debit), trial.Sum(r => r.Credit));
     }
 }
