@@ -9,7 +9,7 @@ namespace PosApi;
 /// <summary>
 /// Valuation, reorder plan and ageing of the tracked stock items (of the outlet asked for, else the user's), narrowed by
 /// category and search; the transfer choices of an outlet; and the catalogue's side of stock: products show their outlet's
-/// stock, a saved product carries its category name and, tracked, gets its outlet's stock item; categories carry their counts and refuse a delete while used.
+/// stock and category name, a saved product carries its category name and, tracked, gets its outlet's stock item, a deleted one loses it; categories carry their counts and refuse a delete while used.
 /// </summary>
 public static partial class InventoryRoutes
 {
@@ -33,10 +33,11 @@ public static partial class InventoryRoutes
         // The catalogue's stock of a product is its outlet's stock item.
         app.MapGet("api/products", (HttpRequest http, AuthSessions auth, DocumentStore documents) =>
         {
-            var (_, products) = Catalogue(http, auth, documents);
+            var (categories, products) = Catalogue(http, auth, documents);
             var book = Book(documents);
             foreach (var product in products.OfType<JsonObject>())
             {
+                product["categoryName"] = CategoryName(categories, product);
                 if (Find(book, Int(product["outletId"]) ?? 0, Int(product["id"]) ?? 0, null) is { } item)
                 {
                     product["stockQuantity"] = item.StockQuantity;
@@ -48,6 +49,25 @@ public static partial class InventoryRoutes
 
         app.MapPost("api/products", SaveProductAsync);
         app.MapPut("api/products/{id:int}", SaveProductAsync);
+
+        // A deleted product takes its stock items at the business's outlets with it, so the stock and its reports no longer count it.
+        app.MapDelete("api/products/{id:int}", (int id, HttpRequest http, AuthSessions auth, DocumentStore documents) =>
+        {
+            if (!documents.Delete(TenantRoutes.Resolve(http, auth, documents, $"api/products/{id}")))
+            {
+                return Api.NotFound($"Product {id} was not found.");
+            }
+
+            var outlets = (documents.Read<List<OutletDto>>(TenantRoutes.Resolve(http, auth, documents, "api/owner-admin/outlets")) ?? []).Select(outlet => outlet.Id).ToList();
+            lock (Gate)
+            {
+                var book = Book(documents);
+                book.Products.RemoveAll(item => item.ProductId == id && outlets.Contains(item.OutletId));
+                Save(documents, book);
+            }
+
+            return Results.NoContent();
+        });
 
         app.MapGet("api/categories", (HttpRequest http, AuthSessions auth, DocumentStore documents) =>
         {
@@ -203,7 +223,7 @@ public static partial class InventoryRoutes
         }
 
         var (categories, _) = Catalogue(http, auth, documents);
-        product["categoryName"] = categories.FirstOrDefault(category => Api.IdMatches(category?["id"], Api.IdText(product["categoryId"])))?["name"]?.DeepClone() ?? string.Empty;
+        product["categoryName"] = CategoryName(categories, product);
         var path = TenantRoutes.Resolve(http, auth, documents, DocumentStore.Normalize(http.Path.Value ?? string.Empty));
         var saved = HttpMethods.IsPost(http.Method) ? documents.Post(path, product) : documents.Put(path, product);
         StockProduct(documents, saved);
@@ -245,6 +265,9 @@ public static partial class InventoryRoutes
     private static (JsonArray Categories, JsonArray Products) Catalogue(HttpRequest http, AuthSessions auth, DocumentStore documents) =>
         (documents.TryGet(TenantRoutes.Resolve(http, auth, documents, "api/categories"), out var categories) && categories is JsonArray categoryList ? categoryList : [],
             documents.TryGet(TenantRoutes.Resolve(http, auth, documents, "api/products"), out var products) && products is JsonArray productList ? productList : []);
+
+    private static JsonNode CategoryName(JsonArray categories, JsonObject product) =>
+        categories.FirstOrDefault(category => Api.IdMatches(category?["id"], Api.IdText(product["categoryId"])))?["name"]?.DeepClone() ?? string.Empty;
 
     private static (int Products, int SubCategories) Uses(JsonArray categories, JsonArray products, string? id) =>
         (products.Count(product => Api.IdMatches(product?["categoryId"], id)), categories.Count(child => Api.IdMatches(child?["parentCategoryId"], id)));

@@ -146,7 +146,7 @@ public static partial class InventoryRoutes
                     && (outletId is null || line.OutletId == outletId) && (fromDate is null || line.CreatedAt >= fromDate) && (toDate is null || line.CreatedAt <= toDate))
                 .OrderByDescending(line => line.CreatedAt).ThenByDescending(line => line.Id).Take(take ?? int.MaxValue).ToList(), Web));
 
-        app.MapPost("api/purchase-orders/from-reorder", (PurchaseOrderCreateFromReorderDto request, DocumentStore documents) =>
+        app.MapPost("api/purchase-orders/from-reorder", (PurchaseOrderCreateFromReorderDto request, HttpRequest http, AuthSessions auth, DocumentStore documents) =>
         {
             if (request.OutletId <= 0 || request.SupplierId <= 0 || request.Lines.Count == 0)
             {
@@ -154,7 +154,13 @@ public static partial class InventoryRoutes
             }
 
             var reorder = Reorder(documents, new(request.OutletId, null, null));
-            var rows = request.Lines.Select(line => (line, row: reorder.Rows.FirstOrDefault(row => row.ProductId == line.ProductId && row.ProductVariantId == line.ProductVariantId))).ToList();
+            var (_, products) = Catalogue(http, auth, documents);
+            // A line without a reorder row at the PO outlet is named and priced from its catalogue product.
+            var rows = request.Lines.Select(line => (line, row: reorder.Rows.FirstOrDefault(row => row.ProductId == line.ProductId && row.ProductVariantId == line.ProductVariantId)
+                ?? products.OfType<JsonObject>().Where(product => Api.IdMatches(product["id"], line.ProductId.ToString(CultureInfo.InvariantCulture))).Select(product => new InventoryReorderRowDto
+                {
+                    DisplayName = Api.IdText(product["name"]) ?? string.Empty, Barcode = Api.IdText(product["barcode"]) ?? string.Empty, PurchasePrice = Api.Number(product["purchasePrice"])
+                }).FirstOrDefault())).ToList();
             var lines = rows.Select(pair => new PurchaseOrderLineDto
             {
                 DisplayName = pair.row?.DisplayName ?? $"Item {pair.line.ProductId}", CategoryName = pair.row?.CategoryName ?? string.Empty, Barcode = pair.row?.Barcode ?? string.Empty,
@@ -168,7 +174,8 @@ public static partial class InventoryRoutes
                 OutletId = request.OutletId,
                 OutletName = OutletName(documents, request.OutletId),
                 SupplierId = request.SupplierId,
-                SupplierName = rows.Select(pair => pair.row?.SupplierName).FirstOrDefault(name => !string.IsNullOrWhiteSpace(name)) ?? string.Empty,
+                SupplierName = rows.Select(pair => pair.row?.SupplierName).FirstOrDefault(name => !string.IsNullOrWhiteSpace(name))
+                    ?? Book(documents).Products.FirstOrDefault(item => item.SupplierId == request.SupplierId)?.SupplierName ?? string.Empty,
                 Status = "Draft",
                 Notes = request.Notes,
                 ItemCount = request.Lines.Count,

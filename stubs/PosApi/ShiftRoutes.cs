@@ -98,7 +98,7 @@ public static class ShiftRoutes
     public static void StampShift(HttpRequest request, AuthSessions auth, DocumentStore documents, JsonObject invoice) =>
         invoice["shiftId"] = OpenShift(request, auth, documents, Api.IdText(invoice["outletId"]))?["id"]?.DeepClone();
 
-    /// <summary>The shift with its outlet, its sales by tender, expected cash and variance, and what the signed-in user may do with it.</summary>
+    /// <summary>The shift with its outlet, its sales by tender, expected cash and variance, its outlet's held bills still open, and what the signed-in user may do with it.</summary>
     private static JsonObject Summary(HttpRequest request, AuthSessions auth, DocumentStore documents, JsonObject shift)
     {
         var summary = (JsonObject)shift.DeepClone();
@@ -117,6 +117,7 @@ public static class ShiftRoutes
         summary["upiSales"] = Tender(3, "Upi");
         summary["creditSales"] = sales.Sum(invoice => Math.Max(0m, Api.Number(invoice["grandTotal"]) - Api.Number(invoice["paidAmount"])));
         summary["invoiceCount"] = sales.Count;
+        summary["openParkedBills"] = (documents.Read<List<JsonObject>>("api/parked-bills") ?? []).Count(bill => Is(bill["status"], "Open") && Api.IdMatches(bill["outletId"], Api.IdText(shift["outletId"])));
         summary["expectedCash"] = expected;
         summary["cashVariance"] = Is(shift["status"], "Closed") ? Api.Number(shift["countedCash"]) - expected : 0m;
         summary["isOwnedByCurrentUser"] = owned;

@@ -48,6 +48,20 @@ public sealed class BillingStartTests(StandInServer standIn) : IClassFixture<Sta
         Assert.False((await shifts.GetCurrentAsync(1)).Data!.HasOpenShift);
     }
 
+    [Fact]
+    public async Task The_shift_report_counts_its_outlets_held_bills_still_open()
+    {
+        await using var pos = await BillingHarness.StartAsync(standIn);
+        var (shifts, held) = (pos.Context.Services.GetRequiredService<ShiftsApiClient>(), pos.Context.Services.GetRequiredService<ParkedBillsApiClient>());
+        var shift = (await shifts.OpenAsync(new OpenShiftDto { OutletId = 2, OpeningCash = 500m })).Data!;
+        Assert.True((await held.CreateAsync(new UpsertParkedBillDto { OutletId = 2, Token = "T1" })).IsSuccess);
+        Assert.True((await held.RecallAsync((await held.CreateAsync(new UpsertParkedBillDto { OutletId = 2, Token = "T2" })).Data!.Id)).IsSuccess);
+        Assert.True((await held.CreateAsync(new UpsertParkedBillDto { OutletId = 1, Token = "T3" })).IsSuccess);
+
+        var closed = (await shifts.CloseAsync(new CloseShiftDto { ShiftId = shift.Id!.Value, CountedCash = 500m })).Data!;
+        Assert.Equal(1, closed.OpenParkedBills);
+    }
+
     private static async Task CountAsync(BillingHarness pos, params (int Row, int Count)[] counts)
     {
         pos.Dialogs.WaitForAssertion(() => Assert.Contains("Cash Denominations", pos.Dialogs.Markup), TimeSpan.FromSeconds(10));

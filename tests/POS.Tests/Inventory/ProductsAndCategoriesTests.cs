@@ -53,6 +53,24 @@ public sealed class ProductsAndCategoriesTests(StandInServer standIn) : IClassFi
     }
 
     [Fact]
+    public async Task A_deleted_tracked_product_takes_its_stock_at_every_outlet_out_of_the_inventory_and_valuation()
+    {
+        await using var context = await InventoryTestHost.CreateAsync(standIn);
+        var cut = context.RenderWithProviders<ProductsPage>();
+        cut.WaitForAssertion(() => Assert.Contains("Filter Coffee", cut.Markup));
+
+        await cut.InvokeAsync(() => cut.ButtonsNear("Filter Coffee").Last().Click());
+        cut.WaitForComponent<ConfirmActionDialog>();
+        cut.ClickButton("Delete Product", ".mud-dialog");
+
+        cut.WaitForAssertion(() => Assert.Contains("Product deleted.", context.Snacks()));
+        var inventory = context.Api<InventoryApiClient>();
+        Assert.DoesNotContain((await inventory.GetValuationAsync()).Data!.Rows, row => row.ProductId == 2);
+        Assert.Empty((await inventory.SearchItemsAsync(0, "Filter Coffee")).Data!);
+        Assert.NotEmpty((await inventory.SearchItemsAsync(0, "Masala Tea")).Data!);
+    }
+
+    [Fact]
     public async Task A_category_is_saved_with_its_sub_categories()
     {
         await using var context = await InventoryTestHost.CreateAsync(standIn);

@@ -106,6 +106,16 @@ public sealed class ReportsAndTransfersTests(StandInServer standIn) : IClassFixt
         var order = Assert.Single((await api.GetFromJsonAsync<List<PurchaseOrderDto>>("api/purchase-orders"))!);
         var line = Assert.Single(order.Lines);
         Assert.Equal(("Veg Samosa", 6m, line.SuggestedQuantity * 6m, line.LineTotal), (line.DisplayName, line.UnitCost, line.LineTotal, order.EstimatedTotal));
+
+        // For an outlet with no reorder row of its own, the lines are named and priced from the catalogue.
+        await cut.InvokeAsync(() => cut.FindComponents<MudSelect<int>>().Single(select => select.Instance.Label == "PO Outlet").Instance.ValueChanged.InvokeAsync(2));
+        await cut.InvokeAsync(() => cut.FindAll("button.sup-cart-chip").Single(chip => chip.TextContent.Contains("All Suppliers")).Click());
+        await cut.InvokeAsync(() => cut.FindAll("button.sup-cart-chip").Single(chip => chip.TextContent.Contains("Bean Traders")).Click());
+        cut.ClickButton("Create PO Draft");
+        cut.WaitForAssertion(() => Assert.Contains("PO-0002 draft created.", context.Snacks()));
+        var other = (await api.GetFromJsonAsync<List<PurchaseOrderDto>>("api/purchase-orders"))!.Last();
+        var coffee = Assert.Single(other.Lines);
+        Assert.Equal((2, "Bean Traders", "Filter Coffee", 10m, coffee.SuggestedQuantity * 10m), (other.OutletId, other.SupplierName, coffee.DisplayName, coffee.UnitCost, other.EstimatedTotal));
     }
 
     [Fact]
