@@ -383,9 +383,15 @@ public static class FinanceRoutes
                 return Refused($"Invoice {request.InvoiceId} does not exist at this outlet.");
             }
 
-            if (Books.Read(http, auth, documents, null).Find(request.PaymentAccountId) is null)
+            var into = Books.Read(http, auth, documents, null).Find(request.PaymentAccountId);
+            if (into is null)
             {
                 return Refused("Choose the account the collection is received into.");
+            }
+
+            if (into.Code.Equals("ACCOUNTS_RECEIVABLE", StringComparison.OrdinalIgnoreCase))
+            {
+                return Refused("A collection is received into cash or bank, not into customer receivables.");
             }
 
             if (Collect(documents, path, invoice, request.Amount, new JsonObject { ["accountId"] = request.PaymentAccountId, ["referenceNumber"] = request.ReferenceNumber }) is { } refused)

@@ -154,12 +154,13 @@ public static partial class InventoryRoutes
             }
 
             var reorder = Reorder(documents, new(request.OutletId, null, null));
-            var (_, products) = Catalogue(http, auth, documents);
+            var (categories, products) = Catalogue(http, auth, documents);
             // A line without a reorder row at the PO outlet is named and priced from its catalogue product.
             var rows = request.Lines.Select(line => (line, row: reorder.Rows.FirstOrDefault(row => row.ProductId == line.ProductId && row.ProductVariantId == line.ProductVariantId)
                 ?? products.OfType<JsonObject>().Where(product => Api.IdMatches(product["id"], line.ProductId.ToString(CultureInfo.InvariantCulture))).Select(product => new InventoryReorderRowDto
                 {
-                    DisplayName = Api.IdText(product["name"]) ?? string.Empty, Barcode = Api.IdText(product["barcode"]) ?? string.Empty, PurchasePrice = Api.Number(product["purchasePrice"])
+                    DisplayName = Api.IdText(product["name"]) ?? string.Empty, CategoryName = Api.IdText(CategoryName(categories, product)) ?? string.Empty,
+                    Barcode = Api.IdText(product["barcode"]) ?? string.Empty, PurchasePrice = Api.Number(product["purchasePrice"])
                 }).FirstOrDefault())).ToList();
             var lines = rows.Select(pair => new PurchaseOrderLineDto
             {

@@ -82,6 +82,7 @@ public static class ShiftRoutes
             shift["status"] = "Closed";
             shift["closedAt"] = DateTime.UtcNow.ToString("O");
             shift["countedCash"] = Api.Number(body?["countedCash"]);
+            shift["openParkedBills"] = OpenParkedBills(documents, shift);
             shift["closingNotes"] = body?["notes"]?.DeepClone() ?? string.Empty;
             shift["reconciliationLines"] = body?["reconciliationLines"]?.DeepClone() ?? new JsonArray();
             shift["closedByUserId"] = user?["userId"]?.DeepClone();
@@ -117,7 +118,7 @@ public static class ShiftRoutes
         summary["upiSales"] = Tender(3, "Upi");
         summary["creditSales"] = sales.Sum(invoice => Math.Max(0m, Api.Number(invoice["grandTotal"]) - Api.Number(invoice["paidAmount"])));
         summary["invoiceCount"] = sales.Count;
-        summary["openParkedBills"] = (documents.Read<List<JsonObject>>("api/parked-bills") ?? []).Count(bill => Is(bill["status"], "Open") && Api.IdMatches(bill["outletId"], Api.IdText(shift["outletId"])));
+        summary["openParkedBills"] = Is(shift["status"], "Closed") ? (int)Api.Number(shift["openParkedBills"]) : OpenParkedBills(documents, shift);
         summary["expectedCash"] = expected;
         summary["cashVariance"] = Is(shift["status"], "Closed") ? Api.Number(shift["countedCash"]) - expected : 0m;
         summary["isOwnedByCurrentUser"] = owned;
@@ -125,6 +126,10 @@ public static class ShiftRoutes
         summary["canEditOpeningCash"] = IsOwnerOrManager(user);
         return summary;
     }
+
+    /// <summary>Its outlet's held bills still open; a closed shift keeps the count it had at its close.</summary>
+    private static int OpenParkedBills(DocumentStore documents, JsonObject shift) =>
+        (documents.Read<List<JsonObject>>("api/parked-bills") ?? []).Count(bill => Is(bill["status"], "Open") && Api.IdMatches(bill["outletId"], Api.IdText(shift["outletId"])));
 
     private static List<JsonObject> All(HttpRequest request, AuthSessions auth, DocumentStore documents) =>
         documents.TryGet(TenantRoutes.Resolve(request, auth, documents, Shifts), out var stored) && stored is JsonArray list ? [.. list.OfType<JsonObject>()] : [];

@@ -54,12 +54,16 @@ public sealed class BillingStartTests(StandInServer standIn) : IClassFixture<Sta
         await using var pos = await BillingHarness.StartAsync(standIn);
         var (shifts, held) = (pos.Context.Services.GetRequiredService<ShiftsApiClient>(), pos.Context.Services.GetRequiredService<ParkedBillsApiClient>());
         var shift = (await shifts.OpenAsync(new OpenShiftDto { OutletId = 2, OpeningCash = 500m })).Data!;
-        Assert.True((await held.CreateAsync(new UpsertParkedBillDto { OutletId = 2, Token = "T1" })).IsSuccess);
+        var open = (await held.CreateAsync(new UpsertParkedBillDto { OutletId = 2, Token = "T1" })).Data!;
         Assert.True((await held.RecallAsync((await held.CreateAsync(new UpsertParkedBillDto { OutletId = 2, Token = "T2" })).Data!.Id)).IsSuccess);
         Assert.True((await held.CreateAsync(new UpsertParkedBillDto { OutletId = 1, Token = "T3" })).IsSuccess);
 
         var closed = (await shifts.CloseAsync(new CloseShiftDto { ShiftId = shift.Id!.Value, CountedCash = 500m })).Data!;
         Assert.Equal(1, closed.OpenParkedBills);
+
+        // A closed shift keeps the count it had at its close.
+        Assert.True((await held.RecallAsync(open.Id)).IsSuccess);
+        Assert.Equal(1, (await shifts.GetByIdAsync(shift.Id!.Value)).Data!.OpenParkedBills);
     }
 
     private static async Task CountAsync(BillingHarness pos, params (int Row, int Count)[] counts)

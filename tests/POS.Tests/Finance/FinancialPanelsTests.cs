@@ -106,6 +106,12 @@ public sealed class FinancialPanelsTests(StandInServer standIn) : IClassFixture<
         Set(cut.FindComponents<MudNumericField<int>>(), "Invoice ID", 9999);
         Click(cut, "Allocate collection");
         cut.WaitForAssertion(() => Assert.Contains(host.Snacks, x => x.Contains("Invoice 9999 does not exist at this outlet.")));
+
+        // A collection is not received into customer receivables.
+        Set(cut.FindComponents<MudNumericField<int>>(), "Invoice ID", sale.Data.Id);
+        Set(cut.FindComponents<MudSelect<int>>(), "Receive into", 3);
+        Click(cut, "Allocate collection");
+        cut.WaitForAssertion(() => Assert.Contains(host.Snacks, x => x.Contains("not into customer receivables")));
         var kept = (await host.Http.GetFromJsonAsync<FinancialControlWorkspaceDto>("api/financial-accounts/controls"))!.ReceivableAllocations;
         Assert.Equal((sale.Data.InvoiceNumber, 200m), (Assert.Single(kept).InvoiceNumber, kept[0].Amount));
     }

@@ -90,10 +90,11 @@ public sealed class ReportsAndTransfersTests(StandInServer standIn) : IClassFixt
     public async Task The_reorder_plan_groups_suppliers_and_creates_a_purchase_order_draft_for_one()
     {
         await using var context = await InventoryTestHost.CreateAsync(standIn);
+        Assert.True((await context.Api<InventoryApiClient>().AdjustStockAsync(new InventoryAdjustmentDto { OutletId = 1, ProductId = 5, MovementType = StockMovementType.StockOut, Quantity = 6, Reason = "Count" })).IsSuccess);
         var cut = context.RenderWithProviders<InventoryReportsPage>(Report("reorder"));
         cut.WaitForAssertion(() => Assert.Contains("Bean Traders", cut.Markup));
         var carts = cut.FindAll("button.sup-cart-chip").Select(chip => chip.TextContent.Split().Where(word => word.Length > 0)).Select(words => string.Join(' ', words)).ToList();
-        Assert.Equal(["All Suppliers 2", "Bean Traders 1", "Snack Hub 1"], carts.Order());
+        Assert.Equal(["All Suppliers 3", "Bean Traders 1", "Fizz Distributors 1", "Snack Hub 1"], carts.Order());
         Assert.True(cut.FindAll("button").Single(button => button.TextContent.Trim() == "Create PO Draft").HasAttribute("disabled"));
 
         await cut.InvokeAsync(() => cut.FindAll("button.sup-cart-chip").Single(chip => chip.TextContent.Contains("Snack Hub")).Click());
@@ -107,15 +108,15 @@ public sealed class ReportsAndTransfersTests(StandInServer standIn) : IClassFixt
         var line = Assert.Single(order.Lines);
         Assert.Equal(("Veg Samosa", 6m, line.SuggestedQuantity * 6m, line.LineTotal), (line.DisplayName, line.UnitCost, line.LineTotal, order.EstimatedTotal));
 
-        // For an outlet with no reorder row of its own, the lines are named and priced from the catalogue.
+        // For an outlet with no reorder row of its own, the lines are named, priced and categorised from the catalogue.
         await cut.InvokeAsync(() => cut.FindComponents<MudSelect<int>>().Single(select => select.Instance.Label == "PO Outlet").Instance.ValueChanged.InvokeAsync(2));
         await cut.InvokeAsync(() => cut.FindAll("button.sup-cart-chip").Single(chip => chip.TextContent.Contains("All Suppliers")).Click());
-        await cut.InvokeAsync(() => cut.FindAll("button.sup-cart-chip").Single(chip => chip.TextContent.Contains("Bean Traders")).Click());
+        await cut.InvokeAsync(() => cut.FindAll("button.sup-cart-chip").Single(chip => chip.TextContent.Contains("Fizz Distributors")).Click());
         cut.ClickButton("Create PO Draft");
         cut.WaitForAssertion(() => Assert.Contains("PO-0002 draft created.", context.Snacks()));
         var other = (await api.GetFromJsonAsync<List<PurchaseOrderDto>>("api/purchase-orders"))!.Last();
-        var coffee = Assert.Single(other.Lines);
-        Assert.Equal((2, "Bean Traders", "Filter Coffee", 10m, coffee.SuggestedQuantity * 10m), (other.OutletId, other.SupplierName, coffee.DisplayName, coffee.UnitCost, other.EstimatedTotal));
+        var cola = Assert.Single(other.Lines);
+        Assert.Equal((2, "Fizz Distributors", "Cola 300ml", "Beverages", 25m, cola.SuggestedQuantity * 25m), (other.OutletId, other.SupplierName, cola.DisplayName, cola.CategoryName, cola.UnitCost, other.EstimatedTotal));
     }
 
     [Fact]
