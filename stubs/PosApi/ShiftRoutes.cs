@@ -127,7 +127,7 @@ public static class ShiftRoutes
         return summary;
     }
 
-    /// <summary>Its outlet's held bills still open; a closed shift keeps the count it had at its close.</summary>
+    /// <summary>The shift outlet's held bills still open now.</summary>
     private static int OpenParkedBills(DocumentStore documents, JsonObject shift) =>
         (documents.Read<List<JsonObject>>("api/parked-bills") ?? []).Count(bill => Is(bill["status"], "Open") && Api.IdMatches(bill["outletId"], Api.IdText(shift["outletId"])));
 
