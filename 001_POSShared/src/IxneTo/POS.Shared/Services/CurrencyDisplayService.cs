@@ -39,7 +39,10 @@ public class CurrencyDisplayService
             CurrencyCode = currencyCode
         }, cancellationToken);
 
-        _settings = Normalize(result.Data?.CurrencyCode ?? currencyCode);
+        if (result.Data is not null)
+        {
+            _settings = Normalize(result.Data.CurrencyCode ?? currencyCode);
+        }
     }
 
     public string Format(decimal value) => $"{_settings.CurrencySymbol}{value.ToString("N2", System.Globalization.CultureInfo.InvariantCulture)}";
