@@ -278,6 +278,22 @@ public sealed class BillingPageTests(StandInServer standIn) : IClassFixture<Stan
         Assert.Contains(customers, customer => customer["phoneNumber"]!.GetValue<string>() == "9000000001" && customer["name"]!.GetValue<string>() == "ASH");
     }
 
+    [Fact]
+    public async Task An_existing_customer_stored_with_a_country_code_keeps_the_number()
+    {
+        await using var pos = await BillingHarness.StartAsync(standIn);
+        (await pos.Api.PostAsJsonAsync("api/customers", new { name = "Kiran Shah", phoneNumber = "+91 98450 11223", isActive = true })).EnsureSuccessStatusCode();
+        var page = pos.OpenCounter("/retail-pos");
+        ClickCard(page, ".pos-product-card", "Masala Chai");
+        SelectCustomer(pos, page, "kiran", "Kiran Shah");
+        Click(page, "Charge");
+        Click(pos.Dialogs, "Charge");
+        Click(pos.Dialogs, "Done");
+
+        var kiran = (await pos.GetArrayAsync("api/customers")).OfType<JsonObject>().Single(customer => customer["name"]!.GetValue<string>() == "Kiran Shah");
+        Assert.Equal("+91 98450 11223", kiran["phoneNumber"]!.GetValue<string>());
+    }
+
     private static void SelectCustomer(BillingHarness pos, IRenderedComponent<BillingPage> page, string search, string name)
     {
         Click(page, "Walk-in Customer");

@@ -53,7 +53,7 @@ public class CustomerSelectDialog : ComponentBase
     protected override void OnInitialized()
     {
         var selected = Customers.FirstOrDefault(customer => customer.Id == SelectedCustomerId);
-        _mobile = new string(DigitsOnly(selected?.PhoneNumber ?? PendingCustomer?.PhoneNumber).Take(10).ToArray());
+        _mobile = new string(DigitsOnly(selected?.PhoneNumber ?? PendingCustomer?.PhoneNumber).TakeLast(10).ToArray());
         _name = Upper(selected?.Name ?? PendingCustomer?.Name);
         _dateOfBirth = selected?.DateOfBirth?.Date ?? PendingCustomer?.DateOfBirth?.Date;
         _anniversaryDate = selected?.AnniversaryDate?.Date ?? PendingCustomer?.AnniversaryDate?.Date;
@@ -423,7 +423,7 @@ public class CustomerSelectDialog : ComponentBase
     private void SelectExisting(CustomerDto customer)
     {
         SelectedCustomerId = customer.Id;
-        _mobile = new string(DigitsOnly(customer.PhoneNumber).Take(10).ToArray());
+        _mobile = new string(DigitsOnly(customer.PhoneNumber).TakeLast(10).ToArray());
         _name = Upper(customer.Name);
         _dateOfBirth = customer.DateOfBirth?.Date;
         _anniversaryDate = customer.AnniversaryDate?.Date;
@@ -527,7 +527,7 @@ public class CustomerSelectDialog : ComponentBase
     private bool HasExistingCustomerProfileChanges(CustomerDto customer)
     {
         if (!string.Equals((_name ?? string.Empty).Trim(), customer.Name, StringComparison.OrdinalIgnoreCase) ||
-            !string.Equals(NormalizedMobile, DigitsOnly(customer.PhoneNumber), StringComparison.Ordinal) ||
+            !string.Equals(NormalizedMobile, new string(DigitsOnly(customer.PhoneNumber).TakeLast(10).ToArray()), StringComparison.Ordinal) ||
             !string.Equals((_gstin ?? string.Empty).Trim(), customer.Gstin ?? string.Empty, StringComparison.OrdinalIgnoreCase) ||
             !string.Equals((_legalName ?? string.Empty).Trim(), customer.LegalName ?? string.Empty, StringComparison.OrdinalIgnoreCase) ||
             !string.Equals((_placeOfSupply ?? string.Empty).Trim(), customer.PlaceOfSupply ?? string.Empty, StringComparison.OrdinalIgnoreCase))
