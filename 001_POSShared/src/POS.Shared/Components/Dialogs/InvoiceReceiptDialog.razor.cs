@@ -35,6 +35,7 @@ public partial class InvoiceReceiptDialog : ComponentBase
     private bool _canRemind;
     private bool _reminding;
     private bool _autoPrintStarted;
+    private bool _initialized;
     private bool _isPrinting;
     private bool _printStatusIsSuccess;
     private ReceiptTemplateSettingsDto _receiptTemplate = new();
@@ -137,11 +138,12 @@ public partial class InvoiceReceiptDialog : ComponentBase
             });
             _paymentOrder = orderResponse.IsSuccess ? orderResponse.Data : null;
         }
+        _initialized = true;
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        if (!firstRender || !AutoPrint || _autoPrintStarted)
+        if (!_initialized || !AutoPrint || _autoPrintStarted)
         {
             return;
         }
