@@ -129,12 +129,15 @@ public sealed class InventoryDialogTests(StandInServer standIn) : IClassFixture<
 
         cut.ClickButton("Bulk Add");
         cut.WaitForComponent<ProductBulkImportDialog>();
-        await cut.InvokeAsync(() => cut.Find(".mud-dialog textarea").Input("Name,Category,Selling price\nLemon Tea,Beverages,22,9,Cup,0902,5,30\nMystery,Nowhere,10"));
-        cut.WaitForAssertion(() => Assert.Contains("2 row(s) ready.", cut.Markup));
+        await cut.InvokeAsync(() => cut.Find(".mud-dialog textarea").Input("Name,Category,Selling price\nLemon Tea,Beverages,22,9,Cup,0902,5,30\n\"Tea, Ginger\",Beverages,25,10,Cup,0902,5,12\nMystery,Nowhere,10"));
+        cut.WaitForAssertion(() => Assert.Contains("3 row(s) ready.", cut.Markup));
         cut.ClickButton("Import", ".mud-dialog");
 
-        cut.WaitForAssertion(() => Assert.Contains("1 product(s) created. 1 row(s) need correction.", context.Snacks()));
-        var lemon = (await context.Api<ProductsApiClient>().GetAllAsync()).Data!.Single(product => product.Name == "Lemon Tea");
+        cut.WaitForAssertion(() => Assert.Contains("2 product(s) created. 1 row(s) need correction.", context.Snacks()));
+        var products = (await context.Api<ProductsApiClient>().GetAllAsync()).Data!;
+        var lemon = products.Single(product => product.Name == "Lemon Tea");
         Assert.Equal((1, 22m, 9m, 5m, 30), (lemon.CategoryId, lemon.SellingPrice, lemon.PurchasePrice, lemon.TaxRate, lemon.StockQuantity));
+        var ginger = products.Single(product => product.Name == "Tea, Ginger");
+        Assert.Equal((1, 25m, 10m, 12), (ginger.CategoryId, ginger.SellingPrice, ginger.PurchasePrice, ginger.StockQuantity));
     }
 }

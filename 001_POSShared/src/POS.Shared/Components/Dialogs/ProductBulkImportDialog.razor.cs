@@ -43,7 +43,7 @@ public partial class ProductBulkImportDialog : ComponentBase
         var lines = (text ?? string.Empty).Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
         foreach (var line in lines)
         {
-            var cells = line.Split(line.Contains('\t') ? '\t' : ',').Select(cell => cell.Trim().Trim('"')).ToArray();
+            var cells = (line.Contains('\t') ? line.Split('\t') : SplitCells(line, ',')).Select(cell => cell.Trim().Trim('"')).ToArray();
             var name = Cell(cells, 0);
             if (string.IsNullOrWhiteSpace(name) || (rows.Count == 0 && string.Equals(name, "Name", StringComparison.OrdinalIgnoreCase)))
             {
@@ -78,6 +78,41 @@ public partial class ProductBulkImportDialog : ComponentBase
     }
 
     private static string Cell(string[] cells, int index) => index < cells.Length ? cells[index] : string.Empty;
+
+    private static string[] SplitCells(string line, char separator)
+    {
+        var cells = new List<string>();
+        var current = new System.Text.StringBuilder();
+        var inQuotes = false;
+        for (var i = 0; i < line.Length; i++)
+        {
+            var ch = line[i];
+            if (ch == '"')
+            {
+                if (inQuotes && i + 1 < line.Length && line[i + 1] == '"')
+                {
+                    current.Append('"');
+                    i++;
+                }
+                else
+                {
+                    inQuotes = !inQuotes;
+                }
+            }
+            else if (ch == separator && !inQuotes)
+            {
+                cells.Add(current.ToString());
+                current.Clear();
+            }
+            else
+            {
+                current.Append(ch);
+            }
+        }
+
+        cells.Add(current.ToString());
+        return cells.ToArray();
+    }
 
     private static decimal Number(string value) =>
         decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out var number) ? number : 0;
