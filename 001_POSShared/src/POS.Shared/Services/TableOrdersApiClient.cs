@@ -22,7 +22,10 @@ public sealed class TableOrdersApiClient(IHttpClientFactory httpClientFactory, I
     public Task<ApiResult<TableOrderDto>> GetAsync(string tableCode, int? outletId = null, CancellationToken cancellationToken = default) => ApiClientHelper.ExecuteAsync(async () =>
     {
         var client = await ApiClientHelper.CreateAuthorizedClientAsync(httpClientFactory, authService);
-        return await client.GetFromJsonAsync<TableOrderDto>(TableRoute(tableCode, outletId), cancellationToken);
+        using var response = await client.GetAsync(TableRoute(tableCode, outletId), cancellationToken);
+        if (response.StatusCode == System.Net.HttpStatusCode.NotFound) return null;
+        response.EnsureSuccessStatusCode();
+        return await response.Content.ReadFromJsonAsync<TableOrderDto>(cancellationToken);
     }, "Table order");
 
     public Task<ApiResult<TableOrderDto>> SaveAsync(string tableCode, UpsertTableOrderDto request, int? outletId = null, CancellationToken cancellationToken = default) => ApiClientHelper.ExecuteAsync(async () =>

@@ -432,6 +432,12 @@ public partial class BillingPage
             await ResetCurrentBillAsync();
             _selectedServiceMode = DineInMode;
             var result = await TableOrdersApiClient.GetAsync(tableCode, _selectedOutletId > 0 ? _selectedOutletId : null);
+            if (!result.IsSuccess)
+            {
+                Snackbar.Add(result.ErrorMessage ?? $"Unable to load table {tableCode}.", Severity.Warning);
+                return;
+            }
+
             _loadedTableOrderCode = tableCode;
             if (result.IsSuccess && result.Data is { } order)
             {
