@@ -604,17 +604,17 @@ public class CategoriesPage : ComponentBase
                 .OrderBy(client => client.Name)
                 .ToList();
         }
-        var requestedOutlet = OutletId is > 0
-            ? _allOutlets.FirstOrDefault(outlet => outlet.Id == OutletId.Value)
-            : _selectedOutlet is { } selectedOutlet
-                ? _allOutlets.FirstOrDefault(outlet => outlet.Id == selectedOutlet.Id)
+        var requestedOutlet = _selectedOutlet is { } selectedOutlet
+            ? _allOutlets.FirstOrDefault(outlet => outlet.Id == selectedOutlet.Id)
+            : OutletId is > 0 && _selectedClient == null
+                ? _allOutlets.FirstOrDefault(outlet => outlet.Id == OutletId.Value)
                 : null;
-        var client = ClientId is > 0
-            ? _clients.FirstOrDefault(client => client.Id == ClientId.Value)
-            : requestedOutlet != null
-                ? _clients.FirstOrDefault(client => client.Id == requestedOutlet.ClientTenantId)
-                : _selectedClient is { } selectedClient
-                    ? _clients.FirstOrDefault(client => client.Id == selectedClient.Id)
+        var client = _selectedClient is { } selectedClient
+            ? _clients.FirstOrDefault(client => client.Id == selectedClient.Id)
+            : ClientId is > 0 && _selectedOutlet == null
+                ? _clients.FirstOrDefault(client => client.Id == ClientId.Value)
+                : requestedOutlet != null
+                    ? _clients.FirstOrDefault(client => client.Id == requestedOutlet.ClientTenantId)
                     : _clients.FirstOrDefault(client => _allOutlets.Any(outlet => outlet.ClientTenantId == client.Id));
 
         SetClientScope(client, requestedOutlet?.Id);
