@@ -98,8 +98,12 @@ public partial class BillingPage
 
     private bool HasPermission(string permissionCode)
     {
-        return _currentUser is null ||
-               _currentUser.PermissionCodes.Contains("*", StringComparer.OrdinalIgnoreCase) ||
+        if (_currentUser is null)
+        {
+            return false;
+        }
+
+        return _currentUser.PermissionCodes.Contains("*", StringComparer.OrdinalIgnoreCase) ||
                _currentUser.PermissionCodes.Contains(permissionCode, StringComparer.OrdinalIgnoreCase) ||
                string.Equals(_currentUser.RoleCode, "OWNER", StringComparison.OrdinalIgnoreCase) ||
                string.Equals(_currentUser.UserType, "OwnerAdmin", StringComparison.OrdinalIgnoreCase);
