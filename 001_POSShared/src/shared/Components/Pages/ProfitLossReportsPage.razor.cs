@@ -39,6 +39,7 @@ public class ProfitLossReportsPage : ComponentBase
     private string? _errorMessage;
     private string _activePlTab = PlProductTab;
     private bool _isLoading;
+    private bool _periodChanged;
     private bool HasReportData =>
         _report.Summary.InvoiceCount > 0 ||
         _report.Lines.Any() ||
@@ -81,7 +82,16 @@ public class ProfitLossReportsPage : ComponentBase
 
     protected override void OnParametersSet()
     {
+        var previousPeriod = _period;
         ApplyPeriodFromRoute();
+        _periodChanged = _period != previousPeriod;
+    }
+
+    protected override async Task OnParametersSetAsync()
+    {
+        if (!_periodChanged) return;
+        _periodChanged = false;
+        await LoadAsync();
     }
 
     private async Task LoadOutletsAsync()
