@@ -172,11 +172,11 @@ internal sealed class PrintJobLocalLedger
 			}
 		}
 
-		var keepByCount = confirmedCandidates
+		var overCountLimit = confirmedCandidates
 			.Select(item => item.Path)
 			.Skip(maxConfirmedRecords);
 
-		var deletableSet = deletable.Concat(keepByCount)
+		var deletableSet = deletable.Concat(overCountLimit)
 			.Distinct(StringComparer.OrdinalIgnoreCase)
 			.ToList();
 

@@ -206,9 +206,9 @@ public class InventoryApiClient
                 HttpClient client = await ApiClientHelper.CreateAuthorizedClientAsync(_httpClientFactory, _authService);
                 try
                 {
-                string? current2 = _connectivity?.GetActiveApiBaseAddress() is { } activeBase
+                string? activeAuthority = _connectivity?.GetActiveApiBaseAddress() is { } activeBase
                     ? activeBase.AbsoluteUri.TrimEnd('/') : client.BaseAddress?.AbsoluteUri.TrimEnd('/');
-                string authority = current2 ?? throw new InvalidOperationException("The outlet endpoint is not configured.");
+                string authority = activeAuthority ?? throw new InvalidOperationException("The outlet endpoint is not configured.");
                 if (command.Authority.Length > 0 && command.Authority != authority)
                     throw new BusinessRuleException("Reconnect to the original outlet endpoint to recover the stock request.");
                 command.Authority = authority;

@@ -22,7 +22,7 @@ public partial class CustomCakeOrdersPage : ComponentBase
 
     Task SyncRetentionChangeAsync() { RetentionChanged(); return Task.CompletedTask; }
 
-    void _status(string message) => Snackbar.Add(message, Severity.Warning);
+    void ShowWarning(string message) => Snackbar.Add(message, Severity.Warning);
 
     private async Task Init()
     {

@@ -59,7 +59,7 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
         __builder.CloseElement();
         __builder.OpenElement(36, "button");
         __builder.AddAttribute(37, "class", "secondary-action");
-        __builder.AddAttribute(38, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CopyBookingLink));
+        __builder.AddAttribute(38, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OpenBookingPage));
         __builder.AddAttribute(39, "b-o4knfzq4z6");
         __builder.AddContent(40, "Booking page");
         __builder.CloseElement();
@@ -577,7 +577,7 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
                 __builder.CloseElement();
                 __builder.OpenElement(410, "button");
                 __builder.AddAttribute(411, "class", "secondary-action");
-                __builder.AddAttribute(412, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CopyBookingLink));
+                __builder.AddAttribute(412, "onclick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, OpenBookingPage));
                 __builder.AddAttribute(413, "b-o4knfzq4z6");
                 __builder.AddMarkupContent(414, "Open page ↗");
                 __builder.CloseElement();
@@ -749,7 +749,7 @@ public partial class CustomCakeOrdersPage : Microsoft.AspNetCore.Components.Comp
                             var raw = e.Value?.ToString();
                             if (string.IsNullOrWhiteSpace(raw)) row.Weights.Remove(size.WeightKg);
                             else if (decimal.TryParse(raw, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out var parsed) && parsed is >= 0 and <= 1000000) row.Weights[size.WeightKg] = parsed;
-                            else _status("Each cake weight must be between 0 and 10 lakh.");
+                            else ShowWarning("Each cake weight must be between 0 and 10 lakh.");
                         }));
                         __builder.AddAttribute(532, "aria-label", row.Name + ", " + size.Label + ", full cake price");
                         __builder.AddAttribute(533, "placeholder", "Use default");

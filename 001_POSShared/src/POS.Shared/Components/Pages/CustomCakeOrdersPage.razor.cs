@@ -44,7 +44,7 @@ public partial class CustomCakeOrdersPage : ComponentBase
         ? "Complete setup to create link"
         : $"{Navigation.BaseUri}cake-order?key={_settings.ChannelId:D}";
 
-    private void CopyBookingLink()
+    private void OpenBookingPage()
     {
         if (_settings is null) { Snackbar.Add("Complete custom-order setup first", Severity.Warning); return; }
         Snackbar.Add("GaldaNo customer booking link ready to share", Severity.Success);
