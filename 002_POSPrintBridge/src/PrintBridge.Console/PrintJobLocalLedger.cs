@@ -211,14 +211,12 @@ internal sealed class PrintJobLocalLedger
 	{
 		try
 		{
-			var record = JsonSerializer.Deserialize<PrintedJobLedgerRecord>(
+			return JsonSerializer.Deserialize<PrintedJobLedgerRecord>(
 				File.ReadAllText(path),
 				new JsonSerializerOptions
 				{
 					PropertyNameCaseInsensitive = true
 				});
-
-			return record;
 		}
 		catch
 		{

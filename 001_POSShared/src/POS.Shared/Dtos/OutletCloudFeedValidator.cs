@@ -20,10 +20,10 @@ public static class OutletCloudFeedValidator
             Fail("A resumed feed request must include a valid contract hash.");
         if (!string.IsNullOrEmpty(request.KnownContractHash) && !IsSha256Hex(request.KnownContractHash))
             Fail($"{nameof(request.KnownContractHash)} must be a SHA-256 hexadecimal value.");
-        if (request.MaxBatches is < 1 or > 250)
-            Fail($"MaxBatches must be between 1 and {250}.");
-        if (request.MaxBytes is < 65536 or > 67108864)
-            Fail($"MaxBytes must be between {65536} and {67108864}.");
+        if (request.MaxBatches is < 1 or > OutletCloudFeedProtocol.MaximumBatches)
+            Fail($"MaxBatches must be between 1 and {OutletCloudFeedProtocol.MaximumBatches}.");
+        if (request.MaxBytes is < OutletCloudFeedProtocol.MinimumMaxBytes or > OutletCloudFeedProtocol.MaximumMaxBytes)
+            Fail($"MaxBytes must be between {OutletCloudFeedProtocol.MinimumMaxBytes} and {OutletCloudFeedProtocol.MaximumMaxBytes}.");
         RequireUtc(request.RequestedAtUtc, nameof(request.RequestedAtUtc));
     }
 
@@ -282,7 +282,7 @@ public static class OutletCloudFeedValidator
 
     public static bool IsSha256Hex(string? value)
     {
-        return value is { Length: 64 } && value.All(Uri.IsHexDigit);
+        return value is { Length: OutletCloudFeedProtocol.Sha256HexLength } && value.All(Uri.IsHexDigit);
     }
 
     private static void ValidateBatch(
@@ -305,8 +305,8 @@ public static class OutletCloudFeedValidator
             Fail("A source transaction batch cannot be split across deliveries.");
         if (batch.Changes is null || batch.Changes.Count == 0)
             Fail("A source transaction batch must contain at least one row change.");
-        if (batch.Changes.Count > 10000)
-            Fail($"A source transaction batch cannot contain more than {10000:N0} row changes.");
+        if (batch.Changes.Count > OutletCloudFeedProtocol.MaximumChangesPerSourceTransaction)
+            Fail($"A source transaction batch cannot contain more than {OutletCloudFeedProtocol.MaximumChangesPerSourceTransaction:N0} row changes.");
         if (batch.ChangeCount != batch.Changes.Count)
             Fail("The transaction batch ChangeCount does not match its row changes.");
         if (batch.FirstSequence <= 0 || batch.LastSequence < batch.FirstSequence)
@@ -408,7 +408,7 @@ public static class OutletCloudFeedValidator
 
     private static void RequireProtocol(int version)
     {
-        if (version != 3)
+        if (version != OutletCloudFeedProtocol.Version)
             Fail($"Protocol version {version} is not galdano-cloud-feed-v3.");
     }
 
@@ -437,7 +437,7 @@ public static class OutletCloudFeedValidator
 
     private static void RequireHubId(string? hubId, string parameterName)
     {
-        if (string.IsNullOrWhiteSpace(hubId) || hubId.Length > 120)
+        if (string.IsNullOrWhiteSpace(hubId) || hubId.Length > OutletCloudFeedProtocol.MaximumHubIdLength)
             Fail($"{parameterName} must identify one Hub.");
     }
 

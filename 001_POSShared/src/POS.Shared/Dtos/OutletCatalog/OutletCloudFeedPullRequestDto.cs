@@ -10,8 +10,8 @@ public sealed class OutletCloudFeedPullRequestDto
     public long PreviousSequence { get; set; }
     public int FeedSchemaVersion { get; set; } = 1;
     public string KnownContractHash { get; set; } = string.Empty;
-    public int MaxBatches { get; set; } = 100;
-    public int MaxBytes { get; set; } = 32 * 1024 * 1024;
+    public int MaxBatches { get; set; } = OutletCloudFeedProtocol.DefaultMaxBatches;
+    public int MaxBytes { get; set; } = OutletCloudFeedProtocol.DefaultMaxBytes;
     public DateTime RequestedAtUtc { get; set; } = DateTime.UtcNow;
 }
 

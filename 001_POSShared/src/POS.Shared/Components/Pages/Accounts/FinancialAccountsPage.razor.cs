@@ -15,10 +15,10 @@ namespace POS.Shared.Components.Pages
         private IEnumerable<FinancialAccountDto> BankAccounts => AssetAccounts.Where(x => x.Code != "CASH");
         private IEnumerable<PaymentAccountMappingDto> Mappings => _workspace.PaymentMappings
             .Where(x => _outletId is null || x.OutletId == _outletId);
-        private IEnumerable<PaymentAccountMappingDto> PagedMappings => Mappings.Skip((_mappingPage - 1) * 8).Take(8);
-        private int MappingPageCount => (int)Math.Ceiling(Mappings.Count() / 8d);
-        private IEnumerable<AccountingPeriodDto> PagedPeriods => _workspace.Periods.Skip((_periodPage - 1) * 8).Take(8);
-        private int PeriodPageCount => (int)Math.Ceiling(_workspace.Periods.Count / 8d);
+        private IEnumerable<PaymentAccountMappingDto> PagedMappings => Mappings.Skip((_mappingPage - 1) * ListPageSize).Take(ListPageSize);
+        private int MappingPageCount => (int)Math.Ceiling(Mappings.Count() / (double)ListPageSize);
+        private IEnumerable<AccountingPeriodDto> PagedPeriods => _workspace.Periods.Skip((_periodPage - 1) * ListPageSize).Take(ListPageSize);
+        private int PeriodPageCount => (int)Math.Ceiling(_workspace.Periods.Count / (double)ListPageSize);
         private IEnumerable<FinancialAccountDto> AccountsFor(int outletId) => _workspace.Summary.Accounts.Where(x => x.OutletId == outletId && x.AccountType == "Asset" && x.IsActive);
         private IEnumerable<FinancialReportRowDto> ReportRows => _reportTab is "pl" ? _reports.ProfitAndLoss : _reportTab is "balance" ? _reports.BalanceSheet : _reportTab is "cashflow" ? _reports.CashFlow : _reports.TrialBalance;
         private string ReportBalanceLabel => _reportTab is "pl" or "cashflow" ? "Period net" : "Closing balance";
