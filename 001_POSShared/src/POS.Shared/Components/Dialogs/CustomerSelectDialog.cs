@@ -53,7 +53,7 @@ public class CustomerSelectDialog : ComponentBase
     protected override void OnInitialized()
     {
         var selected = Customers.FirstOrDefault(customer => customer.Id == SelectedCustomerId);
-        _mobile = new string(DigitsOnly(selected?.PhoneNumber ?? PendingCustomer?.PhoneNumber).TakeLast(10).ToArray());
+        _mobile = MobileDigits(selected?.PhoneNumber ?? PendingCustomer?.PhoneNumber);
         _name = Upper(selected?.Name ?? PendingCustomer?.Name);
         _dateOfBirth = selected?.DateOfBirth?.Date ?? PendingCustomer?.DateOfBirth?.Date;
         _anniversaryDate = selected?.AnniversaryDate?.Date ?? PendingCustomer?.AnniversaryDate?.Date;
@@ -423,7 +423,7 @@ public class CustomerSelectDialog : ComponentBase
     private void SelectExisting(CustomerDto customer)
     {
         SelectedCustomerId = customer.Id;
-        _mobile = new string(DigitsOnly(customer.PhoneNumber).TakeLast(10).ToArray());
+        _mobile = MobileDigits(customer.PhoneNumber);
         _name = Upper(customer.Name);
         _dateOfBirth = customer.DateOfBirth?.Date;
         _anniversaryDate = customer.AnniversaryDate?.Date;
@@ -527,7 +527,7 @@ public class CustomerSelectDialog : ComponentBase
     private bool HasExistingCustomerProfileChanges(CustomerDto customer)
     {
         if (!string.Equals((_name ?? string.Empty).Trim(), customer.Name, StringComparison.OrdinalIgnoreCase) ||
-            !string.Equals(NormalizedMobile, new string(DigitsOnly(customer.PhoneNumber).TakeLast(10).ToArray()), StringComparison.Ordinal) ||
+            !string.Equals(NormalizedMobile, MobileDigits(customer.PhoneNumber), StringComparison.Ordinal) ||
             !string.Equals((_gstin ?? string.Empty).Trim(), customer.Gstin ?? string.Empty, StringComparison.OrdinalIgnoreCase) ||
             !string.Equals((_legalName ?? string.Empty).Trim(), customer.LegalName ?? string.Empty, StringComparison.OrdinalIgnoreCase) ||
             !string.Equals((_placeOfSupply ?? string.Empty).Trim(), customer.PlaceOfSupply ?? string.Empty, StringComparison.OrdinalIgnoreCase))
@@ -554,6 +554,7 @@ public class CustomerSelectDialog : ComponentBase
     private static string? UpperOrNull(string? value) => string.IsNullOrWhiteSpace(value) ? null : value.Trim().ToUpperInvariant();
 
     private static string DigitsOnly(string? value) => new((value ?? string.Empty).Where(char.IsDigit).ToArray());
+    private static string MobileDigits(string? phoneNumber) => new(DigitsOnly(phoneNumber).TakeLast(10).ToArray());
     private static string DisplayPhone(string? phoneNumber) => string.IsNullOrWhiteSpace(phoneNumber) ? "No mobile" : phoneNumber;
     private static string CustomerMatchMeta(CustomerDto customer)
         => string.IsNullOrWhiteSpace(customer.Gstin)

@@ -39,7 +39,6 @@ public class ProfitLossReportsPage : ComponentBase
     private string? _errorMessage;
     private string _activePlTab = PlProductTab;
     private bool _isLoading;
-    private bool _periodChanged;
     private bool HasReportData =>
         _report.Summary.InvoiceCount > 0 ||
         _report.Lines.Any() ||
@@ -80,18 +79,11 @@ public class ProfitLossReportsPage : ComponentBase
          user.PermissionCodes.Contains("reports.view", StringComparer.OrdinalIgnoreCase) ||
          user.PermissionCodes.Contains("reports.sales.view", StringComparer.OrdinalIgnoreCase));
 
-    protected override void OnParametersSet()
+    protected override async Task OnParametersSetAsync()
     {
         var previousPeriod = _period;
         ApplyPeriodFromRoute();
-        _periodChanged = _period != previousPeriod;
-    }
-
-    protected override async Task OnParametersSetAsync()
-    {
-        if (!_periodChanged) return;
-        _periodChanged = false;
-        await LoadAsync();
+        if (_period != previousPeriod) await LoadAsync();
     }
 
     private async Task LoadOutletsAsync()
