@@ -51,6 +51,33 @@ public sealed class CustomOrderTests(StandInServer standIn) : IClassFixture<Stan
     }
 
     [Fact]
+    public async Task A_payment_retried_after_the_list_refresh_failed_is_recorded_once()
+    {
+        await using var context = await CustomerAreaContext.CreateAsync(standIn);
+        var api = context.Services.GetRequiredService<CustomOrdersApiClient>();
+        var order = (await api.CreateAsync(1, NewOrder("9847000004"))).Data!;
+        await api.QuoteAsync(1, new(Guid.NewGuid(), order.Id, order.UpdatedAtUtc, 1000, 0, 0, 1, "", ""));
+        var summary = (await api.ListAsync(1)).Data!.Single(x => x.Id == order.Id);
+        var refreshes = 0;
+        var workspace = context.Render<CustomOrderWorkspace>(p => p.Add(x => x.OutletId, 1).Add(x => x.Order, summary)
+            .Add(x => x.OnChanged, () => { if (refreshes++ == 0) throw new IOException("The connection dropped."); }));
+        workspace.WaitForAssertion(() => workspace.FindAll(".workspace-tabs button").First(b => b.TextContent == "Payments").Click());
+
+        void RecordPayment()
+        {
+            workspace.Find("input[type=number]").Change("300");
+            workspace.Find("input[type=checkbox]").Change(true);
+            workspace.FindAll("button").First(b => b.TextContent == "Record payment").Click();
+        }
+        RecordPayment();
+        workspace.WaitForAssertion(() => Assert.Contains("Retry the unchanged action", workspace.Find(".action-error").TextContent));
+        RecordPayment();
+
+        workspace.WaitForAssertion(() => Assert.Equal(2, refreshes));
+        Assert.Single((await api.DetailsAsync(1, order.Id)).Data!.Payments);
+    }
+
+    [Fact]
     public async Task The_customer_accepts_the_quote_from_the_order_link()
     {
         await using var context = await CustomerAreaContext.CreateAsync(standIn);

@@ -847,7 +847,6 @@ public class CustomOrderWorkspace : ComponentBase
                 _error = result.ErrorMessage ?? "Unable to save. Retry the same action safely.";
                 return;
             }
-            _commands.Remove(key);
             var updated = result.Data!;
             Order = Order with
             {
@@ -861,6 +860,7 @@ public class CustomOrderWorkspace : ComponentBase
             _note = "";
             await Load();
             await OnChanged.InvokeAsync();
+            _commands.Remove(key);
         }
         catch (Exception)
         {
