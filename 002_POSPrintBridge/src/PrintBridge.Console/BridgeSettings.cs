@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -19,6 +20,8 @@ internal sealed class BridgeSettings
 	public string ApiBaseUrl { get; set; } = "https://api.galdano.example/";
 	public string UserName { get; set; } = string.Empty;
 	public string Password { get; set; } = string.Empty;
+	// Save writes the password here, protected for the current Windows user, never in plain text.
+	public string ProtectedPassword { get; set; } = string.Empty;
 	public string BridgeName { get; set; } = $"{Environment.MachineName}-PrintBridge";
 	public int PollSeconds { get; set; } = 5;
 	public int ClaimBatchSize { get; set; } = 20;
@@ -63,6 +66,11 @@ internal sealed class BridgeSettings
 				json,
 				new JsonSerializerOptions { PropertyNameCaseInsensitive = true })
 				?? new BridgeSettings();
+		}
+
+		if (string.IsNullOrEmpty(settings.Password) && !string.IsNullOrEmpty(settings.ProtectedPassword))
+		{
+			settings.Password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(settings.ProtectedPassword), null, DataProtectionScope.CurrentUser));
 		}
 
 		settings.ApplyEnvironmentOverrides();
@@ -119,7 +127,10 @@ internal sealed class BridgeSettings
 		BridgeStorage.EnsureReady();
 
 		var path = BridgeStorage.SettingsFile;
-		var json = JsonSerializer.Serialize(this, new JsonSerializerOptions { WriteIndented = true });
+		var saved = (BridgeSettings)MemberwiseClone();
+		saved.ProtectedPassword = string.IsNullOrEmpty(Password) ? "" : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(Password), null, DataProtectionScope.CurrentUser));
+		saved.Password = "";
+		var json = JsonSerializer.Serialize(saved, new JsonSerializerOptions { WriteIndented = true });
 
 		File.WriteAllText(path, json, Encoding.UTF8);
 	}
